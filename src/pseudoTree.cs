@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Declares no members; only its type is added to an object.
+/// </summary>
+public class pseudoTree : MonoBehaviour {
+}

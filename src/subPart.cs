@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class subPart : MonoBehaviour {
+
+	public GameObject rootPart = null;
+
+
+}
