@@ -87,6 +87,8 @@ public class DMManager : NetworkBehaviour {
             // which is registered only here.
             thisClient.RegisterHandler(101, syncPos.OnShipPositionMsgServ2Client);
             thisClient.RegisterHandler(102, syncPos.OnShipPositionMsgClient2Serv);
+            thisClient.RegisterHandler(106, syncRot.OnShipRotationMsgServ2Client);
+            thisClient.RegisterHandler(107, syncRot.OnShipRotationMsgClient2Serv);
             thisClient.RegisterHandler(103, DMTeamManager.OnRequestLobbyState);
             thisClient.RegisterHandler(104, DMTeamManager.OnReceiveLobbyState);
             thisClient.RegisterHandler(108, DMTeamManager.OnReceiveLobbySize);
@@ -211,6 +213,8 @@ public class DMManager : NetworkBehaviour {
             NetworkManager.singleton.StartServer();
             NetworkServer.RegisterHandler(101, syncPos.OnShipPositionMsgServ2Client);
             NetworkServer.RegisterHandler(102, syncPos.OnShipPositionMsgClient2Serv);
+            NetworkServer.RegisterHandler(106, syncRot.OnShipRotationMsgServ2Client);
+            NetworkServer.RegisterHandler(107, syncRot.OnShipRotationMsgClient2Serv);
             
             NetworkServer.RegisterHandler(103, DMTeamManager.OnRequestLobbyState);
             NetworkServer.RegisterHandler(104, DMTeamManager.OnReceiveLobbyState);

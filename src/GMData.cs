@@ -110,7 +110,7 @@ public class GMData : MonoBehaviour {
 			matchStarted = true;
 			if(QuestManager.qm != null){
 				QuestManager.qm.SetActiveQuest(1);
-				QuestManager.qm.AdvanceQuest(1);
+				QuestManager.qm.AdvanceQuest(1, 0);
 			}
 		} else if(GameMode == GameModesData.GameModes.dm){
 			if(serverMode){

@@ -40,15 +40,15 @@ public class Revolver : toolBase
     public override void PrimaryAtk()
     {
         // Fires only when both player animator layers and the gun's own animator are idle.
-        if ((am.anim.GetCurrentAnimatorStateInfo(0).IsTag("idle")))
+        if ((am.a.GetCurrentAnimatorStateInfo(0).IsTag("idle")))
         {
-            if (am.anim.GetCurrentAnimatorStateInfo(1).IsTag("idle"))
+            if (am.a.GetCurrentAnimatorStateInfo(1).IsTag("idle"))
             {
                 if (selfA.GetCurrentAnimatorStateInfo(0).IsTag("idle"))
                 {
                     CrosshairManager.crosshair.addBloom(2, reloadTime);
                     transform.root.gameObject.GetComponent<playercontrol>().reloadTime = reloadTime;
-                    am.anim.SetTrigger(PrimaryAnimHash);
+                    am.a.SetTrigger(PrimaryAnimHash);
                     selfA.SetTrigger(atkHash);
 
                     Vector3 hp = am.FirearmAttack();
@@ -109,7 +109,7 @@ public class Revolver : toolBase
 
     public override void SecondaryAtk()
     {
-        if (am.anim.GetCurrentAnimatorStateInfo(0).IsTag("idle"))
+        if (am.a.GetCurrentAnimatorStateInfo(0).IsTag("idle"))
         {
         }
     }

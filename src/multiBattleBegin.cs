@@ -37,6 +37,8 @@ public class multiBattleBegin : NetworkBehaviour {
 			thisClient = NetworkManager.singleton.StartClient();
 			thisClient.RegisterHandler(101, syncPos.OnShipPositionMsgServ2Client);
 			thisClient.RegisterHandler(102, syncPos.OnShipPositionMsgClient2Serv);
+			thisClient.RegisterHandler(106, syncRot.OnShipRotationMsgServ2Client);
+			thisClient.RegisterHandler(107, syncRot.OnShipRotationMsgClient2Serv);
 		}
 	}
 
@@ -69,6 +71,8 @@ public class multiBattleBegin : NetworkBehaviour {
             NetworkManager.singleton.StartServer();
             NetworkServer.RegisterHandler(101, syncPos.OnShipPositionMsgServ2Client);
             NetworkServer.RegisterHandler(102, syncPos.OnShipPositionMsgClient2Serv);
+            NetworkServer.RegisterHandler(106, syncRot.OnShipRotationMsgServ2Client);
+            NetworkServer.RegisterHandler(107, syncRot.OnShipRotationMsgClient2Serv);
 		}
 	}
 

@@ -114,7 +114,7 @@ public class toolBase : MonoBehaviour {
 
     public virtual void Equip()
     {
-        am.anim.SetInteger("Grip", gripMode);
+        am.a.SetInteger("Grip", gripMode);
     }
 
     /// <summary>

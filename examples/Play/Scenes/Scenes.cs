@@ -11,6 +11,9 @@ public static partial class Scenes
     public static void Register()
     {
         Host.RegisterScene(0, names[0], Hangar);
+        Host.RegisterScene(1, names[1], Sandbox);
+        Host.RegisterScene(2, names[2], MultiplayerLobby);
+        Host.RegisterScene(3, names[3], Deathmatch);
         Host.RegisterScene(4, names[4], Build);
         Host.RegisterScene(5, names[5], Tools);
     }
