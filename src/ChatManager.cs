@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 
 /// <summary>
@@ -21,15 +22,45 @@ public class ChatManager : MonoBehaviour
     public Text chatText;
     public List<ChatLine> lines = new List<ChatLine>();
 
+    // The message a relayed line travels in, from the server to every client (next to the game's 101-110).
+    const short LineMsg = 111;
+
+    public class LineMessage : MessageBase
+    {
+        public string text;
+    }
+
+    // The client whose relayed lines this chat shows.
+    NetworkClient listening;
+
     void Awake()
     {
         chatManager = this;
     }
 
-    // The server side of CmdSendChatMessage.
-    public static void RecieveMessage(string text, GameObject sender, int team)
+    // Each new client of this machine gets the handler for relayed lines.
+    void Update()
+    {
+        NetworkClient client = NetworkManager.singleton == null ? null : NetworkManager.singleton.client;
+        if (client != null && client != listening)
+        {
+            client.RegisterHandler(LineMsg, OnLine);
+            listening = client;
+        }
+    }
+
+    static void OnLine(NetworkMessage netMsg)
     {
         if (chatManager != null)
+            chatManager.AddMessage(netMsg.ReadMessage<LineMessage>().text, null, Color.white, FontStyle.Normal);
+    }
+
+    // The server side of CmdSendChatMessage: relays the line to every client. A server with no local client (a
+    // dedicated one) shows it itself.
+    public static void RecieveMessage(string text, GameObject sender, int team)
+    {
+        NetworkServer.SendToAll(LineMsg, new LineMessage { text = text });
+        if (!NetworkServer.localClientActive && chatManager != null)
             chatManager.AddMessage(text, sender, Color.white, FontStyle.Normal);
     }
 

@@ -15,4 +15,22 @@ public class saveData2
     public float[] rotz;
     public float[] rotw;
     public int[] savedWeaponGroups;
+
+    public saveData2()
+    {
+    }
+
+    // A save of that many parts, every array allocated.
+    public saveData2(int parts)
+    {
+        objID = new int[parts];
+        posx = new float[parts];
+        posy = new float[parts];
+        posz = new float[parts];
+        rotx = new float[parts];
+        roty = new float[parts];
+        rotz = new float[parts];
+        rotw = new float[parts];
+        savedWeaponGroups = new int[parts];
+    }
 }

@@ -42,11 +42,16 @@ public class shipProps : MonoBehaviour
     public List<ballast> uThrustParts = new List<ballast>();
     public int ballastThrust;
     public TeamColoredPart[] TeamColoredParts;
+    // The ship's local box, grown by each part as it is placed.
+    public Bounds extents;
 
     public void checkExtents(Vector3 localPosition)
     {
+        extents.Encapsulate(localPosition);
     }
 
+    // Called once the last part is in place. The parts' colliders share the ship's rigidbody, so they never collide
+    // with each other and there is nothing to set up.
     public void calculateCollisionMatrix()
     {
     }

@@ -1,5 +1,9 @@
-// Scene 0, the hangar.
+// Scene 0, the hangar: the quest menus, the part catalogue, the local player that carries the current ship across
+// scenes, the garage (the ship being built under "Ship", the "Ship Names" dropdown of saves, the "Load Ship" button,
+// the "Save Name" field that saves on enter), the build wand and the part tooltip. The saves start with the AI ships.
+using System.IO;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class Scenes
 {
@@ -13,6 +17,35 @@ public static partial class Scenes
             Quest("Build a ship", canvas, "Place a part with the build wand", "Save your ship", "Launch it into the sandbox"),
             Quest("Fly", canvas, "Take the helm", "Fire a weapon group")
         };
+
+        GameObject[] catalogue = PartPrefabs();
+        Add<buildPrefabs>("Build Prefabs").prefabs = catalogue;
+        // Its build parts show saved ships as lobby previews.
+        Add<localPlayer>("Local Player").buildParts = catalogue;
+
+        Directory.CreateDirectory(garage.saveFolder);
+        foreach (TextAsset ship in AiShips())
+        {
+            string file = Path.Combine(garage.saveFolder, ship.name + ".txt");
+            if (!File.Exists(file))
+                File.WriteAllBytes(file, ship.bytes);
+        }
+
+        garage g = Add<garage>("Garage");
+        g.ship = Obj("Ship", g.transform).transform;
+        g.wand = Add<currentCube>("Build Wand");
+        Dropdown names = Add<Dropdown>("Ship Names", g.transform);
+        names.captionText = Label("Ship Name", names.transform);
+        g.nameLoader = names.gameObject;
+        Add<Button>("Load Ship", g.transform).onClick.AddListener(() => g.hardLoad(false));
+        Add<InputField>("Save Name", g.transform).onEndEdit.AddListener(g.saveShip);
+
+        UI_HangarManager tip = Add<UI_HangarManager>("Part Tooltip");
+        tip.a = tip.gameObject.AddComponent<Animator>();
+        tip.speed = 4;
+        tip.partName = Label("Part Name", tip.transform);
+        foreach (string f in new[] { "e0", "e0l", "e1", "e1l", "e2", "e2l", "e3", "e3l" })
+            Set(tip, f, Label(f, tip.transform));
     }
 
     // A tutorial quest with stage ids 0, 10, 20... and its menu (inactive until QuestManager shows it).

@@ -1,5 +1,6 @@
-// Scene "sandbox": a play scene in the test mode (GameModesData.GameModes.none) with its spawn points, the HUD
-// and a "network" object that can start a server. Minimal for now.
+// Scene "sandbox": a play scene in the test mode (GameModesData.GameModes.none) with its spawn points, the HUD,
+// the part catalogue and a "network" object that can start a server and spawns ships from its node prefab. On a
+// host, Z / N / M / C spawn ships (H7).
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -7,18 +8,24 @@ public static partial class Scenes
 {
     static void Sandbox()
     {
-        Obj("network", null, typeof(NetworkManager)).tag = "network";
+        GameObject network = Obj("network", null, typeof(NetworkManager));
+        network.tag = "network";
+        network.GetComponent<NetworkManager>().spawnPrefabs.Add(ShipNode());
+        SandboxMenu();
         Battle(GameModesData.GameModes.none);
     }
 
-    // What a play scene's GMData reads at load: the HUD canvas with the match clock, and the spawn manager with
-    // the player spawn and eight ship spawn points, four per team facing each other.
+    // What a play scene's GMData reads at load: the HUD canvas with the match clock, the AI ships, the part catalogue
+    // ships are built from, and the spawn manager with the player spawn and eight ship spawn points, four per team
+    // facing each other.
     static GMData Battle(GameModesData.GameModes mode)
     {
         UI_HUDManager hud = Add<UI_HUDManager>("HUD");
         GMData gm = Add<GMData>("GMData");
         gm.GameMode = mode;
         gm.gameTimeText = Label("Game Time", hud.transform);
+        gm.aiShips = AiShips();
+        Add<buildPrefabs>("Build Prefabs").prefabs = PartPrefabs();
 
         spawnManager spm = Add<spawnManager>("Spawn Manager");
         spm.tag = "spawnMan";

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    static readonly string[] names = { "hangar", "sandbox", "multiplayerLobby", "deathmatch", "build", "tools" };
+    static readonly string[] names = { "hangar", "sandbox", "multiplayerLobby", "deathmatch", "build", "tools", "listhost" };
 
     public static void Register()
     {
@@ -16,6 +16,7 @@ public static partial class Scenes
         Host.RegisterScene(3, names[3], Deathmatch);
         Host.RegisterScene(4, names[4], Build);
         Host.RegisterScene(5, names[5], Tools);
+        Host.RegisterScene(6, names[6], ListHost);
     }
 
     public static int Index(string name)

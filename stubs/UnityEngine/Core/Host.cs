@@ -112,6 +112,14 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            // A scene asked for between frames (by the host) loads before this frame's scripts run, after the
+            // objects destroyed meanwhile have gone, as at the end of a frame.
+            if (pendingScene >= 0)
+            {
+                DestroyDue();
+                LoadPending();
+                DestroyDue();
+            }
             Time.frameCount++;
             float dt = frameTime;
             time += dt;

@@ -27,8 +27,16 @@ namespace UnityEngine.SceneManagement
             return Host.activeScene.name == name ? Host.activeScene : new Scene(-1, name);
         }
 
-        public static void LoadScene(int sceneBuildIndex) { Host.RequestScene(sceneBuildIndex); }
-        public static void LoadScene(string sceneName) { Host.RequestScene(Host.SceneIndex(sceneName)); }
+        // A scene missing from the build only logs an error, as in Unity; the caller goes on.
+        public static void LoadScene(int sceneBuildIndex)
+        {
+            if (Host.SceneName(sceneBuildIndex) == null)
+                Debug.LogError("Scene " + sceneBuildIndex + " couldn't be loaded because it has not been added to the build settings");
+            else
+                Host.RequestScene(sceneBuildIndex);
+        }
+
+        public static void LoadScene(string sceneName) { LoadScene(Host.SceneIndex(sceneName)); }
 
         internal static void ClearListeners() { activeSceneChanged = null; }
 

@@ -1,0 +1,140 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// B1-B3 (with A7 and A8 on a public server): the server list between three starts of the game on this machine;
+// then the list rules the browser rests on.
+public class BrowserTests
+{
+    // A start of the game in a process of its own, with its own folders, driven through its console.
+    sealed class Start : IDisposable
+    {
+        readonly Process process;
+        readonly StringBuilder output = new StringBuilder();
+        readonly string dir;
+
+        public Start(params string[] args)
+        {
+            dir = Path.Combine(Path.GetTempPath(), "airships-tests", Guid.NewGuid().ToString("N"));
+            ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Play.dll"));
+            foreach (string a in args)
+                info.ArgumentList.Add(a);
+            foreach (string a in new[] { "--data", Path.Combine(dir, "Data"), "--persistent", Path.Combine(dir, "Persistent") })
+                info.ArgumentList.Add(a);
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+        }
+
+        public string Output { get { lock (output) return output.ToString(); } }
+
+        public void Do(string line) { process.StandardInput.WriteLine(line); }
+
+        public void Dispose()
+        {
+            process.Kill(true);
+            process.WaitForExit();
+            process.Dispose();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    // Runs the starts (and this process's world) a tenth of a second at a time until done, for at most 30 s.
+    static void Until(Func<bool> done, World here, params Start[] starts)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out");
+            foreach (Start s in starts)
+                s.Do("wait 0.1");
+            here?.Do("wait 0.1");
+            Thread.Sleep(20);
+        }
+    }
+
+    [Fact]
+    public void PublicServerIsListedBrowsedAndRelisted()
+    {
+        using Start list = new Start("listhost");
+        Until(() => list.Output.Contains("scene: listhost"), null);
+        using Start server = new Start("multiplayerLobby", "--listhost", "127.0.0.1");
+        // The server's own look at the list comes in before its player hosts.
+        int frames = 0;
+        Until(() => server.Output.Contains("scene: multiplayerLobby") && ++frames > 10, null, list, server);
+        // B3: the public server registers "<name>/<version>" with the list host (B2), then hosts.
+        server.Do("click Host");
+        Until(() => list.Output.Contains("Server Names: New Airmen Server/1.0") && server.Output.Contains("Start Match: shown"), null, list, server);
+
+        // B1: a browsing client gets the list; the server's button joins it through the menu.
+        World w = new World("multiplayerLobby");
+        Until(() => Player.Find("Server List").transform.childCount == 1, w, list);
+        w.Do("click New Airmen Server/1.0");
+        Assert.Equal("127.0.0.1", PlayerPrefs.GetString("lastIP"));
+        Assert.True(Player.Find("Connecting").activeSelf);
+
+        // A7, public: the server is re-listed "(In Game)", then changes to the play scene; 45 s on StartAnyway fires.
+        server.Do("click Start_Match");
+        Until(() => server.Output.Contains("scene: deathmatch"), null, list, server);
+        Assert.Contains("New Airmen Server (In Game)/1.0", list.Output);
+        server.Do("wait 45");
+        server.Do("show Team_Manager");
+        Until(() => server.Output.Contains("skipAnyway=True"), null);
+
+        // A8: after the match the reloaded lobby registers again, as public as before.
+        int mark = server.Output.Length;
+        server.Do("call Team_Manager DMTeamManager endDeathmatch -2");
+        Until(() => list.Output.Contains("(In Game)/1.0\nNew Airmen Server/1.0\n") && server.Output.Substring(mark).Contains("Start Match: shown"), null, list, server);
+    }
+
+    static void Receive(ServerBrowser sb, string method, object payload)
+    {
+        byte[] buffer = new byte[1024];
+        new BinaryFormatter().Serialize(new MemoryStream(buffer, 0, 1023), payload);
+        typeof(ServerBrowser).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sb, new object[] { buffer });
+    }
+
+    [Fact]
+    public void ListIsKeptAndSentInChunksOfKnownTypes()
+    {
+        // A known address is refreshed in place; a full list grows by ten.
+        ServerBrowser.AllServers list = new ServerBrowser.AllServers(10);
+        list.Add("10.0.0.1", "A/1.0");
+        list.timers[0] = 100;
+        list.Add("10.0.0.1", "A (In Game)/1.0");
+        Assert.Equal("A (In Game)/1.0", list.names[0]);
+        Assert.Equal(0, list.timers[0]);
+        for (int i = 2; i <= 11; i++)
+            list.Add("10.0.0." + i, "S" + i + "/1.0");
+        Assert.Equal(20, list.len);
+        Assert.Equal("10.0.0.11", list.IPs[10]);
+
+        // A browser takes the size, then the list host's chunks of ten, and redraws once all have come.
+        World w = new World("multiplayerLobby");
+        ServerBrowser sb = World.Find<ServerBrowser>("Server Browser");
+        Receive(sb, "ReceiveServerListSize", list.len);
+        Receive(sb, "ReceiveServerData", list.GetSubset(0, 10));
+        Assert.Equal(0, Player.Find("Server List").transform.childCount);
+        Receive(sb, "ReceiveServerData", list.GetSubset(10, 10));
+        w.Do("frames 1");
+        Assert.Equal(list.names, sb.servers.names);
+        Assert.Equal(11, Player.Find("Server List").transform.childCount);
+
+        // Any other type in the data is refused.
+        Exception e = Assert.Throws<TargetInvocationException>(() => Receive(sb, "ReceiveServerListSize", new ArrayList()));
+        Assert.IsType<SerializationException>(e.InnerException);
+    }
+}
