@@ -51,6 +51,8 @@ public static class AirshipGenerator
         saveData2 save = DMTeamManager.DMTM.captainShips[savePosition];
         Layout plan = Plan(save);
         GameObject ship = Node(plan, position);
+        // syncPos and syncRot read isAI when they start, a frame before the parts are done.
+        ship.GetComponent<shipManager>().isAI = ai;
         string tag = ship.tag;
         ship.tag = "newNode";
         Rigidbody rb = ship.GetComponent<Rigidbody>();

@@ -17,8 +17,9 @@ public class CrosshairManager : MonoBehaviour
     public float hitMarkerTime = 0.2f;
     // 1.5 while looking at something to activate, else 1.
     public float baseBloomMult = 1f;
-    // Channel progress 0..1; 0 is none.
+    // Channel progress 0..1; 0 is none. The ring fills with it.
     public float spinOverride;
+    public Image channelRing;
     // Spread from attacks, fading back to 0.
     public float bloom;
     float bloomFade;
@@ -34,6 +35,8 @@ public class CrosshairManager : MonoBehaviour
         bloom = Mathf.MoveTowards(bloom, 0f, bloomFade * Time.deltaTime);
         // The crosshair is drawn at its base size plus the spread.
         transform.localScale = Vector3.one * (baseBloomMult + bloom);
+        channelRing.fillAmount = spinOverride;
+        channelRing.enabled = spinOverride > 0f;
         if (hitTimer > 0f)
         {
             hitTimer -= Time.deltaTime;

@@ -13,8 +13,8 @@ public class PlayerBlock : MonoBehaviour
     // Ready green or red, gold for the local player.
     public Graphic isYouFlag;
     // The seat shown, -1 while unseated.
-    public int team;
-    public int captain;
+    public int team = -1;
+    public int captain = -1;
     // The mode as an int: 1 shows a crew member.
     public int md;
     // The player shown; null for AI badges.

@@ -9,4 +9,10 @@ public class PopupMenu : MonoBehaviour
     public int id;
     // The player a kick or invite acts on.
     public lobbyPlayerManager target;
+
+    // The AI menu's ship buttons: the AI in the seat id names takes built-in ship number ship.
+    public void ChangeAIShip(int ship)
+    {
+        DMTeamManager.DMTM.ChangeAIShip(id / 10, id % 10, ship);
+    }
 }

@@ -45,7 +45,7 @@ public class Ram : NetworkBehaviour {
         Rigidbody hitRB = col.transform.root.GetComponent<Rigidbody>();
         if (hitRB != null)
         {
-            selfVel -= transform.InverseTransformDirection(hitRB.velocity + (Vector3.Cross(hitRB.angularVelocity, (hitRB.transform.InverseTransformPoint(hitRB.centerOfMass) - transform.position))));
+            selfVel -= transform.InverseTransformDirection(hitRB.velocity + (Vector3.Cross(hitRB.angularVelocity, (hitRB.transform.TransformPoint(hitRB.centerOfMass) - transform.position))));
         }
 
         speedInDamage = damageMultiplier * (selfVel.y - speedThreshold) * rb.mass;

@@ -51,6 +51,8 @@ public class controlStation : Activatable
 
     public override void Activate(GameObject activator)
     {
+        // On a host the request is served at once, so the press that mounts must not also dismount in Update.
+        activationFrame = !isActive;
         activator.transform.parent.GetComponent<commands>().CallCmdWheelMountRequest(gameObject);
     }
 

@@ -3,5 +3,9 @@
 /// </summary>
 public static class focus
 {
-    public static bool menuTog;
+    // The main menu panel has focus while it is shown (Tab in play).
+    public static bool menuTog
+    {
+        get { return menus.mainMenu != null && menus.mainMenu.activeInHierarchy; }
+    }
 }

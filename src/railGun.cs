@@ -100,6 +100,7 @@ public class railGun : fixedCannon{
 				int j = 0;
 				foreach(shipPart part in hitPartsArr) {
 					partNums[j] = part.partNum;
+					damages[j] = damageToDo - part.props.damageReduction + Mathf.Clamp(armorPenetration, 0, part.props.damageReduction);
 					j++;
 				}
 				if(shipMan.pilot != null) {

@@ -3,6 +3,7 @@
 //   key <KeyCode> [down|up|tap]     button <name> [down|up|tap]     axis <name> <value>
 //   mouse <dx> <dy> [wheel]         mousepos <x> <y>
 //   click <object>                  type <object> <text>            select <object> <option index>
+//   press <object> [left|right]     (a mouse button pressed on a UI element, at the mouse position)
 //   call <object> <Component> <Method> [args...]   (numbers, true/false, x,y,z vectors, object names, text with _
 //                                                   for spaces, or a static factory: Type.Method(arg;arg))
 //   wait <seconds>                  frames <n>                      show <object>
@@ -14,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -90,6 +92,10 @@ public class Player
                 break;
             case "click":
                 Click(Find(string.Join(" ", w.Skip(1))));
+                Host.Frame();
+                break;
+            case "press":
+                EventSystem.PointerDown(Find(w[1]), w.Length > 2 && w[2] == "right" ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left);
                 Host.Frame();
                 break;
             case "type":

@@ -1,6 +1,7 @@
 // Scene "multiplayerLobby" (2): the multiplayer menu (DMManager, kept across loads) with its buttons, address field,
 // connecting label, seat slots, side menu, chat, main menu panel and the server browser; the team manager; and the
-// lobby's network manager tagged "network" with its lobby player prefab. Buttons are wired as the scene would.
+// lobby's network manager tagged "network" with its lobby player prefab; the seats' buttons and menus, the crew lock,
+// the AI captains, the mass bar, the player list and the background ship preview. Buttons are wired as the scene would.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
@@ -13,6 +14,19 @@ public static partial class Scenes
 
     static void MultiplayerLobby()
     {
+        // A lobby player's badge in the player list; a right click on it opens the AI, kick or invite menu.
+        PlayerBlock block = Host.Prefab("Player Block", g =>
+        {
+            PlayerBlock b = g.AddComponent<PlayerBlock>();
+            b.rt = g.AddComponent<RectTransform>();
+            b.nameTagBackground = g.AddComponent<Image>();
+            b.nameTag = Label("Name Tag", g.transform);
+            b.isYouFlag = Add<Image>("Flag", g.transform);
+            CaptainButton cb = g.AddComponent<CaptainButton>();
+            cb.id = 3;
+            Set(cb, "pb", b);
+        }).GetComponent<PlayerBlock>();
+
         lobbyOverrides net = Add<lobbyOverrides>("network");
         net.tag = "network";
         net.lobbyScene = "multiplayerLobby";
@@ -23,8 +37,12 @@ public static partial class Scenes
             g.tag = "Player";
             g.AddComponent<NetworkIdentity>().localPlayerAuthority = true;
             g.AddComponent<LobbyplayerOverrides>();
-            g.AddComponent<lobbyPlayerManager>();
+            g.AddComponent<lobbyPlayerManager>().pb = block;
         }).GetComponent<NetworkLobbyPlayer>();
+        // In the play scene each connection's lobby player gives way to a battle player; ships are spawned nodes.
+        net.gamePlayerPrefab = PlayerPrefab();
+        net.spawnPrefabs.Add(ShipNode());
+        net.spawnPrefabs.Add(ArmedCharge());
 
         // The menu's Start runs first, then the server browser's (which writes ServerSettings.txt on a first start),
         // then the team manager's (which reads it).
@@ -124,6 +142,84 @@ public static partial class Scenes
         spectate.onClick.AddPersistentListener(dmtm.Spectate);
         ready.onClick.AddPersistentListener(dmtm.readyUp);
         dm.shipsPerTeamSlider.onEndEdit.AddPersistentListener(dmtm.SetShipsPerTeam);
+
+        // Seat buttons (positionID: hundreds digit the team, tens digit the seat; on this dedicated server they
+        // toggle AI captains), each with the seat menu on a right click; the crew lock, the AI buttons.
+        PopupMenu seatOptions = Popup("Seat Options", lobby);
+        for (int i = 0; i < 8; i++)
+        {
+            int id = i / 4 * 100 + i % 4 * 10;
+            SeatButton(dm.captainSlots[i], 0, seatOptions).onClick.AddPersistentListener(() => dmtm.registerPlayerAsCaptain(id));
+            SeatButton(dm.crewSlots[i], 1, seatOptions).onClick.AddPersistentListener(() => dmtm.registerPlayerAsCrew(id));
+        }
+        dmtm.lockToggle = Add<Toggle>("Lock Crew", dm.teamButtons.transform);
+        dmtm.lockToggle.onValueChanged.AddPersistentListener(dmtm.PlayerLockSlot);
+        MenuButton("Add AI Team 1", dm.teamButtons.transform, () => dmtm.AddAI(0));
+        MenuButton("Add AI Team 2", dm.teamButtons.transform, () => dmtm.AddAI(1));
+
+        // The team mass bar, the player list, the colours of seats and ready flags, the parts ships are checked
+        // against, and the AI captain with the built-in ships.
+        Set(dmtm, "massBalance", Add<RectTransform>("Mass Balance", lobby));
+        Set(dmtm, "t1MassText", Label("Team 1 Mass", lobby, "0K"));
+        Set(dmtm, "t2MassText", Label("Team 2 Mass", lobby, "0K"));
+        Obj("Player List", lobby).tag = "focuser";
+        Color[] seatColours = new Color[8];
+        for (int i = 0; i < 8; i++)
+            seatColours[i] = new Color(i / 4, 0.2f * (i % 4), 1 - i / 4);
+        Set(dmtm, "teamCaptainColor", seatColours);
+        Set(dmtm, "gold", new Color(1, 0.84f, 0));
+        dmtm.readyColor = Color.green;
+        dmtm.unreadyColor = Color.white;
+        Add<buildPrefabs>("Build Prefabs").prefabs = PartPrefabs();
+        GMData gmd = Host.Prefab("Game Data", g => g.AddComponent<GMData>().aiShips = AiShips()).GetComponent<GMData>();
+        dmtm.AIPlayer = Host.Prefab("AI Player", g =>
+        {
+            g.tag = "ai";
+            g.AddComponent<NetworkIdentity>();
+            AILobbyPlayer ai = g.AddComponent<AILobbyPlayer>();
+            ai.gmdPrefab = gmd;
+            ai.pb = block;
+        });
+
+        // The menus a right click opens; each button acts on the menu's seat and closes it.
+        PopupMenu aiOptions = Popup("AI Options", lobby);
+        string[] ships = { "Dune", "Undertow", "Exam", "Short" };
+        for (int i = 0; i < ships.Length; i++)
+        {
+            int ship = i;
+            MenuButton(ships[i], aiOptions.transform, () => aiOptions.ChangeAIShip(ship)).onClick.AddPersistentListener(() => aiOptions.gameObject.SetActive(false));
+        }
+        MenuButton("Remove AI", aiOptions.transform, () => dmtm.emptyAISlot(aiOptions)).onClick.AddPersistentListener(() => aiOptions.gameObject.SetActive(false));
+        dmtm.AIOptions = aiOptions.gameObject;
+        dmtm.kickPlayerOptions = Popup("Kick Options", lobby).gameObject;
+        dmtm.invitePlayerOptions = Popup("Invite Options", lobby).gameObject;
+        UIAudiomanager sounds = Add<UIAudiomanager>("UI Audio");
+        sounds.mouseover = sounds.gameObject.AddComponent<AudioSource>();
+        sounds.click = sounds.gameObject.AddComponent<AudioSource>();
+
+        // The local ship (or the captain's) turning behind the lobby, under the camera the wheel zooms.
+        BackgroundManager background = Add<BackgroundManager>("Background");
+        background.shipLocation = Obj("Ship Location", background.transform).transform;
+        background.spinSpeed = 20;
+        Add<Camera>("Main Camera").tag = "MainCamera";
+        dmtm.brManager = background;
+    }
+
+    // A hidden context menu.
+    static PopupMenu Popup(string name, Transform parent)
+    {
+        PopupMenu p = Add<PopupMenu>(name, parent);
+        p.gameObject.SetActive(false);
+        return p;
+    }
+
+    // A seat slot's button, opening menu (with the slot's id) on a right click.
+    static Button SeatButton(GameObject slot, int id, PopupMenu menu)
+    {
+        CaptainButton cb = slot.AddComponent<CaptainButton>();
+        cb.id = id;
+        cb.mouseOverOptions = menu.gameObject;
+        return slot.AddComponent<Button>();
     }
 
     // A button wired to onClick (when given) as a persistent listener, as the scene would wire it.

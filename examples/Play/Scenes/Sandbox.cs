@@ -11,6 +11,9 @@ public static partial class Scenes
         GameObject network = Obj("network", null, typeof(NetworkManager));
         network.tag = "network";
         network.GetComponent<NetworkManager>().spawnPrefabs.Add(ShipNode());
+        network.GetComponent<NetworkManager>().spawnPrefabs.Add(ArmedCharge());
+        // A host spawns the local player at the spawn manager's player spawn.
+        network.GetComponent<NetworkManager>().playerPrefab = PlayerPrefab();
         SandboxMenu();
         Battle(GameModesData.GameModes.none);
     }
@@ -24,6 +27,8 @@ public static partial class Scenes
         GMData gm = Add<GMData>("GMData");
         gm.GameMode = mode;
         gm.gameTimeText = Label("Game Time", hud.transform);
+        PlayerHud(hud);
+        MatchHud(hud);
         gm.aiShips = AiShips();
         Add<buildPrefabs>("Build Prefabs").prefabs = PartPrefabs();
 

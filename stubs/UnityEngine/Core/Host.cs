@@ -416,14 +416,14 @@ namespace UnityEngine
 
         static void Gone(GameObject g)
         {
+            // Every script hears OnDestroy while the object is still whole (one may detach a child to outlive it).
+            foreach (Component c in g.components.ToArray())
+                if (c is MonoBehaviour m && m.awoken)
+                    Send(m, "OnDestroy");
             foreach (Component c in g.components.ToArray())
             {
                 if (c is MonoBehaviour m)
-                {
-                    if (m.awoken)
-                        Send(m, "OnDestroy");
                     behaviours.Remove(m);
-                }
                 c.destroyed = true;
                 c.OnRemoved();
             }

@@ -28,7 +28,8 @@ namespace UnityEngine.Networking
 
         public NetworkClient() { all.Add(this); }
 
-        public static bool active { get { return all.Count > 0; } }
+        // A client runs on this machine: the local one (the others stand for other machines).
+        public static bool active { get { return localClient != null; } }
         internal static NetworkClient localClient { get { return all.FirstOrDefault(c => c.local); } }
         internal static IEnumerable<NetworkClient> remotes { get { return all.Where(c => !c.local && c.isConnected).ToArray(); } }
 

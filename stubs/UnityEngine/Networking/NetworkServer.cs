@@ -110,6 +110,9 @@ namespace UnityEngine.Networking
             else
                 conn.playerControllers.Add(pc);
             ni.conn = conn;
+            // A player the client simulates is owned by its connection.
+            if (ni.localPlayerAuthority)
+                ni.owner = conn;
             ni.controllerId = playerControllerId;
             ni.localPlayer = conn.isLocal;
             Spawn(player);

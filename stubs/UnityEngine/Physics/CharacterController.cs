@@ -1,8 +1,10 @@
 // Stand-in for Unity's CharacterController and ControllerColliderHit: an upright capsule that Move carries through
 // the solid colliders in small steps, pushing it out of each one it enters (straight up off walkable ground, along
-// the normal otherwise) so it slides along them, and reports each collider touched to OnControllerColliderHit.
+// the normal otherwise) so it slides along them, and reports each collider touched to OnControllerColliderHit, its
+// footing last.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -61,7 +63,8 @@ namespace UnityEngine
             }
             grounded = (flags & CollisionFlags.Below) != 0;
             lastVelocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
-            foreach (ControllerColliderHit hit in hits.Values)
+            // Walls before the ground, as the controller's last pass is the one down onto its footing.
+            foreach (ControllerColliderHit hit in hits.Values.OrderBy(h => h.normal.y))
                 Host.SendTo(gameObject, "OnControllerColliderHit", hit);
             return flags;
         }

@@ -1,0 +1,420 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// H1-H6: the deathmatch from the lobby to its end on the lobby's dedicated server, where other clients of this
+// process stand for the players, and in a client's world handed what the server sends; then the rules they rest on:
+// TryToEnd's winners, the scoreboard's merge, the capture contest.
+public class MatchTests
+{
+    // The server's match: Ann captains blue (team 0) with Cid in her crew, Bob captains red; all brought Short.
+    internal class Game
+    {
+        public World w;
+        public NetworkClient[] clients = new NetworkClient[3];
+        public lobbyPlayerManager[] lobby = new lobbyPlayerManager[3];
+        public GameObject[] players = new GameObject[3];
+        public shipManager[] ships;
+
+        public object[][] Rpcs(string name, int client = 0)
+        {
+            return clients[client].rpcs.Where(r => r.Key == name).Select(r => r.Value).ToArray();
+        }
+    }
+
+    internal static saveData2 Short { get { return AirshipGenerator.TextToSave(Scenes.AiShips()[3].bytes); } }
+
+    internal static void Cmd(NetworkBehaviour b, string name, params object[] args)
+    {
+        NetworkWeaver.Command(b, b.GetType(), name, args);
+    }
+
+    // What the server sends: run in this client's world next frame.
+    internal static void Rpc(NetworkBehaviour b, string name, params object[] args)
+    {
+        NetworkWeaver.ClientRpc(b, b.GetType(), name, args);
+    }
+
+    // Everyone seated and ready: the server loads the play scene with a battle player for each.
+    internal static Game Launch()
+    {
+        Game g = new Game { w = new World("multiplayerLobby") };
+        g.w.Do("click Public_Host", "click Host", "wait 0.5");
+        string[] names = { "Ann", "Bob", "Cid" };
+        for (int i = 0; i < 3; i++)
+        {
+            g.clients[i] = new NetworkClient();
+            g.clients[i].Connect("any", 7777);
+            g.lobby[i] = g.clients[i].connection.playerControllers[0].gameObject.GetComponent<lobbyPlayerManager>();
+            Cmd(g.lobby[i], "CmdSetAlias", names[i]);
+            Cmd(g.lobby[i], "CmdSetShip", Short);
+        }
+        Cmd(g.lobby[0], "CmdSendSmartCaptainRequest", 0);
+        Cmd(g.lobby[1], "CmdSendSmartCaptainRequest", 1);
+        Cmd(g.lobby[2], "CmdSendCrewRequest", 0, 0);
+        foreach (lobbyPlayerManager p in g.lobby)
+            p.GetComponent<NetworkLobbyPlayer>().SendReadyToBeginMessage();
+        g.w.Do("frames 3");
+        for (int i = 0; i < 3; i++)
+            g.players[i] = g.clients[i].connection.playerControllers[0].gameObject;
+        return g;
+    }
+
+    // A player's battle player reports it has loaded.
+    internal static void Loaded(Game g, int i)
+    {
+        Cmd(g.players[i].GetComponent<playercontrol>(), "CmdPlayerLoaded", g.players[i], g.lobby[i].gameObject);
+    }
+
+    // Launched, everyone loaded and the match released.
+    internal static Game Match()
+    {
+        Game g = Launch();
+        for (int i = 0; i < 3; i++)
+            Loaded(g, i);
+        g.w.Do("wait 7");
+        g.ships = GMData.GMDataScript.allAirships.Select(s => s.GetComponent<shipManager>()).OrderBy(s => s.team).ToArray();
+        return g;
+    }
+
+    static int[] Ends(Game g)
+    {
+        return g.Rpcs("RpcEndDeathmatchForPlayers").Select(a => (int)a[0]).ToArray();
+    }
+
+    static int[] EarlyEnds(Game g)
+    {
+        return g.Rpcs("RpcStartEarlyEnd").Select(a => (int)a[0]).ToArray();
+    }
+
+    [Fact]
+    public void H1_MatchStartsOnceEveryoneHasLoaded()
+    {
+        Game g = Launch();
+        Assert.Equal("deathmatch", SceneManager.GetActiveScene().name);
+        Loaded(g, 0);
+        Loaded(g, 1);
+        g.w.Do("wait 10");
+        Assert.Empty(GMData.GMDataScript.allAirships);
+        Loaded(g, 2);
+        g.w.Do("wait 7");
+        GMData gm = GMData.GMDataScript;
+        Assert.True(gm.matchStarted);
+        Assert.InRange(gm.matchTime, 0f, 2f);
+        Assert.Equal(new[] { 0, 1, 0 }, g.players.Select(p => p.GetComponent<playerHP>().team).ToArray());
+        Assert.Equal(new[] { 0, 1, 2 }, g.players.Select(p => p.GetComponent<commands>().scoreboardPosition).ToArray());
+        Assert.Equal(new[] { 2, 1 }, gm.livingPlayers.Select(l => l.Count).ToArray());
+        // Ann's crew as her client hears it: herself and Cid.
+        Assert.Equal(new[] { g.players[0], g.players[2] }, (GameObject[])g.Rpcs("RpcSetPlayerTeam")[0][5]);
+        // Team 1's first seat at spawn point 0, team 2's at 4; captains and crews moved to their ship, then released.
+        GameObject[] ships = gm.allAirships.ToArray();
+        Assert.Equal(new[] { 0, 1 }, ships.Select(s => s.GetComponent<shipManager>().team).ToArray());
+        Assert.True(Vector3.Distance(Player.Find("Ship Spawn 0").transform.position, ships[0].transform.position) < 1);
+        Assert.True(Vector3.Distance(Player.Find("Ship Spawn 4").transform.position, ships[1].transform.position) < 1);
+        Assert.Equal(new[] { ships[0], ships[1], ships[0] }, g.players.Select(p => (GameObject)g.Rpcs("RpcMoveToNewShip").Single(a => (GameObject)a[0] == p)[1]));
+        Assert.Equal("RpcReleaseAllPlayers", g.clients[0].rpcs.Last().Key);
+        Assert.Empty(GameObject.FindGameObjectsWithTag("newNode"));
+        // H2: a scoreboard row per player, blue first and red last.
+        Transform rows = Player.Find("Scoreboard").transform;
+        Assert.Equal(new[] { "Cid", "Ann", "Bob" }, Enumerable.Range(0, 3).Select(i => rows.GetChild(i).GetComponent<ScoreboardPlayer>().name.text));
+        Assert.Equal(new[] { gm.blueTeamColor, gm.blueTeamColor, gm.redTeamColor }, Enumerable.Range(0, 3).Select(i => rows.GetChild(i).GetComponent<ScoreboardPlayer>().bg.color));
+    }
+
+    [Fact]
+    public void H1_StartsWithoutAPlayer45sLaterAndEndsIfNotStarted130sLater()
+    {
+        Game g = Launch();
+        // On a public server launchDM leaves the start to this fallback.
+        DMTeamManager.DMTM.StartCoroutine(DMTeamManager.DMTM.StartAnyway());
+        Loaded(g, 0);
+        Loaded(g, 1);
+        // A ship whose parts never all arrive keeps its "newNode" tag.
+        GameObject stuck = new GameObject("Stuck Ship");
+        stuck.tag = "newNode";
+        g.w.Do("wait 44");
+        Assert.Empty(GMData.GMDataScript.allAirships);
+        g.w.Do("wait 8");
+        Assert.Equal(2, GMData.GMDataScript.allAirships.Count);
+        Assert.Equal(2, g.Rpcs("RpcSetPlayerTeam").Length);
+        g.w.Do("wait 122");
+        Assert.Empty(Ends(g));
+        g.w.Do("wait 1.5");
+        Assert.False(GMData.GMDataScript.matchStarted);
+        Assert.Equal(new[] { -2 }, Ends(g));
+        // H5: with no winner the lobby is refreshed at once.
+        g.w.Do("wait 5", "frames 2");
+        Assert.Equal("multiplayerLobby", SceneManager.GetActiveScene().name);
+        hostReset.reHost = false;
+    }
+
+    [Fact]
+    public void H3_HoldingAllFourBeaconsWinsAfterA30sCountdown()
+    {
+        Game g = Match();
+        GMData gm = GMData.GMDataScript;
+        Transform blue = g.ships[0].transform, red = g.ships[1].transform;
+        Vector3 home = red.position, near = new Vector3(100, 50, 0);
+        // Beacons count from 3:00 (the clock on from 2:59), each going to the one team near it.
+        blue.position = gm.captureBeacons[0].position + near;
+        gm.matchTime = 179f;
+        g.w.Do("wait 0.5");
+        Assert.Equal(-1, gm.captureBeacons[0].owner);
+        g.w.Do("wait 1");
+        Assert.Equal(0, gm.captureBeacons[0].owner);
+        Assert.Equal(Color.Lerp(gm.blueTeamColor, Color.white, 0.2f), gm.captureBeacons[0].sprite.color);
+        // Both teams near: neutral. Left alone again: blue's.
+        red.position = gm.captureBeacons[0].position - near;
+        g.w.Do("wait 1.1");
+        Assert.Equal(-1, gm.captureBeacons[0].owner);
+        red.position = home;
+        g.w.Do("wait 1.1");
+        Assert.Equal(0, gm.captureBeacons[0].owner);
+        // Holding all four starts blue's 30 s countdown; it ends the match for blue.
+        for (int i = 1; i < 4; i++)
+        {
+            blue.position = gm.captureBeacons[i].position + near;
+            g.w.Do("wait 1.1");
+        }
+        Assert.All(gm.captureBeacons, b => Assert.Equal(0, b.owner));
+        Assert.Equal(new[] { 0 }, EarlyEnds(g));
+        // Capture outweighs red having the only ship that fights.
+        Hit<engine>(g, 1, g.ships[0], 100);
+        g.w.Do("wait 28");
+        Assert.Equal(new[] { 0 }, EarlyEnds(g));
+        Assert.Empty(Ends(g));
+        g.w.Do("wait 1.5");
+        Assert.Equal(new[] { 0 }, Ends(g));
+        Assert.True(gm.matchover);
+        // H5: the lobby is refreshed 10 s later.
+        g.w.Do("wait 14");
+        Assert.Equal("deathmatch", SceneManager.GetActiveScene().name);
+        g.w.Do("wait 1", "frames 2");
+        Assert.Equal("multiplayerLobby", SceneManager.GetActiveScene().name);
+        hostReset.reHost = false;
+    }
+
+    // Player i hits a part of the given ship (by script type) for damage, as its weapon would report it.
+    static void Hit<T>(Game g, int i, shipManager ship, float damage) where T : Component
+    {
+        Cmd(g.players[i].GetComponent<commands>(), "CmdDamagePart", ship.GetComponentInChildren<T>().gameObject, damage);
+    }
+
+    [Fact]
+    public void H2_ATeamGrieferIsKicked()
+    {
+        Game g = Match();
+        // Bob's own ship; its grace after taking its team has passed.
+        g.w.Do("wait 5");
+        Hit<ballast>(g, 1, g.ships[1], 300);
+        Assert.True(g.clients[1].isConnected);
+        Hit<propellor>(g, 1, g.ships[1], 300);
+        Assert.False(g.clients[1].isConnected);
+        Assert.Contains("kicked Bob for griefing", g.w.log.ToString());
+        // H4: red's last player gone, blue wins.
+        g.w.Do("frames 1");
+        Assert.Equal(new[] { 0 }, Ends(g));
+    }
+
+    [Fact]
+    public void H3_TryToEndFindsTheOnlyTeamWithAnEnabledShipAndTimesOutAsADraw()
+    {
+        Game g = Match();
+        GMData gm = GMData.GMDataScript;
+        // Red's engine gone: no pressure, disabled; no winner is judged in the first 10 s.
+        Hit<engine>(g, 0, g.ships[1], 100);
+        Assert.True((g.ships[1].shipState & shipManager.ShipState.disabled) > 0);
+        g.w.Do(FormattableString.Invariant($"wait {9.5f - gm.matchTime}"));
+        Assert.Empty(EarlyEnds(g));
+        g.w.Do("wait 1");
+        Assert.Equal(new[] { 0 }, EarlyEnds(g));
+        // Both disabled: no winner, the countdown stops.
+        Hit<engine>(g, 1, g.ships[0], 100);
+        g.w.Do("frames 2");
+        Assert.Single(g.Rpcs("RpcEndEarlyEnd"));
+        g.w.Do("wait 40");
+        Assert.Empty(Ends(g));
+        // The clock on from 9:59.
+        gm.matchTime = 599.5f;
+        g.w.Do("frames 1");
+        Assert.Empty(Ends(g));
+        g.w.Do("wait 1");
+        Assert.Equal(new[] { -1 }, Ends(g));
+    }
+
+    [Fact]
+    public void H4_ATeamEndsWithItsLastLivingPlayerOrItsLastShip()
+    {
+        Game g = Match();
+        playerHP[] hp = g.players.Select(p => p.GetComponent<playerHP>()).ToArray();
+        // Cid dies; Ann is still alive for blue.
+        Cmd(hp[2], "CmdReportDeath", g.players[2]);
+        Assert.Empty(Ends(g));
+        Cmd(hp[0], "CmdReportDeath", g.players[0]);
+        Assert.Equal(new[] { 1 }, Ends(g));
+
+        g = Match();
+        damageManager.destroyShip(g.ships[0].gameObject);
+        Assert.Equal(new[] { 1 }, Ends(g));
+        Assert.DoesNotContain(g.ships[0].gameObject, GMData.GMDataScript.allAirships);
+    }
+
+    [Fact]
+    public void H6_AShipChangingTeamMovesBetweenTheTeamSetsAndRecolours()
+    {
+        Game g = Match();
+        GMData gm = GMData.GMDataScript;
+        Material envelope = g.ships[1].GetComponentInChildren<TeamColoredPart>().r.material;
+        Assert.Equal(1f, envelope.GetFloat("_Team"));
+        gm.ChangeShipTeam(g.ships[1], 0);
+        Assert.Equal(new[] { 2, 0 }, gm.shipManagers.Select(s => s.Count).ToArray());
+        g.w.Do("wait 0.5");
+        Assert.InRange(envelope.GetFloat("_Team"), 0.4f, 0.6f);
+        g.w.Do("wait 0.6");
+        Assert.Equal(0f, envelope.GetFloat("_Team"));
+        // Red has no ship left that fights: blue's countdown runs.
+        g.w.Do("wait 10");
+        Assert.Equal(new[] { 0 }, EarlyEnds(g));
+        // A team other than 0 and 1 moves no set.
+        gm.ChangeShipTeam(g.ships[1], -1);
+        Assert.Equal(-1, g.ships[1].team);
+        Assert.Equal(2, gm.shipManagers[0].Count);
+    }
+
+    // A client's world in the play scene, joined at an address no server answers (what its server sends is the
+    // test's to hand it; the menu stops waiting for an answer and shows the Ready button as once connected). The
+    // lobby state seats it as blue's first captain facing a red AI captain, both with Short; then its battle player
+    // (net id 30) is spawned.
+    internal static World Client(out GameObject me)
+    {
+        World w = new World("multiplayerLobby");
+        w.Do("type IP_Field 10.0.0.1", "click Join");
+        DMManager.mainMenu.StopCoroutine("whenConnectedDone");
+        DMManager.mainMenu.readyUpButton.SetActive(true);
+        NetworkLobbyManager net = (NetworkLobbyManager)NetworkManager.singleton;
+        GameObject lobby = UnityEngine.Object.Instantiate(net.lobbyPlayerPrefab.gameObject);
+        ClientScene.SpawnAsServer(lobby, 9, true);
+        w.Do("frames 1");
+        net.client.Deliver(104, new DMTeamManager.returnLobbyState { player = lobby, crewNum = -1, ship = Short });
+        net.client.Deliver(104, new DMTeamManager.returnLobbyState { teamNum = 1, crewNum = -1, isAI = true, aiShip = 3 });
+        w.Do("load deathmatch");
+        me = UnityEngine.Object.Instantiate(net.gamePlayerPrefab);
+        ClientScene.SpawnAsServer(me, 30, true);
+        w.Do("frames 1");
+        return w;
+    }
+
+    // The server's ship for a lobby seat (captainShips index), spawned here under net ids from netId on (the node,
+    // then its parts) and rebuilt from the RPCs AirshipGenerator.AsyncFileToShip sends.
+    internal static shipManager Replicate(World w, int seat, int team, Vector3 at, uint netId)
+    {
+        commands cmds = playercontrol.localPC.GetComponent<commands>();
+        saveData2 save = DMTeamManager.DMTM.captainShips[seat];
+        GameObject ship = UnityEngine.Object.Instantiate(NetworkManager.singleton.spawnPrefabs[0], at, Quaternion.identity);
+        ClientScene.SpawnAsServer(ship, netId);
+        Rpc(cmds, "RpcSyncShipTransform", ship, Quaternion.identity, at, seat);
+        for (int i = 0; i < save.objID.Length; i++)
+        {
+            GameObject part = UnityEngine.Object.Instantiate(buildPrefabs.bpf.prefabs[save.objID[i]].GetComponent<cubeProps>().battlePF, at, Quaternion.identity);
+            ClientScene.SpawnAsServer(part, netId + 1 + (uint)i);
+            Rpc(cmds, "RpcSyncPartFromSave", ship, part, i);
+        }
+        Rpc(cmds, "RpcFirstSetShipTeam", ship, team);
+        Rpc(cmds, "RpcResetKinematic", ship);
+        w.Do("frames 2");
+        return ship.GetComponent<shipManager>();
+    }
+
+    // The server's set-up as a client hears it: its player's team and crew (scoreboard row 0), Bob's (net id 31,
+    // red, row 1), both names, then the release for a match of two.
+    static GameObject Released(World w, GameObject me)
+    {
+        GameObject bob = UnityEngine.Object.Instantiate(((NetworkLobbyManager)NetworkManager.singleton).gamePlayerPrefab);
+        ClientScene.SpawnAsServer(bob, 31);
+        w.Do("frames 1");
+        DMTeamManager dm = DMTeamManager.DMTM;
+        Rpc(dm, "RpcSetPlayerTeam", me, 0, 0, true, false, new[] { me }, 0);
+        Rpc(dm, "RpcSetPlayerTeam", bob, 1, 0, true, false, new[] { bob }, 1);
+        Rpc(dm, "RpcSyncInGameAlias", me, "Ann");
+        Rpc(dm, "RpcSyncInGameAlias", bob, "Bob");
+        Rpc(dm, "RpcReleaseAllPlayers", 0f, 2);
+        w.Do("frames 1");
+        return bob;
+    }
+
+    static string Text(string name)
+    {
+        return World.Find<Text>(name).text;
+    }
+
+    [Fact]
+    public void H2_H3_AClientsScoreboardAddsUpAndItsClockCountsDown()
+    {
+        World w = Client(out GameObject me);
+        shipManager red = Replicate(w, 4, 1, new Vector3(0, 100, 300), 200);
+        GameObject bob = Released(w, me);
+        ScoreboardPlayer[] rows = Player.Find("Scoreboard").GetComponentsInChildren<ScoreboardPlayer>();
+        Assert.Equal(new[] { "Ann", "Bob" }, rows.Select(r => r.name.text));
+        commands cmds = me.GetComponent<commands>();
+        GameObject hull = red.GetComponentInChildren<shipPart>().gameObject;
+        // What the server reports of Ann's hits and repairs, and of Bob killing her.
+        Rpc(cmds, "RpcDamagePart", hull, 30f);
+        Rpc(cmds, "RpcDamagePart", hull, -10f);
+        w.Do("wait 31");
+        Rpc(cmds, "RpcDamagePart", hull, 20f);
+        Rpc(bob.GetComponent<playerHP>(), "RpcPropagateDamage", 200f, me);
+        w.Do("frames 1");
+        Assert.Equal(new[] { "50", "10", "0" }, new[] { rows[0].shipDamage.text, rows[0].shipRepair.text, rows[0].kills.text });
+        Assert.Equal("1", rows[1].kills.text);
+        // The two entries older than 30 s are one now.
+        Assert.Equal(2, GMData.GMDataScript.scoreBoard[0].Count);
+        // The clock as m:ss; an early end counts down 30 s, green for the own team, red for the other.
+        w.Do("wait 33.5");
+        Assert.Equal("1:04", Text("Game Time"));
+        Rpc(cmds, "RpcStartEarlyEnd", 0);
+        w.Do("wait 10.5");
+        Assert.Equal("0:19", Text("Game Time"));
+        Assert.Equal(new Color(0, 1, 0), World.Find<Text>("Game Time").color);
+        Rpc(cmds, "RpcEndEarlyEnd");
+        w.Do("frames 2");
+        Assert.Equal("1:15", Text("Game Time"));
+        Assert.Equal(Color.white, World.Find<Text>("Game Time").color);
+        Rpc(cmds, "RpcStartEarlyEnd", 1);
+        w.Do("frames 2");
+        Assert.Equal(new Color(1, 0, 0), World.Find<Text>("Game Time").color);
+    }
+
+    [Fact]
+    public void H1_H5_AClientGoesToItsHelmAndHearsTheResultOrGoesToTheHangarWithoutOne()
+    {
+        World w = Client(out GameObject me);
+        shipManager blue = Replicate(w, 0, 0, new Vector3(0, 100, -300), 100);
+        shipManager red = Replicate(w, 4, 1, new Vector3(0, 100, 300), 200);
+        Rpc(me.GetComponent<playercontrol>(), "RpcMoveToNewShip", me, blue.gameObject);
+        w.Do("frames 1");
+        Assert.True(Vector3.Distance(blue.sProps.controlStation.transform.TransformPoint(new Vector3(0, 0.9f, 0.9f)), me.transform.position) < 0.3f);
+        Assert.Same(blue.gameObject, me.GetComponent<playercontrol>().homeShip);
+        Released(w, me);
+        Assert.Equal("Blue: 1 ship, 0/4 points", Text("Blue Status"));
+        // Red's engine lost, as the server reports it: red has no ship that fights.
+        Rpc(me.GetComponent<commands>(), "RpcDamagePart", red.GetComponentInChildren<engine>().gameObject, 100f);
+        w.Do("frames 2");
+        Assert.Equal("Red: 0 ships, 0/4 points", Text("Red Status"));
+        // The death message shows for three seconds.
+        me.GetComponent<playerHP>().Suicide();
+        Assert.True(Player.Find("Death Message").activeSelf);
+        w.Do("wait 3");
+        Assert.False(Player.Find("Death Message").activeSelf);
+        DMTeamManager dm = DMTeamManager.DMTM;
+        Rpc(dm, "RpcEndDeathmatchForPlayers", 0);
+        w.Do("frames 1");
+        Assert.Equal("Victory! Blue team wins", Text("Victory Message"));
+        Assert.True(Player.Find("Victory Message").activeInHierarchy);
+        Rpc(dm, "RpcEndDeathmatchForPlayers", -2);
+        w.Do("frames 3");
+        Assert.Equal("hangar", SceneManager.GetActiveScene().name);
+    }
+}

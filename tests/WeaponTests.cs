@@ -1,0 +1,245 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+// Weapons (F1-F5, F8) on a host: the local player pilots ship 0 and a second, enemy ship stands off its port side.
+public class WeaponTests
+{
+    // A raft of five hulls in a row along x with the helm and an engine on top.
+    public const string Raft = "0 22 20 24 0 0 0 1 0\n0 23 20 24 0 0 0 1 0\n0 24 20 24 0 0 0 1 0\n0 25 20 24 0 0 0 1 0\n0 26 20 24 0 0 0 1 0\n6 24 21 24 0 0 0 1 0\n3 23 21 24 0 0 0 1 0\n";
+    // Turned so that a gun (shooting along its -z) faces port (-x); a railgun (along +z) with RailPort.
+    public const string Port = " 0 0.7071068 0 0.7071068 0\n", RailPort = " 0 -0.7071068 0 0.7071068 0\n";
+
+    // Play Solo in the sandbox with the player's scoreboard row, as a sandbox match makes it.
+    public static World Solo()
+    {
+        World w = new World("sandbox");
+        w.Do("click Play_Solo", "wait 1");
+        GMData.GMDataScript.scoreBoard = new[] { new List<GMData.ScoreboardEntry>() };
+        ScoreboardPlayer row = new GameObject("Scoreboard Row").AddComponent<ScoreboardPlayer>();
+        row.shipDamage = row.shipRepair = row.kills = row.gameObject.AddComponent<UnityEngine.UI.Text>();
+        GMData.GMDataScript.AllScoreboardEntries = new[] { row };
+        return w;
+    }
+
+    // Both ships built on the host and held still.
+    public static (World, shipManager, shipManager) Battle(string ours, string theirs, float apart = 25f)
+    {
+        World w = Solo();
+        shipManager a = Ship(ours, Vector3.up * 100, 0, false), b = Ship(theirs, new Vector3(-apart, 100, 0), 1, true);
+        a.pilot = playercontrol.localPC;
+        w.Do("frames 2");
+        return (w, a, b);
+    }
+
+    public static shipManager Ship(string save, Vector3 at, int team, bool ai)
+    {
+        GameObject ship = AirshipGenerator.FileToShip(AirshipGenerator.TextToSave(Encoding.UTF8.GetBytes(save)), at, team, ai);
+        ship.GetComponent<Rigidbody>().isKinematic = true;
+        return ship.GetComponent<shipManager>();
+    }
+
+    static readonly string Dune = Scenes.AiShips()[0].text, Short = Scenes.AiShips()[3].text;
+
+    static float[] Lost(shipManager ship)
+    {
+        return ship.sProps.parts.Select(p => p.props.maxHp - p.hp).ToArray();
+    }
+
+    [Fact]
+    public void ACannonFiresRecoilsAndReloadsAtTheShipsEfficiency()
+    {
+        var (w, ours, theirs) = Battle(Dune, Short);
+        fixedCannon c = ours.sProps.portsideCannons[0].GetComponent<fixedCannon>();
+        // The port group on, as key 1 at the helm turns it (E4).
+        ours.firePort = true;
+        w.Do("frames 1");
+        Assert.True(c.a.ConsumeTrigger("Fire"));
+        Assert.False(c.cloaded);
+        Assert.True(c.temp > 2.9f);
+        Assert.True(ours.WeaponAudios[0].audios[0].isPlaying);
+        Assert.True(c.p.gameObject.activeSelf);
+        Assert.True(Vector3.Distance(c.p.transform.position, c.transform.TransformPoint(c.projSpawnPoint)) < 0.01f);
+        Assert.True(Vector3.Angle(c.p.transform.forward, -c.barrel.transform.forward) < 1f);
+        w.Do("frames 3");
+        Assert.False(c.a.ConsumeTrigger("Fire"));
+        Assert.Equal(1f, c.a.GetFloat("ReloadSpeed"));
+        // The reload clip's events; loaded again, the group still on fires again.
+        c.StartReload();
+        c.FinishReload();
+        w.Do("frames 1");
+        Assert.True(c.a.ConsumeTrigger("Fire"));
+        // Short of pressure the clip runs at 0.6 x efficiency.
+        ours.pressureMax = 10;
+        w.Do("frames 2");
+        Assert.True(ours.efficiency < 1f);
+        Assert.Equal(ours.efficiency * 0.6f, c.a.GetFloat("ReloadSpeed"), 4);
+    }
+
+    [Fact]
+    public void AShotDropsHitsTheOtherShipAndItsBlastDamagesThroughArmour()
+    {
+        var (w, ours, theirs) = Battle(Dune, Short);
+        // Armour 10 against penetration 5: 20 - 10 + 5 = 15.
+        foreach (shipPart p in theirs.sProps.parts)
+            p.props.damageReduction = 10;
+        projectile shot = ours.sProps.portsideCannons[0].GetComponent<fixedCannon>().p;
+        ours.firePort = true;
+        w.Do("frames 1");
+        ours.firePort = false;
+        w.Do("frames 2");
+        Assert.True(shot.moveForce.y < 0f);
+        w.Do("frames 20");
+        Assert.False(shot.gameObject.activeSelf);
+        Assert.True(shot.hitPuff.isPlaying);
+        shipPart struck = shot.predict.collider.GetComponent<shipPart>();
+        Assert.Same(theirs.transform, struck.transform.parent);
+        Assert.Equal(struck.props.maxHp - 15, struck.hp);
+        Assert.All(Lost(theirs), l => Assert.Contains(l, new[] { 0f, 15f }));
+        // A second detonation is ignored.
+        Vector3 puff = shot.hitPuff.transform.position;
+        shot.transform.position += Vector3.up * 50;
+        shot.Detonate();
+        Assert.True(shot.hitPuff.transform.position == puff);
+    }
+
+    [Fact]
+    public void AGatlingSpoolsThenFiresAboutEighteenRaysASecondAndHeats()
+    {
+        var (w, ours, theirs) = Battle(Raft + "13 21 20 24" + Port, Short);
+        fixedGatling g = ours.sProps.portsideCannons[0].GetComponent<fixedGatling>();
+        ours.firePort = true;
+        w.Do("wait 4");
+        Assert.Equal(0f, g.temp);
+        Assert.InRange(g.Bloom(), 0.5f, 1.5f);
+        w.Do("wait 1.5");
+        // Firing from 4.5 s on; each shot heats the barrels by 0.01, and a hit costs 4.
+        Assert.InRange(g.temp / 0.01f, 15, 19);
+        float hits = Lost(theirs).Sum() / 4f;
+        Assert.InRange(hits, 5, g.temp / 0.01f);
+        Assert.True(ours.WeaponAudios[0].audios[4].isPlaying);
+        Assert.NotEqual(0f, g.transform.Find("Barrels").localEulerAngles.z);
+    }
+
+    [Fact]
+    public void ARailgunChargesAndItsBeamHurtsEveryPartAlongItMoreThroughAnAlignedLens()
+    {
+        var (w, ours, theirs) = Battle(Raft + "14 21 20 24" + RailPort + "0 20 20 24 0 0 0 1 0\n15 19 20 24" + RailPort, Short);
+        railGun r = ours.sProps.portsideCannons[0].GetComponent<railGun>();
+        ours.firePort = true;
+        w.Do("frames 2");
+        Assert.True(r.a.GetBool("Fire"));
+        Assert.False(r.cloaded);
+        // The charge clip's event fires the beam: 40 through one lens.
+        r.StartRecoil();
+        float[] once = Lost(theirs);
+        Assert.All(once, l => Assert.Contains(l, new[] { 0f, 40f }));
+        Assert.True(once.Count(l => l > 0) > 3);
+        // Turned across the beam, the lens is struck instead: 20.
+        shipPart lens = ours.sProps.parts[9];
+        lens.transform.Rotate(0, 90, 0);
+        r.StartRecoil();
+        Assert.Equal(once.Select(l => l * 1.5f), Lost(theirs));
+        Assert.Equal(10f, lens.hp);
+    }
+
+    [Fact]
+    public void OnADedicatedServerAnAIShipsRailgunDamagesToo()
+    {
+        World w = new World("sandbox");
+        w.Do("click Host", "wait 1");
+        new UnityEngine.Networking.NetworkClient().Connect("any", 7777);
+        shipManager ours = Ship(Raft + "14 21 20 24" + RailPort, Vector3.up * 100, 0, true), theirs = Ship(Short, new Vector3(-25, 100, 0), 1, true);
+        w.Do("frames 2");
+        ours.sProps.portsideCannons[0].GetComponent<railGun>().StartRecoil();
+        Assert.All(Lost(theirs), l => Assert.Contains(l, new[] { 0f, 20f }));
+        Assert.Contains(20f, Lost(theirs));
+    }
+
+    [Fact]
+    public void AnAITurretAimsAtTheNearestEnemyWithDropAndFiresWhenOnTarget()
+    {
+        var (w, ours, theirs) = Battle(Raft + "17 25 21 24 0 0 0 1 0\n", Short, 100);
+        turret t = ours.GetComponentInChildren<turret>();
+        w.Do("wait 5");
+        Assert.True(t.isAI && t.isActive && t.onTarget);
+        // The guns point along -ring.forward: at the enemy's engine, a little above it for the drop.
+        Vector3 aim = -t.ring.transform.forward, to = theirs.sProps.engines[0].transform.position - t.g1.transform.position;
+        Assert.True(Vector3.Angle(new Vector3(aim.x, 0, aim.z), new Vector3(to.x, 0, to.z)) < 3f);
+        Assert.True(aim.y > to.normalized.y);
+        Assert.False(t.g1.cloaded);
+        Assert.False(t.g2.cloaded);
+        Assert.True(Lost(theirs).Sum() > 0);
+    }
+
+    [Fact]
+    public void APlayerMansATurretAimsItWithTheCameraFiresAndLeaves()
+    {
+        var (w, ours, theirs) = Battle(Raft + "16 25 21 24 0 0 0 1 0\n", Short);
+        turret t = ours.GetComponentInChildren<turret>();
+        playercontrol pc = playercontrol.localPC.GetComponent<playercontrol>();
+        // The HUD on (Tab twice), the player stands by the turret looking at it.
+        w.Do("key Tab", "key Tab");
+        Vector3 eye = t.transform.TransformPoint(new Vector3(0, 1.6f, 0.9f)), d = t.transform.position - eye;
+        pc.transform.position = eye - Vector3.up * pc.camHeight;
+        pc.transform.rotation = Quaternion.LookRotation(new Vector3(d.x, 0, d.z));
+        pc.cam.GetComponent<cameraControl>().v3Rotate.x = Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
+        w.Do("frames 1");
+        Assert.Equal("E: Man Turret", CrosshairManager.crosshair.note.text);
+        w.Do("key E", "frames 1");
+        Assert.Same(pc.gameObject, t.user);
+        Assert.True(pc.movementOverride);
+        Assert.True(Quaternion.Angle(t.desiredRot, Quaternion.LookRotation(t.transform.InverseTransformDirection(pc.cam.transform.forward))) < 0.5f);
+        // The left button spools the left gun, which fires on the user's machine.
+        w.Do("button lmb down", "frames 1");
+        Assert.True(t.g1On && t.g1.fireOverride && !t.g2On);
+        Assert.True(t.g1.a.ConsumeTrigger("Fire"));
+        w.Do("button lmb up", "key E", "frames 1");
+        Assert.Null(t.user);
+        Assert.False(t.isActive || t.g1On || pc.movementOverride);
+    }
+
+    [Fact]
+    public void TurretAIHoldsFireOutOfGunRangeAndWhileAFriendIsInTheWay()
+    {
+        var (w, ours, theirs) = Battle(Raft + "17 25 21 24 0 0 0 1 0\n18 23 21 23 0 0 0 1 0\n", Short, 80);
+        turret[] t = ours.GetComponentsInChildren<turret>();
+        // Turned so that the rings start facing the enemy, with a friendly ship in the cannons' line.
+        ours.transform.Rotate(0, 90, 0);
+        Vector3 gun = t[0].g1.transform.position;
+        Ship(Short, new Vector3(-6, gun.y + 0.7f, gun.z), 0, true);
+        w.Do("wait 5");
+        // The cannons reach 200 and aim, but hold fire; the gatlings reach only 60.
+        Assert.True(t[0].onTarget);
+        Assert.True(t[0].g1.cloaded && t[0].g2.cloaded);
+        Assert.True(t[1].desiredRot == Quaternion.identity);
+        Assert.False(t[1].g1On);
+    }
+
+    [Fact]
+    public void AHarpoonHoldsWhatItHitsAndTheCannonWaitsForItToBeReeledIn()
+    {
+        var (w, ours, theirs) = Battle(Raft + "19 21 20 24" + Port, Short);
+        fixedCannon c = ours.sProps.portsideCannons[0].GetComponent<fixedCannon>();
+        Harpoon h = (Harpoon)c.p;
+        h.holdTime = 1;
+        ours.firePort = true;
+        w.Do("frames 1");
+        ours.firePort = false;
+        w.Do("frames 20");
+        Assert.True(h.pooned);
+        Assert.Same(h.gameObject, c.lastShot);
+        Assert.Equal(0f, c.a.GetFloat("ReloadSpeed"));
+        // It moves with the ship it holds.
+        Vector3 at = h.transform.position;
+        theirs.transform.position += Vector3.up;
+        w.Do("frames 2");
+        Assert.True(h.transform.position == at + Vector3.up);
+        w.Do("wait 1");
+        Assert.False(h.pooned || h.gameObject.activeSelf);
+        Assert.Null(c.lastShot);
+        Assert.Equal(1f, c.a.GetFloat("ReloadSpeed"));
+    }
+}
