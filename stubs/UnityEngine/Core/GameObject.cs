@@ -11,7 +11,6 @@ namespace UnityEngine
         [NonSerialized] internal Transform tr;
         [NonSerialized] internal bool isAsset;
         [NonSerialized] internal bool keepOnLoad;
-        [NonSerialized] internal bool activated;
         bool active = true;
 
         public string tag { get; set; } = "Untagged";
@@ -154,11 +153,6 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return Host.Live().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
-        }
-
-        public static GameObject Find(string name)
-        {
-            return Host.Live().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
     }
 }

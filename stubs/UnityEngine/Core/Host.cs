@@ -225,25 +225,19 @@ namespace UnityEngine
                 return;
             behaviours.Add(m);
             if (deferDepth > 0)
-            {
-                if (!deferred.Contains(c.go))
-                    deferred.Add(c.go);
-            }
+                Deferred(c.go);
             else if (c.go.activeInHierarchy)
                 Awaken(m);
         }
 
-        internal static void Deferred(GameObject g)
+        static void Deferred(GameObject g)
         {
-            if (deferDepth > 0 && !deferred.Contains(g))
+            if (!deferred.Contains(g))
                 deferred.Add(g);
         }
 
-        internal static bool Deferring { get { return deferDepth > 0; } }
-
         static void Activate(GameObject g)
         {
-            g.activated = true;
             foreach (Component c in g.components.ToArray())
                 if (c is MonoBehaviour m && !m.destroyed)
                     Awaken(m);
@@ -356,11 +350,16 @@ namespace UnityEngine
         internal static object Send(MonoBehaviour m, string message, params object[] args)
         {
             MethodInfo method = Messages.Find(m.GetType(), message);
-            if (method == null)
-                return null;
+            // A message may be declared without its argument.
+            return method == null ? null : Invoke(method, m, args.Length > 0 && method.GetParameters().Length == 0 ? null : args);
+        }
+
+        // Runs a script's method; what it throws is logged and the caller goes on, as in Unity.
+        internal static object Invoke(MethodInfo method, object target, object[] args)
+        {
             try
             {
-                return method.Invoke(m, method.GetParameters().Length == 0 ? null : args);
+                return method.Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Input: a device the host drives. Changes made between frames take effect on the next
-// frame; GetKeyDown/GetKeyUp hold only on the frame of the change. Mouse motion and the wheel last one frame.
+// frame; GetKeyDown holds only on the frame of the change. Mouse motion and the wheel last one frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -97,13 +97,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return State(key.ToString()); }
         public static bool GetKeyDown(KeyCode key) { return GetKey(key) && Changed(key.ToString()); }
-        public static bool GetKeyUp(KeyCode key) { return !GetKey(key) && Changed(key.ToString()); }
-        public static bool GetKey(string name) { return State(Name(name)); }
-        public static bool GetKeyDown(string name) { return GetKey(name) && Changed(Name(name)); }
+        public static bool GetKeyDown(string name) { return GetButton(name) && Changed(Name(name)); }
         public static bool GetButton(string name) { return State(Name(name)); }
-        public static bool GetButtonDown(string name) { return GetButton(name) && Changed(Name(name)); }
-        public static bool GetButtonUp(string name) { return !GetButton(name) && Changed(Name(name)); }
-        public static bool GetMouseButton(int button) { return State("Mouse" + button); }
 
         public static float GetAxis(string name)
         {
@@ -117,8 +112,6 @@ namespace UnityEngine
             }
             return 0;
         }
-
-        public static float GetAxisRaw(string name) { return GetAxis(name); }
 
         static float Pair(KeyCode plus, KeyCode minus) { return (GetKey(plus) ? 1 : 0) - (GetKey(minus) ? 1 : 0); }
     }

@@ -38,8 +38,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
         public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
         public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
-        public static bool HasKey(string key) { return Load().ContainsKey(key); }
-        public static void DeleteAll() { System.IO.File.Delete(File); }
     }
 
     public static class JsonUtility
@@ -50,8 +48,6 @@ namespace UnityEngine
                 if (!f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
                     yield return f;
         }
-
-        public static string ToJson(object obj) { return ToJson(obj, false); }
 
         public static string ToJson(object obj, bool prettyPrint)
         {

@@ -29,7 +29,6 @@ namespace UnityEngine
         public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { Host.Out.WriteLine(message); }
-        public static void LogWarning(object message) { Host.Out.WriteLine(message); }
         public static void LogError(object message) { Host.Out.WriteLine(message); }
         public static void LogException(Exception e) { Host.Out.WriteLine(e); }
     }

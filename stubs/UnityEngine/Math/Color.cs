@@ -14,9 +14,6 @@ namespace UnityEngine
         public static Color white => new(1f, 1f, 1f);
         public static Color red => new(1f, 0f, 0f);
         public static Color green => new(0f, 1f, 0f);
-        public static Color blue => new(0f, 0f, 1f);
-        public static Color clear => new(0f, 0f, 0f, 0f);
-        public static Color gray => new(0.5f, 0.5f, 0.5f);
         public static Color yellow => new(1f, 0.92156863f, 0.015686275f);
 
         public static Color Lerp(Color a, Color b, float t)
@@ -44,9 +41,7 @@ namespace UnityEngine
         }
 
         public static Color operator *(Color c, float d) => new(c.r * d, c.g * d, c.b * d, c.a * d);
-        public static Color operator *(float d, Color c) => c * d;
         public static Color operator /(Color c, float d) => new(c.r / d, c.g / d, c.b / d, c.a / d);
-        public static Color operator *(Color x, Color y) => new(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
         public static Color operator +(Color x, Color y) => new(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
         public static Color operator -(Color x, Color y) => new(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
 

@@ -23,16 +23,5 @@ namespace UnityEngine
                 return new Vector2(r * MathF.Cos(t), r * MathF.Sin(t));
             }
         }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f), t = value * 2f * MathF.PI, r = MathF.Sqrt(1f - z * z);
-                return new Vector3(r * MathF.Cos(t), r * MathF.Sin(t), z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
     }
 }

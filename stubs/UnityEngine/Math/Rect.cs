@@ -1,13 +1,8 @@
-// Stand-in for Unity's Rect: position and size of a screen rectangle.
+// Stand-in for Unity's Rect: a screen rectangle; the game only passes one to GUI calls, which draw nothing.
 namespace UnityEngine
 {
     public struct Rect
     {
-        public float x { get; set; }
-        public float y { get; set; }
-        public float width { get; set; }
-        public float height { get; set; }
-
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public Rect(float x, float y, float width, float height) { }
     }
 }

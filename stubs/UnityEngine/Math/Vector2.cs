@@ -1,4 +1,4 @@
-// Stand-in for Unity's Vector2: a 2D float vector that converts to and from Vector3.
+// Stand-in for Unity's Vector2: a 2D float vector that converts to Vector3.
 using System;
 
 namespace UnityEngine
@@ -14,9 +14,7 @@ namespace UnityEngine
         public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
         public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0f);
-        public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
         public static Vector2 operator *(Vector2 v, float d) => new(v.x * d, v.y * d);
-        public static Vector2 operator *(float d, Vector2 v) => new(v.x * d, v.y * d);
         public static Vector2 operator /(Vector2 v, float d) => new(v.x / d, v.y / d);
 
         public override string ToString() => FormattableString.Invariant($"({x:F1}, {y:F1})");

@@ -58,7 +58,6 @@ namespace UnityEngine.Networking
 
         public void Write(short value) { w.Write(value); }
         public void Write(int value) { w.Write(value); }
-        public void Write(uint value) { w.Write(value); }
         public void Write(float value) { w.Write(value); }
         public void Write(bool value) { w.Write(value); }
         public void Write(string value) { w.Write(value ?? ""); }
@@ -117,7 +116,6 @@ namespace UnityEngine.Networking
 
         public short ReadInt16() { return r.ReadInt16(); }
         public int ReadInt32() { return r.ReadInt32(); }
-        public uint ReadUInt32() { return r.ReadUInt32(); }
         public float ReadSingle() { return r.ReadSingle(); }
         public bool ReadBoolean() { return r.ReadBoolean(); }
         public string ReadString() { return r.ReadString(); }

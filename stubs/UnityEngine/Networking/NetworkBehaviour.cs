@@ -18,12 +18,6 @@ namespace UnityEngine.Networking
     [AttributeUsage(AttributeTargets.Method)]
     public class ServerCallbackAttribute : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ServerAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ClientAttribute : Attribute { }
-
     public static class NetworkCRC
     {
         // Registers a behaviour's channel layout for the CRC check between peers; peers here share one build.
@@ -48,7 +42,6 @@ namespace UnityEngine.Networking
         public bool hasAuthority { get { NetworkIdentity ni = identity; return ni != null && ni.hasAuthority; } }
         public NetworkConnection connectionToClient { get { NetworkIdentity ni = identity; return ni == null ? null : ni.connectionToClient; } }
         public NetworkInstanceId netId { get { NetworkIdentity ni = identity; return ni == null ? default(NetworkInstanceId) : ni.netId; } }
-        public short playerControllerId { get { NetworkIdentity ni = identity; return ni == null ? (short)0 : ni.playerControllerId; } }
         public uint syncVarDirtyBits { get { return dirtyBits; } }
 
         public void SetDirtyBit(uint dirtyBit) { dirtyBits |= dirtyBit; }
@@ -97,7 +90,7 @@ namespace UnityEngine.Networking
             if (!NetworkServer.active)
                 return;
             MethodInfo m = Messages.Find(type, method);
-            Invoke(m, self, Serial.ReadArgs(m, Serial.WriteArgs(m, args)));
+            Host.Invoke(m, self, Serial.ReadArgs(m, Serial.WriteArgs(m, args)));
         }
 
         // An RPC runs on the local client's next frame (a host's or a client world's); remote clients record it.
@@ -113,7 +106,7 @@ namespace UnityEngine.Networking
             local.Queue(() =>
             {
                 if (self != null)
-                    Invoke(m, self, Serial.ReadArgs(m, data));
+                    Host.Invoke(m, self, Serial.ReadArgs(m, data));
             });
         }
 
@@ -138,7 +131,7 @@ namespace UnityEngine.Networking
                 self.hookGuard = true;
                 try
                 {
-                    Invoke(Messages.Find(type, hook), self, new object[] { value });
+                    Host.Invoke(Messages.Find(type, hook), self, new object[] { value });
                 }
                 finally
                 {
@@ -172,18 +165,6 @@ namespace UnityEngine.Networking
                 }
             }
             return 0;
-        }
-
-        static void Invoke(MethodInfo m, object target, object[] args)
-        {
-            try
-            {
-                m.Invoke(target, args);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogException(e.InnerException);
-            }
         }
     }
 }

@@ -28,7 +28,6 @@ namespace UnityEngine.Networking
         [NonSerialized] uint id;
         [NonSerialized] internal bool serverSide, sceneObject, localPlayer, clientAuthority;
         [NonSerialized] internal NetworkConnection conn, owner;
-        [NonSerialized] internal short controllerId;
 
         static NetworkIdentity()
         {
@@ -45,7 +44,6 @@ namespace UnityEngine.Networking
         public bool isLocalPlayer { get { return id != 0 && localPlayer; } }
         public NetworkConnection connectionToClient { get { return conn; } }
         public NetworkConnection clientAuthorityOwner { get { return owner; } }
-        public short playerControllerId { get { return controllerId; } }
 
         // Authority lies with the owning client where it lives in this process, else with the server unless the
         // object waits for a client owner (localPlayerAuthority).

@@ -17,7 +17,6 @@ namespace UnityEngine.Networking
         public int maxConnections = 4;
         public string networkAddress = "localhost";
         public int networkPort = 7777;
-        public bool autoCreatePlayer = true;
         public GameObject playerPrefab;
         public List<GameObject> spawnPrefabs = new List<GameObject>();
         [NonSerialized] public NetworkClient client;
@@ -125,7 +124,7 @@ namespace UnityEngine.Networking
         internal virtual void AddPlayer(NetworkConnection conn)
         {
             conn.playerControllers.RemoveAll(p => p.gameObject == null);
-            if (autoCreatePlayer && playerPrefab != null && conn.playerControllers.Count == 0)
+            if (playerPrefab != null && conn.playerControllers.Count == 0)
                 NetworkServer.AddPlayerForConnection(conn, Instantiate(playerPrefab), 0);
         }
     }
@@ -137,13 +136,12 @@ namespace UnityEngine.Networking
         public NetworkLobbyPlayer lobbyPlayerPrefab;
         public GameObject gamePlayerPrefab;
         public int maxPlayers = 4;
-        public int minPlayers;
         [NonSerialized] public NetworkLobbyPlayer[] lobbySlots = new NetworkLobbyPlayer[0];
 
         internal override void OnStartServer() { lobbySlots = new NetworkLobbyPlayer[maxPlayers]; }
 
         // In the lobby scene each connection gets a lobby player in a free slot, kept across scene loads; in
-        // any other scene its lobby player is replaced by a game player.
+        // any other scene a game player takes its lobby player's place (the old object stays).
         internal override void AddPlayer(NetworkConnection conn)
         {
             conn.playerControllers.RemoveAll(p => p.gameObject == null);
@@ -160,7 +158,7 @@ namespace UnityEngine.Networking
                 NetworkServer.AddPlayerForConnection(conn, lp.gameObject, 0);
             }
             else if (gamePlayerPrefab != null && (current == null || current.GetComponent<NetworkLobbyPlayer>() != null))
-                NetworkServer.ReplacePlayerForConnection(conn, Instantiate(gamePlayerPrefab), 0);
+                NetworkServer.AddPlayerForConnection(conn, Instantiate(gamePlayerPrefab), 0);
         }
     }
 

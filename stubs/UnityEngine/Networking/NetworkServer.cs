@@ -90,11 +90,6 @@ namespace UnityEngine.Networking
                 ni.Register(NetworkIdentity.NextId(), true);
         }
 
-        public static void Destroy(GameObject obj)
-        {
-            Object.Destroy(obj);
-        }
-
         public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
         {
             NetworkIdentity ni = player.GetComponent<NetworkIdentity>();
@@ -113,16 +108,9 @@ namespace UnityEngine.Networking
             // A player the client simulates is owned by its connection.
             if (ni.localPlayerAuthority)
                 ni.owner = conn;
-            ni.controllerId = playerControllerId;
             ni.localPlayer = conn.isLocal;
             Spawn(player);
             return true;
-        }
-
-        // The new player takes the old one's place; the old object stays.
-        public static bool ReplacePlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
-        {
-            return AddPlayerForConnection(conn, player, playerControllerId);
         }
 
         internal static void Listen()

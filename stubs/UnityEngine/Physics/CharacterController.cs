@@ -12,9 +12,7 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public GameObject gameObject { get { return collider.gameObject; } }
-        public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Vector3 moveDirection { get; internal set; }
     }
 
     public class CharacterController : Collider
@@ -23,8 +21,6 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public Vector3 center { get; set; }
         public float slopeLimit { get; set; } = 45f;
-        public float stepOffset { get; set; } = 0.3f;
-        public float skinWidth { get; set; } = 0.08f;
         // Whether other controllers are stopped by this one.
         public bool detectCollisions { get; set; } = true;
         [NonSerialized] bool grounded;
@@ -59,7 +55,7 @@ namespace UnityEngine
             for (int i = 0; i < steps; i++)
             {
                 transform.position += motion / steps;
-                flags |= Resolve(hits, motion);
+                flags |= Resolve(hits);
             }
             grounded = (flags & CollisionFlags.Below) != 0;
             lastVelocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
@@ -70,7 +66,7 @@ namespace UnityEngine
         }
 
         // Pushes the capsule out of every solid collider it overlaps, a few rounds over all of them.
-        CollisionFlags Resolve(Dictionary<Collider, ControllerColliderHit> hits, Vector3 motion)
+        CollisionFlags Resolve(Dictionary<Collider, ControllerColliderHit> hits)
         {
             CollisionFlags flags = CollisionFlags.None;
             float walkable = Mathf.Cos(slopeLimit * Mathf.Deg2Rad);
@@ -100,7 +96,7 @@ namespace UnityEngine
                     pushed = true;
                     Vector3 point = s - n * d;
                     flags |= point.y <= a.y ? CollisionFlags.Below : point.y >= b.y ? CollisionFlags.Above : CollisionFlags.Sides;
-                    hits[c] = new ControllerColliderHit { collider = c, point = point, normal = n, moveDirection = motion.normalized };
+                    hits[c] = new ControllerColliderHit { collider = c, normal = n };
                 }
                 if (!pushed)
                     break;

@@ -25,7 +25,6 @@ namespace UnityEngine
         [NonSerialized] Quaternion? moveRot;
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         // Local to the transform, unscaled; by default the volume-weighted centre of the body's colliders.
         public Vector3 centerOfMass

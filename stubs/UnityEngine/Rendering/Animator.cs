@@ -59,7 +59,6 @@ namespace UnityEngine
 
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => triggers.Add(id);
-        public void ResetTrigger(string name) => triggers.Remove(StringToHash(name));
 
         // For the host playing the controller: whether the trigger was pending; it is used up.
         public bool ConsumeTrigger(string name) => triggers.Remove(StringToHash(name));

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text)) { }
         public TextAsset(byte[] bytes) { data = (byte[])bytes.Clone(); }
 
         public byte[] bytes => (byte[])data.Clone();

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Material: no shader; colours, floats and textures are kept by property name, with keywords.
+// Stand-in for Unity's Material: no shader; colours, floats and textures are kept by property name.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,7 +6,6 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
-        readonly HashSet<string> keywords = new HashSet<string>();
 
         // A material of the given name whose main colour starts white, as a standard shader's does.
         public Material(string name)
@@ -19,20 +18,17 @@ namespace UnityEngine
         {
             name = source.name;
             props = new Dictionary<string, object>(source.props);
-            keywords = new HashSet<string>(source.keywords);
         }
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public void SetColor(string name, Color value) => props[name] = value;
         public Color GetColor(string name) => props.TryGetValue(name, out object v) && v is Color c ? c : default;
         public void SetFloat(string name, float value) => props[name] = value;
         public float GetFloat(string name) => props.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetTexture(string name, Texture value) => props[name] = value;
-        public Texture GetTexture(string name) => props.TryGetValue(name, out object v) ? v as Texture : null;
 
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
+        // A shader keyword changes only how the material draws, and nothing is drawn.
+        public void EnableKeyword(string keyword) { }
     }
 }

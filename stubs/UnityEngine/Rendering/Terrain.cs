@@ -28,7 +28,6 @@ namespace UnityEngine
         }
 
         public Vector3 size { get; set; }
-        public int heightmapResolution => heightmapWidth;
         public int heightmapWidth => heights.GetLength(1);
         public int heightmapHeight => heights.GetLength(0);
         public Vector3 heightmapScale => new Vector3(size.x / (heightmapWidth - 1), size.y, size.z / (heightmapHeight - 1));

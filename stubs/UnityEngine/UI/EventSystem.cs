@@ -2,30 +2,25 @@
 // host to the UI element it names (nothing is drawn, so there is no raycast to find the element under the mouse).
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-
-    public interface IPointerDownHandler : IEventSystemHandler
+    public interface IPointerDownHandler
     {
         void OnPointerDown(PointerEventData eventData);
     }
 
-    public class BaseEventData { }
-
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public enum InputButton { Left, Right, Middle }
 
         public InputButton button { get; set; }
-        public Vector2 position { get; set; }
     }
 
     public static class EventSystem
     {
-        // Presses a mouse button on target at the mouse position: the nearest object from target up its parents
-        // with an enabled pointer-down handler gets the event in every such handler; returns that object or null.
+        // Presses a mouse button on target: the nearest object from target up its parents with an enabled pointer-down
+        // handler gets the event in every such handler; returns that object or null.
         public static GameObject PointerDown(GameObject target, PointerEventData.InputButton button)
         {
-            PointerEventData data = new PointerEventData { button = button, position = Input.mousePosition };
+            PointerEventData data = new PointerEventData { button = button };
             for (Transform t = target.transform; t != null; t = t.parent)
             {
                 bool handled = false;

@@ -19,7 +19,6 @@ namespace UnityEngine.UI
         string content = "";
 
         public string text { get { return content; } set { content = value ?? ""; } }
-        public FontStyle fontStyle { get; set; }
     }
 
     public class Image : MaskableGraphic
@@ -42,7 +41,4 @@ namespace TMPro
 
     // World-space text (name plates).
     public class TextMeshPro : TMP_Text { }
-
-    // Canvas text.
-    public class TextMeshProUGUI : TMP_Text { }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UI controls (UnityEngine.UI Selectable, Button, Toggle, InputField, Dropdown, Slider): each
-// keeps its value and fires its UnityEvent when the value changes; the host clicks or types by invoking the events.
+// Stand-in for Unity's UI controls (UnityEngine.UI Selectable, Button, Toggle, InputField, Dropdown): each keeps its
+// value, a toggle fires its UnityEvent when the value changes; the host clicks or types by invoking the events.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -8,7 +8,6 @@ namespace UnityEngine.UI
 {
     public class Selectable : MonoBehaviour
     {
-        public bool interactable { get; set; } = true;
         public Graphic targetGraphic { get; set; }
     }
 
@@ -37,34 +36,19 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-
-        public void SetIsOnWithoutNotify(bool value) { on = value; }
     }
 
     public class InputField : Selectable
     {
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         public SubmitEvent onEndEdit = new SubmitEvent();
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
         string content = "";
 
         // Whether the field has the keyboard (the host sets it while the player types).
         [field: NonSerialized] public bool isFocused { get; set; }
 
-        public string text
-        {
-            get { return content; }
-            set
-            {
-                value ??= "";
-                if (content == value)
-                    return;
-                content = value;
-                onValueChanged.Invoke(value);
-            }
-        }
+        public string text { get { return content; } set { content = value ?? ""; } }
     }
 
     public class Dropdown : Selectable
@@ -74,15 +58,11 @@ namespace UnityEngine.UI
         {
             public string text;
 
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
 
-        [Serializable] public class DropdownEvent : UnityEvent<int> { }
-
         // The label showing the chosen option.
         public Text captionText;
-        public DropdownEvent onValueChanged = new DropdownEvent();
         List<OptionData> list = new List<OptionData>();
         int chosen;
 
@@ -98,7 +78,6 @@ namespace UnityEngine.UI
                     return;
                 chosen = value;
                 RefreshShownValue();
-                onValueChanged.Invoke(chosen);
             }
         }
 
@@ -113,37 +92,6 @@ namespace UnityEngine.UI
             foreach (string n in names)
                 list.Add(new OptionData(n));
             RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            list.Clear();
-            chosen = 0;
-            RefreshShownValue();
-        }
-    }
-
-    public class Slider : Selectable
-    {
-        [Serializable] public class SliderEvent : UnityEvent<float> { }
-
-        public SliderEvent onValueChanged = new SliderEvent();
-        float min, max = 1f, current;
-
-        public float minValue { get { return min; } set { min = value; this.value = current; } }
-        public float maxValue { get { return max; } set { max = value; this.value = current; } }
-
-        public float value
-        {
-            get { return current; }
-            set
-            {
-                value = Mathf.Clamp(value, min, max);
-                if (current == value)
-                    return;
-                current = value;
-                onValueChanged.Invoke(value);
-            }
         }
     }
 }

@@ -21,11 +21,7 @@ namespace UnityEngine.Events
         protected List<UnityEventCallState> states = new List<UnityEventCallState>();
         protected List<Delegate> runtime { get { return added.GetOrCreateValue(this); } }
 
-        public int GetPersistentEventCount() { return persistent.Count; }
-
         public void SetPersistentListenerState(int index, UnityEventCallState state) { states[index] = state; }
-
-        public void RemoveAllListeners() { runtime.Clear(); }
 
         protected void Wire(Delegate d)
         {
@@ -50,7 +46,6 @@ namespace UnityEngine.Events
     {
         public void AddPersistentListener(UnityAction call) { Wire(call); }
         public void AddListener(UnityAction call) { runtime.Add(call); }
-        public void RemoveListener(UnityAction call) { runtime.Remove(call); }
         public void Invoke() { Fire(); }
     }
 
@@ -61,7 +56,6 @@ namespace UnityEngine.Events
         public void AddPersistentListener(UnityAction<T0> call) { Wire(call); }
         public void AddPersistentListener(UnityAction call) { Wire(call); }
         public void AddListener(UnityAction<T0> call) { runtime.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { runtime.Remove(call); }
         public void Invoke(T0 arg0) { Fire(arg0); }
     }
 }
