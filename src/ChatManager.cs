@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -8,19 +7,11 @@ using UnityEngine.UI;
 /// </summary>
 public class ChatManager : MonoBehaviour
 {
-    public class ChatLine
-    {
-        public string text;
-        public Color color;
-        public FontStyle style;
-    }
-
     public static ChatManager chatManager;
 
     // While focused, the player's movement keys are ignored.
     public InputField ipf;
     public Text chatText;
-    public List<ChatLine> lines = new List<ChatLine>();
 
     // The message a relayed line travels in, from the server to every client (next to the game's 101-110).
     const short LineMsg = 111;
@@ -67,24 +58,18 @@ public class ChatManager : MonoBehaviour
     // sender is null for the game's own lines. The meaning of flag is not visible yet: every caller passes false.
     public void AddMessage(string text, GameObject sender, Color color, FontStyle style, bool flag = false)
     {
-        lines.Add(new ChatLine { text = text, color = color, style = style });
-        string shown = "";
-        foreach (ChatLine l in lines)
-        {
-            shown += Format(l) + "\n";
-        }
-        chatText.text = shown.TrimEnd('\n');
+        string line = Format(text, color, style);
+        chatText.text = string.IsNullOrEmpty(chatText.text) ? line : chatText.text + "\n" + line;
     }
 
     // A line as rich text: <color=#rrggbb> with <b> and <i> for its style.
-    static string Format(ChatLine l)
+    static string Format(string s, Color color, FontStyle style)
     {
-        string s = l.text;
-        if (l.style == FontStyle.Bold || l.style == FontStyle.BoldAndItalic)
+        if (style == FontStyle.Bold || style == FontStyle.BoldAndItalic)
             s = "<b>" + s + "</b>";
-        if (l.style == FontStyle.Italic || l.style == FontStyle.BoldAndItalic)
+        if (style == FontStyle.Italic || style == FontStyle.BoldAndItalic)
             s = "<i>" + s + "</i>";
-        string hex = Hex(l.color.r) + Hex(l.color.g) + Hex(l.color.b);
+        string hex = Hex(color.r) + Hex(color.g) + Hex(color.b);
         return "<color=#" + hex + ">" + s + "</color>";
     }
 

@@ -9,14 +9,12 @@ using Xunit;
 // neighbours, hp clamping, armour and penetration.
 public class DamageTests
 {
-    static readonly string Short = Scenes.AiShips()[3].text;
-
     static List<GMData.ScoreboardEntry> Scores { get { return GMData.GMDataScript.scoreBoard[0]; } }
 
     [Fact]
     public void PartDamageKillsCutsOffRecomputesTheMassAndScores()
     {
-        var (w, ours, theirs) = WeaponTests.Battle(WeaponTests.Raft, Short);
+        var (w, ours, theirs) = WeaponTests.Battle(WeaponTests.Raft, WeaponTests.Short);
         // Team damage counts where GMData started on a server, as in a match's scene.
         typeof(GMData).GetField("serverMode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GMData.GMDataScript, true);
         commands cmd = playercontrol.localPC.GetComponent<commands>();
@@ -91,7 +89,7 @@ public class DamageTests
     [Fact]
     public void AVolleyTakesEachPartsArmourAndPenetrationAndKeepsHpWithinBounds()
     {
-        var (w, ours, theirs) = WeaponTests.Battle(WeaponTests.Raft, Short);
+        var (w, ours, theirs) = WeaponTests.Battle(WeaponTests.Raft, WeaponTests.Short);
         shipPart[] p = theirs.sProps.parts;
         // 20 against armour 0, 10 and 40 with penetration 5: 20, 15, and -15 (a repair, already at full hp).
         p[1].props.damageReduction = 10;

@@ -5,6 +5,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static MatchTests;
 
 // C1-C13: the lobby of multiplayerLobby on its dedicated server, where other clients of this process stand for the
 // players, and in a client's world handed what the server sends.
@@ -12,7 +13,7 @@ public class LobbyTests
 {
     static DMTeamManager Team { get { return DMTeamManager.DMTM; } }
 
-    static string Text(string name)
+    internal static string Text(string name)
     {
         return World.Find<Text>(name).text;
     }
@@ -36,7 +37,8 @@ public class LobbyTests
         return AirshipGenerator.TextToSave(Scenes.AiShips()[aiShip].bytes).objID.Sum(id => buildPrefabs.bpf.prefabs[id].GetComponent<cubeProps>().mass);
     }
 
-    static World Server()
+    // The lobby hosted privately: a dedicated server.
+    internal static World Server()
     {
         World w = new World("multiplayerLobby");
         w.Do("click Public_Host", "click Host", "wait 0.5");
@@ -44,7 +46,7 @@ public class LobbyTests
     }
 
     // A remote player joins; its lobby player's Start sends its name and the ship it brought.
-    static lobbyPlayerManager Join(string alias, saveData2 ship, out NetworkClient c)
+    internal static lobbyPlayerManager Join(string alias, saveData2 ship, out NetworkClient c)
     {
         c = new NetworkClient();
         c.Connect("any", 7777);
@@ -59,15 +61,9 @@ public class LobbyTests
         return Join(alias, ship, out _);
     }
 
-    // A command from that player's client, run on the server.
-    static void Cmd(lobbyPlayerManager pm, string name, params object[] args)
-    {
-        NetworkWeaver.Command(pm, typeof(lobbyPlayerManager), name, args);
-    }
-
     // A client's world: joined at an address no server answers, so what its server sends is the test's to hand it
     // (within the 10 s the menu waits), with the Ready button the menu shows once connected.
-    static World Client(bool fromHangar = false)
+    internal static World Client(bool fromHangar = false)
     {
         World w = new World(fromHangar ? "hangar" : "multiplayerLobby");
         if (fromHangar)
@@ -78,7 +74,7 @@ public class LobbyTests
     }
 
     // A lobby player the server spawned in this client world.
-    static lobbyPlayerManager Spawn(string alias, uint netId, bool local = false)
+    internal static lobbyPlayerManager Spawn(string alias, uint netId, bool local = false)
     {
         GameObject g = Object.Instantiate(((NetworkLobbyManager)NetworkManager.singleton).lobbyPlayerPrefab.gameObject);
         g.GetComponent<lobbyPlayerManager>().alias = alias;
@@ -379,8 +375,8 @@ public class LobbyTests
         // Seated as captain, the captain's ship (as the server stored it) takes the place of the own one.
         lobbyPlayerManager me = Spawn("Me", 9, true);
         w.Do("frames 1");
-        saveData2 ship = AirshipGenerator.TextToSave(Scenes.AiShips()[3].bytes);
-        NetworkWeaver.ClientRpc(Team, typeof(DMTeamManager), "RpcPropogateCaptainPosition", new object[] { me.gameObject, 0, 0, false, ship });
+        saveData2 ship = Short;
+        Rpc(Team, "RpcPropogateCaptainPosition", me.gameObject, 0, 0, false, ship);
         w.Do("frames 1");
         Assert.False(own.gameObject.activeSelf);
         Assert.Equal(ship.objID.Length, location.GetChild(1).childCount);

@@ -5,6 +5,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static LobbyTests;
 
 // H1-H6: the deathmatch from the lobby to its end on the lobby's dedicated server, where other clients of this
 // process stand for the players, and in a client's world handed what the server sends; then the rules they rest on:
@@ -28,6 +29,7 @@ public class MatchTests
 
     internal static saveData2 Short { get { return AirshipGenerator.TextToSave(Scenes.AiShips()[3].bytes); } }
 
+    // A command from that player's client, run on the server.
     internal static void Cmd(NetworkBehaviour b, string name, params object[] args)
     {
         NetworkWeaver.Command(b, b.GetType(), name, args);
@@ -42,17 +44,10 @@ public class MatchTests
     // Everyone seated and ready: the server loads the play scene with a battle player for each.
     internal static Game Launch()
     {
-        Game g = new Game { w = new World("multiplayerLobby") };
-        g.w.Do("click Public_Host", "click Host", "wait 0.5");
+        Game g = new Game { w = Server() };
         string[] names = { "Ann", "Bob", "Cid" };
         for (int i = 0; i < 3; i++)
-        {
-            g.clients[i] = new NetworkClient();
-            g.clients[i].Connect("any", 7777);
-            g.lobby[i] = g.clients[i].connection.playerControllers[0].gameObject.GetComponent<lobbyPlayerManager>();
-            Cmd(g.lobby[i], "CmdSetAlias", names[i]);
-            Cmd(g.lobby[i], "CmdSetShip", Short);
-        }
+            g.lobby[i] = Join(names[i], Short, out g.clients[i]);
         Cmd(g.lobby[0], "CmdSendSmartCaptainRequest", 0);
         Cmd(g.lobby[1], "CmdSendSmartCaptainRequest", 1);
         Cmd(g.lobby[2], "CmdSendCrewRequest", 0, 0);
@@ -290,13 +285,10 @@ public class MatchTests
     // (net id 30) is spawned.
     internal static World Client(out GameObject me)
     {
-        World w = new World("multiplayerLobby");
-        w.Do("type IP_Field 10.0.0.1", "click Join");
+        World w = LobbyTests.Client();
         DMManager.mainMenu.StopCoroutine("whenConnectedDone");
-        DMManager.mainMenu.readyUpButton.SetActive(true);
         NetworkLobbyManager net = (NetworkLobbyManager)NetworkManager.singleton;
-        GameObject lobby = UnityEngine.Object.Instantiate(net.lobbyPlayerPrefab.gameObject);
-        ClientScene.SpawnAsServer(lobby, 9, true);
+        GameObject lobby = Spawn(null, 9, true).gameObject;
         w.Do("frames 1");
         net.client.Deliver(104, new DMTeamManager.returnLobbyState { player = lobby, crewNum = -1, ship = Short });
         net.client.Deliver(104, new DMTeamManager.returnLobbyState { teamNum = 1, crewNum = -1, isAI = true, aiShip = 3 });
@@ -343,11 +335,6 @@ public class MatchTests
         Rpc(dm, "RpcReleaseAllPlayers", 0f, 2);
         w.Do("frames 1");
         return bob;
-    }
-
-    static string Text(string name)
-    {
-        return World.Find<Text>(name).text;
     }
 
     [Fact]

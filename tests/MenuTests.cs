@@ -22,13 +22,6 @@ public class MenuTests
         return handlers.Keys.Cast<short>().OrderBy(id => id).ToArray();
     }
 
-    static World HostPrivately()
-    {
-        World w = new World("multiplayerLobby");
-        w.Do("click Public_Host", "click Host", "wait 0.5");
-        return w;
-    }
-
     [Fact]
     public void HostStartsADedicatedLobbyServer()
     {
@@ -101,7 +94,7 @@ public class MenuTests
     [Fact]
     public void DisconnectReloadsTheLobby()
     {
-        World w = HostPrivately();
+        World w = LobbyTests.Server();
         DMManager before = DMManager.mainMenu;
         Assert.Contains("unloading scene", w.Do("click Disconnect", "frames 1"));
         Assert.False(NetworkServer.active || NetworkManager.singleton.isNetworkActive);
@@ -122,7 +115,7 @@ public class MenuTests
     [Fact]
     public void LaunchThenRefreshAfterTheMatch()
     {
-        World w = HostPrivately();
+        World w = LobbyTests.Server();
         // A7, private: the server changes to the play scene and the menu goes.
         w.Do("click Start_Match", "frames 1");
         Assert.Equal("deathmatch", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -163,15 +156,15 @@ public class MenuTests
         p.AddComponent<playercontrol>().skeleton = skeleton;
         NetworkServer.AddPlayerForConnection(remote.connection, p, 1);
 
-        NetworkWeaver.Command(cmds, typeof(commands), "CmdSendChatMessage", new object[] { "hello", p, 0 });
+        MatchTests.Cmd(cmds, "CmdSendChatMessage", "hello", p, 0);
         Assert.Contains(remote.received, m => m.msgType == 111);
         Assert.Contains("Chat Text: <color=#ffffff>hello</color>", w.Do("frames 1"));
 
         // A ping that left the client 50 ms ago.
-        NetworkWeaver.Command(cmds, typeof(commands), "CmdPing", new object[] { Time.fixedTime - 0.05f });
+        MatchTests.Cmd(cmds, "CmdPing", Time.fixedTime - 0.05f);
         Assert.Equal(50f, float.Parse(w.Do("frames 1").Split('\n')[0]), 2);
 
-        NetworkWeaver.Command(cmds, typeof(commands), "CmdToggleVisibility", new object[] { false });
+        MatchTests.Cmd(cmds, "CmdToggleVisibility", false);
         w.Do("frames 1");
         Assert.False(skeleton.activeSelf);
         Assert.Contains(remote.rpcs, r => r.Key == "RpcToggleVisibility" && (bool)r.Value[0] == false);

@@ -8,16 +8,23 @@ using Xunit;
 // formula.
 public class PlayerTests
 {
-    // Dune built as the player's own (C), held still so its deck stays level, the HUD on (Tab twice): the player
+    // The hangar's ship (0 Dune, 1 Exam, 2 Short, 3 Undertow) built as the player's own in the sandbox (C): the player
     // stands at its helm.
-    public static World Aboard(out shipManager sm, int invertLook = 0)
+    public static World Own(int ship, out shipManager sm, int invertLook = 0)
     {
         World w = new World("hangar");
         // Mouse look reads these at the start.
         PlayerPrefs.SetFloat("sensitvity", 100);
         PlayerPrefs.SetInt("invertLook", invertLook);
-        w.Do("click Load_Ship", "load sandbox", "click Play_Solo", "wait 1", "key C");
+        w.Do("select Ship_Names " + ship, "click Load_Ship", "load sandbox", "click Play_Solo", "wait 1", "key C");
         sm = GMData.GMDataScript.allAirships[0].GetComponent<shipManager>();
+        return w;
+    }
+
+    // Dune built as the player's own, held still so its deck stays level, the HUD on (Tab twice).
+    public static World Aboard(out shipManager sm, int invertLook = 0)
+    {
+        World w = Own(0, out sm, invertLook);
         sm.rb.isKinematic = true;
         // C carries the player there from its fall at the spawn without stopping the fall's clock. It lands.
         Pc.hpModule.resetFallTimer();
@@ -50,6 +57,13 @@ public class PlayerTests
         playercontrol pc = Pc;
         pc.transform.position = part.transform.TransformPoint(offset + new Vector3(0, 0.13f, 0));
         Aim(w, part.transform.position);
+    }
+
+    // The player's eye 1.6 m above and 0.9 m behind a part, looking at its centre.
+    internal static void Look(World w, GameObject target)
+    {
+        Pc.transform.position = target.transform.TransformPoint(new Vector3(0, 1.6f, 0.9f)) - Vector3.up * Pc.camHeight;
+        Aim(w, target.transform.position);
     }
 
     // Turns the player and its camera to look at a point.
@@ -343,14 +357,14 @@ public class PlayerTests
         Assert.True(Vector3.Distance(body.lFoot.position, body.lFootIK.position) < 0.02f);
         Assert.Equal(0f, a.GetFloat("Height"));
         // Its swings, grip and shots as its client's commands arrive.
-        NetworkWeaver.Command(cmd, typeof(commands), "CmdDamageSwing", new object[0]);
+        MatchTests.Cmd(cmd, "CmdDamageSwing");
         Assert.True(a.ConsumeTrigger("Secondary Attack"));
-        NetworkWeaver.Command(cmd, typeof(commands), "CmdRepairSwing", new object[0]);
+        MatchTests.Cmd(cmd, "CmdRepairSwing");
         Assert.True(a.ConsumeTrigger("Primary Attack"));
-        NetworkWeaver.Command(cmd, typeof(commands), "CmdAdjustGrip", new object[] { true, 1 });
+        MatchTests.Cmd(cmd, "CmdAdjustGrip", true, 1);
         Assert.Equal(new[] { false, true, false, false, false }, body.tools.Select(t => t.activeSelf));
         Assert.Equal(1, a.GetInteger("Grip"));
-        NetworkWeaver.Command(cmd, typeof(commands), "CmdFireRevolver", new object[] { Vector3.one });
+        MatchTests.Cmd(cmd, "CmdFireRevolver", Vector3.one);
         Assert.Equal(Vector3.one, body.tools[1].GetComponent<Revolver>().lr.GetPosition(1));
     }
 
@@ -361,7 +375,7 @@ public class PlayerTests
         World w = new World("multiplayerLobby");
         NetworkLobbyManager net = (NetworkLobbyManager)NetworkManager.singleton;
         net.StartClient();
-        ClientScene.SpawnAsServer(Object.Instantiate(net.lobbyPlayerPrefab.gameObject), 9, true);
+        LobbyTests.Spawn(null, 9, true);
         w.Do("frames 1");
         lobbyPlayerManager.localLobbyPM.playerTeamNum = 0;
         w.Do("load deathmatch");
@@ -373,10 +387,10 @@ public class PlayerTests
         }
         w.Do("wait 1");
         // The server's word: a captain teammate "Ann", a moderator on the other team.
-        NetworkWeaver.ClientRpc(DMTeamManager.DMTM, typeof(DMTeamManager), "RpcSetPlayerTeam", new object[] { players[1], 0, 0, true, false, new GameObject[0], 1 });
-        NetworkWeaver.ClientRpc(DMTeamManager.DMTM, typeof(DMTeamManager), "RpcSetPlayerTeam", new object[] { players[2], 1, 0, false, true, new GameObject[0], 2 });
-        NetworkWeaver.ClientRpc(DMTeamManager.DMTM, typeof(DMTeamManager), "RpcSyncInGameAlias", new object[] { players[1], "Ann" });
-        NetworkWeaver.ClientRpc(DMTeamManager.DMTM, typeof(DMTeamManager), "RpcSetPlayerTeam", new object[] { players[0], 0, 0, false, false, players.Take(2).ToArray(), 0 });
+        MatchTests.Rpc(DMTeamManager.DMTM, "RpcSetPlayerTeam", players[1], 0, 0, true, false, new GameObject[0], 1);
+        MatchTests.Rpc(DMTeamManager.DMTM, "RpcSetPlayerTeam", players[2], 1, 0, false, true, new GameObject[0], 2);
+        MatchTests.Rpc(DMTeamManager.DMTM, "RpcSyncInGameAlias", players[1], "Ann");
+        MatchTests.Rpc(DMTeamManager.DMTM, "RpcSetPlayerTeam", players[0], 0, 0, false, false, players.Take(2).ToArray(), 0);
         Transform view = Camera.main.transform;
         players[1].transform.position = view.position + view.forward * 5 - Vector3.up * 0.4f;
         w.Do("frames 2");

@@ -18,13 +18,6 @@ public class ShipBuildTests
     {
         World w = new World("hangar");
         w.Do("select Ship_Names 2", "click Load_Ship", "load sandbox", "click Play_Solo", "wait 1");
-        // C needs a local player; until the player prefab joins the scene, a plain one with playercontrol.
-        if (playercontrol.localPC == null)
-        {
-            playercontrol.localPC = new GameObject("Player");
-            playercontrol.localPC.SetActive(false);
-            playercontrol.localPC.AddComponent<playercontrol>();
-        }
         // Z, N and M take points 2, 3 and 1; Z again finds point 2 taken. C always takes point 0.
         w.Do("key Z", "key N", "key M", "key Z", "key C");
         GameObject[] ships = GMData.GMDataScript.allAirships.ToArray();

@@ -2,41 +2,18 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
+using static PlayerTests;
 
 // Ship systems and piloting (E1-E11) on the built-in ships, flown from the sandbox on a host, and the rules they
 // rest on: efficiency with draws, removing a draw, weapon groups, the disabled and dead states.
 public class ShipSystemsTests
 {
-    // The hangar's ship (0 Dune, 1 Exam, 2 Short, 3 Undertow) built as the player's own in the sandbox (C), with the
-    // HUD on (Tab shows the menu, Tab again plays).
+    // The hangar's ship built as the player's own (Own), with the HUD on (Tab shows the menu, Tab again plays).
     static World Aboard(int ship, out shipManager sm)
     {
-        World w = new World("hangar");
-        w.Do("select Ship_Names " + ship, "click Load_Ship", "load sandbox", "click Play_Solo", "wait 1", "key C", "key Tab", "key Tab");
-        sm = GMData.GMDataScript.allAirships[0].GetComponent<shipManager>();
+        World w = Own(ship, out sm);
+        w.Do("key Tab", "key Tab");
         return w;
-    }
-
-    // The player's eye 1.6 m above and 0.9 m behind a part, looking at its centre.
-    static void Look(World w, GameObject target)
-    {
-        playercontrol pc = playercontrol.localPC.GetComponent<playercontrol>();
-        Vector3 eye = target.transform.TransformPoint(new Vector3(0, 1.6f, 0.9f)), d = target.transform.position - eye;
-        pc.transform.position = eye - Vector3.up * pc.camHeight;
-        pc.transform.rotation = Quaternion.LookRotation(new Vector3(d.x, 0, d.z));
-        pc.cam.GetComponent<cameraControl>().v3Rotate.x = Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
-        pc.hpModule.resetFallTimer();
-        w.Do("frames 1");
-    }
-
-    static string Note()
-    {
-        return CrosshairManager.crosshair.note.text;
-    }
-
-    static T Part<T>(shipManager sm) where T : Component
-    {
-        return sm.GetComponentInChildren<T>();
     }
 
     // Takes the helm.

@@ -41,7 +41,7 @@ public class WeaponTests
         return ship.GetComponent<shipManager>();
     }
 
-    static readonly string Dune = Scenes.AiShips()[0].text, Short = Scenes.AiShips()[3].text;
+    internal static readonly string Dune = Scenes.AiShips()[0].text, Short = Scenes.AiShips()[3].text;
 
     static float[] Lost(shipManager ship)
     {
@@ -179,14 +179,10 @@ public class WeaponTests
     {
         var (w, ours, theirs) = Battle(Raft + "16 25 21 24 0 0 0 1 0\n", Short);
         turret t = ours.GetComponentInChildren<turret>();
-        playercontrol pc = playercontrol.localPC.GetComponent<playercontrol>();
+        playercontrol pc = PlayerTests.Pc;
         // The HUD on (Tab twice), the player stands by the turret looking at it.
         w.Do("key Tab", "key Tab");
-        Vector3 eye = t.transform.TransformPoint(new Vector3(0, 1.6f, 0.9f)), d = t.transform.position - eye;
-        pc.transform.position = eye - Vector3.up * pc.camHeight;
-        pc.transform.rotation = Quaternion.LookRotation(new Vector3(d.x, 0, d.z));
-        pc.cam.GetComponent<cameraControl>().v3Rotate.x = Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg;
-        w.Do("frames 1");
+        PlayerTests.Look(w, t.gameObject);
         Assert.Equal("E: Man Turret", CrosshairManager.crosshair.note.text);
         w.Do("key E", "frames 1");
         Assert.Same(pc.gameObject, t.user);

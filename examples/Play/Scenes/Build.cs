@@ -55,7 +55,7 @@ public static partial class Scenes
         Set(lc, "cloudCoverage", 0.5f);
 
         terrainDeformer td = terrain.AddComponent<terrainDeformer>();
-        td.dirtSplash = Host.Prefab("Dirt Splash", g => g.AddComponent<ParticleSystem>());
+        td.dirtSplash = Effect("Dirt Splash");
         td.deformAudio = Host.Prefab("Impact Sound", g => g.AddComponent<AudioSource>());
         td.doNotDeform = 2;
 
