@@ -19,6 +19,7 @@ public class ChatManager : MonoBehaviour
     public class LineMessage : MessageBase
     {
         public string text;
+        public GameObject sender;
     }
 
     // The client whose relayed lines this chat shows.
@@ -43,22 +44,39 @@ public class ChatManager : MonoBehaviour
     static void OnLine(NetworkMessage netMsg)
     {
         if (chatManager != null)
-            chatManager.AddMessage(netMsg.ReadMessage<LineMessage>().text, null, Color.white, FontStyle.Normal);
+        {
+            LineMessage line = netMsg.ReadMessage<LineMessage>();
+            chatManager.AddMessage(line.text, line.sender, Color.white, FontStyle.Normal);
+        }
+    }
+
+    // Enter in the chat field: the line goes to the server through the local player's commands, and the field
+    // empties. Without a player in the battle there is nobody to send it.
+    public void SendLine(string text)
+    {
+        GameObject pc = playercontrol.localPC;
+        if (string.IsNullOrEmpty(text) || pc == null)
+        {
+            return;
+        }
+        pc.GetComponent<commands>().CallCmdSendChatMessage(text, pc, pc.GetComponent<playerHP>().team);
+        ipf.text = "";
     }
 
     // The server side of CmdSendChatMessage: relays the line to every client. A server with no local client (a
     // dedicated one) shows it itself.
     public static void RecieveMessage(string text, GameObject sender, int team)
     {
-        NetworkServer.SendToAll(LineMsg, new LineMessage { text = text });
+        NetworkServer.SendToAll(LineMsg, new LineMessage { text = text, sender = sender });
         if (!NetworkServer.localClientActive && chatManager != null)
             chatManager.AddMessage(text, sender, Color.white, FontStyle.Normal);
     }
 
-    // sender is null for the game's own lines. The meaning of flag is not visible yet: every caller passes false.
+    // sender is null for the game's own lines; a player's line starts with its alias. The meaning of flag is not
+    // visible yet: every caller passes false.
     public void AddMessage(string text, GameObject sender, Color color, FontStyle style, bool flag = false)
     {
-        string line = Format(text, color, style);
+        string line = Format(sender == null ? text : sender.GetComponent<playerHP>().alias + ": " + text, color, style);
         chatText.text = string.IsNullOrEmpty(chatText.text) ? line : chatText.text + "\n" + line;
     }
 

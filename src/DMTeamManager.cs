@@ -1273,14 +1273,15 @@ public class DMTeamManager : NetworkBehaviour
     /// Sends a new client the lobby in a fixed order. First comes the seat count as message 108,
     /// then a 0.2 s pause. Then comes one message 104 per other player, then one per AI captain,
     /// 0.1 s apart. The order matters because applying the seat count runs InitDMTM on the client,
-    /// which wipes any seats already applied. A client whose version string differs is disconnected
-    /// before anything is sent.
+    /// which wipes any seats already applied. A client whose version string differs is told why
+    /// (message 109, reason 0) and disconnected before anything else is sent.
     /// </summary>
     IEnumerator DispenseLobbyState(NetworkMessage netMsg)
     {
         requestLobbyState newMsg = netMsg.ReadMessage<requestLobbyState>();
         if (newMsg.version != DMTM.version)
         {
+            NetworkServer.SendToClient(netMsg.conn.connectionId, 109, new DMManager.RejectPlayer());
             netMsg.conn.Disconnect();
             yield break;
         }

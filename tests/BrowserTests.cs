@@ -14,90 +14,38 @@ using Xunit;
 // then the list rules the browser rests on.
 public class BrowserTests
 {
-    // A start of the game in a process of its own, with its own folders, driven through its console.
-    sealed class Start : IDisposable
-    {
-        readonly Process process;
-        readonly StringBuilder output = new StringBuilder();
-        readonly string dir;
-
-        public Start(params string[] args)
-        {
-            dir = Path.Combine(Path.GetTempPath(), "airships-tests", Guid.NewGuid().ToString("N"));
-            ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true
-            };
-            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Play.dll"));
-            foreach (string a in args)
-                info.ArgumentList.Add(a);
-            foreach (string a in new[] { "--data", Path.Combine(dir, "Data"), "--persistent", Path.Combine(dir, "Persistent") })
-                info.ArgumentList.Add(a);
-            process = Process.Start(info);
-            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-            process.BeginOutputReadLine();
-        }
-
-        public string Output { get { lock (output) return output.ToString(); } }
-
-        public void Do(string line) { process.StandardInput.WriteLine(line); }
-
-        public void Dispose()
-        {
-            process.Kill(true);
-            process.WaitForExit();
-            process.Dispose();
-            Directory.Delete(dir, true);
-        }
-    }
-
-    // Runs the starts (and this process's world) a tenth of a second at a time until done, for at most 30 s.
-    static void Until(Func<bool> done, World here, params Start[] starts)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out");
-            foreach (Start s in starts)
-                s.Do("wait 0.1");
-            here?.Do("wait 0.1");
-            Thread.Sleep(20);
-        }
-    }
-
     [Fact]
     public void PublicServerIsListedBrowsedAndRelisted()
     {
         using Start list = new Start("listhost");
-        Until(() => list.Output.Contains("scene: listhost"), null);
+        World.Until(() => list.Output.Contains("scene: listhost"), null);
         using Start server = new Start("multiplayerLobby", "--listhost", "127.0.0.1");
         // The server's own look at the list comes in before its player hosts.
         int frames = 0;
-        Until(() => server.Output.Contains("scene: multiplayerLobby") && ++frames > 10, null, list, server);
+        World.Until(() => server.Output.Contains("scene: multiplayerLobby") && ++frames > 10, null, list, server);
         // B3: the public server registers "<name>/<version>" with the list host (B2), then hosts.
         server.Do("click Host");
-        Until(() => list.Output.Contains("Server Names: New Airmen Server/1.0") && server.Output.Contains("Start Match: shown"), null, list, server);
+        World.Until(() => list.Output.Contains("Server Names: New Airmen Server/1.0") && server.Output.Contains("Start Match: shown"), null, list, server);
 
         // B1: a browsing client gets the list; the server's button joins it through the menu.
         World w = new World("multiplayerLobby");
-        Until(() => Player.Find("Server List").transform.childCount == 1, w, list);
+        World.Until(() => Player.Find("Server List").transform.childCount == 1, w, list);
         w.Do("click New Airmen Server/1.0");
         Assert.Equal("127.0.0.1", PlayerPrefs.GetString("lastIP"));
         Assert.True(Player.Find("Connecting").activeSelf);
 
         // A7, public: the server is re-listed "(In Game)", then changes to the play scene; 45 s on StartAnyway fires.
         server.Do("click Start_Match");
-        Until(() => server.Output.Contains("scene: deathmatch"), null, list, server);
+        World.Until(() => server.Output.Contains("scene: deathmatch"), null, list, server);
         Assert.Contains("New Airmen Server (In Game)/1.0", list.Output);
         server.Do("wait 45");
         server.Do("show Team_Manager");
-        Until(() => server.Output.Contains("skipAnyway=True"), null);
+        World.Until(() => server.Output.Contains("skipAnyway=True"), null);
 
         // A8: after the match the reloaded lobby registers again, as public as before.
         int mark = server.Output.Length;
         server.Do("call Team_Manager DMTeamManager endDeathmatch -2");
-        Until(() => list.Output.Contains("(In Game)/1.0\nNew Airmen Server/1.0\n") && server.Output.Substring(mark).Contains("Start Match: shown"), null, list, server);
+        World.Until(() => list.Output.Contains("(In Game)/1.0\nNew Airmen Server/1.0\n") && server.Output.Substring(mark).Contains("Start Match: shown"), null, list, server);
     }
 
     static void Receive(ServerBrowser sb, string method, object payload)

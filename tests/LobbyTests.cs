@@ -61,35 +61,37 @@ public class LobbyTests
         return Join(alias, ship, out _);
     }
 
-    // A client's world: joined at an address no server answers, so what its server sends is the test's to hand it
-    // (within the 10 s the menu waits), with the Ready button the menu shows once connected.
-    internal static World Client(bool fromHangar = false)
+    // The lobby hosted privately by a start of its own, which then runs lines.
+    internal static Start ServerStart(params string[] lines)
     {
-        World w = new World(fromHangar ? "hangar" : "multiplayerLobby");
-        if (fromHangar)
-            w.Do("click Load_Ship", "load multiplayerLobby");
-        w.Do("type IP_Field 10.0.0.1", "click Join");
-        DMManager.mainMenu.readyUpButton.SetActive(true);
+        // The world an earlier test left in this process lets go of the server's port.
+        Host.Reset();
+        Start s = new Start("multiplayerLobby");
+        s.Do("click Public_Host", "click Host");
+        World.Until(() => s.Output.Contains("Start Match: shown"), null, s);
+        s.Do(lines);
+        return s;
+    }
+
+    // A player's start, named alias, with its first saved ship from the hangar, joined to the server start.
+    internal static Start PlayerStart(string alias, Start server)
+    {
+        Start s = new Start(new[] { "hangar" }, "{\"alias\": \"" + alias + "\", \"sensitvity\": 100}");
+        s.Do("click Load_Ship", "load multiplayerLobby", "type IP_Field 127.0.0.1", "click Join");
+        World.Until(() => s.Output.Contains("Name Tag: " + alias), null, server, s);
+        return s;
+    }
+
+    // This world as the player "Me" (mouse look on), with that saved ship (in name order) from the hangar, joined to
+    // the server start.
+    internal static World Joined(Start server, int ship, params Start[] others)
+    {
+        World w = new World("hangar");
+        PlayerPrefs.SetString("alias", "Me");
+        PlayerPrefs.SetFloat("sensitvity", 100);
+        w.Do("select Ship_Names " + ship, "click Load_Ship", "load multiplayerLobby", "type IP_Field 127.0.0.1", "click Join");
+        World.Until(() => lobbyPlayerManager.localLobbyPlayer != null && lobbyPlayerManager.localLobbyPM.alias == "Me", w, others.Append(server).ToArray());
         return w;
-    }
-
-    // A lobby player the server spawned in this client world.
-    internal static lobbyPlayerManager Spawn(string alias, uint netId, bool local = false)
-    {
-        GameObject g = Object.Instantiate(((NetworkLobbyManager)NetworkManager.singleton).lobbyPlayerPrefab.gameObject);
-        g.GetComponent<lobbyPlayerManager>().alias = alias;
-        ClientScene.SpawnAsServer(g, netId, local);
-        return g.GetComponent<lobbyPlayerManager>();
-    }
-
-    // The server's message 104 about one seat; no player means an AI captain with built-in ship aiShip.
-    static void Seat(lobbyPlayerManager p, int team, int cap, int crew, saveData2 ship = null, bool locked = false, int aiShip = 0)
-    {
-        NetworkManager.singleton.client.Deliver(104, new DMTeamManager.returnLobbyState
-        {
-            player = p == null ? null : p.gameObject, teamNum = team, captainNum = cap, crewNum = crew, crewLocked = locked,
-            ship = ship ?? new saveData2(), isAI = p == null, aiShip = aiShip
-        });
     }
 
     static GameObject AiBadge(int n = 0)
@@ -103,36 +105,31 @@ public class LobbyTests
     }
 
     [Fact]
-    public void JoiningClientGetsTheLobbyState()
+    public void AClientStartGetsTheLobbyAndAsksForSeats()
     {
-        World w = Server();
-        lobbyPlayerManager ann = Join("Ann", Ship(150));
-        Cmd(ann, "CmdSendCaptainRequest", ann.gameObject, 0, 1);
-        Cmd(ann, "CmdSendLockRequest", true);
-        w.Do("click Add_AI_Team_2");
-        Join("Bob", null, out NetworkClient bob);
-        bob.Send(103, new DMTeamManager.requestLobbyState { version = "1.0" });
-        w.Do("wait 1");
-        // The seat count, then Ann's seat, then the AI's; nothing about Bob himself.
-        Assert.Equal(new short[] { 108, 104, 104 }, bob.received.Select(m => m.msgType).ToArray());
-        string[] mass = { Text("Team 1 Mass"), Text("Team 2 Mass") };
-        float bar = Bar();
-        uint annId = ann.netId.Value;
-        // A client of another version is sent away.
-        Join("Cid", null, out NetworkClient cid);
-        cid.Send(103, new DMTeamManager.requestLobbyState { version = "0.9" });
-        Assert.False(cid.isConnected);
-
-        Client();
-        Spawn("Ann", annId);
-        NetworkManager.singleton.client.Deliver(108, bob.received[0].ReadMessage<DMTeamManager.LobbySize>());
-        foreach (NetworkMessage m in bob.received.Skip(1))
-            NetworkManager.singleton.client.Deliver(104, m.ReadMessage<DMTeamManager.returnLobbyState>());
-        Assert.Equal("Ann", Text("Captain 1-2 Label"));
-        Assert.Equal("AI Captain", Text("Captain 2-1 Label"));
-        Assert.True(Team.isCrewLocked[0][1]);
-        Assert.Equal(mass, new[] { Text("Team 1 Mass"), Text("Team 2 Mass") });
-        Assert.Equal(bar, Bar());
+        using Start server = ServerStart("click Add_AI_Team_2");
+        using Start ann = PlayerStart("Ann", server);
+        ann.Do("wait 1.1", "click Captain_Team_1", "wait 1.1", "click Lock_Crew");
+        World.Until(() => server.Output.Contains("Captain 1-1 Label: Ann"), null, server, ann);
+        // C1: the seats taken before this client came, Ann's crew locked, her ship in her team's mass.
+        World w = Joined(server, 0, ann);
+        World.Until(() => Text("Captain 1-1 Label") == "Ann" && Text("Captain 2-1 Label") == "AI Captain", w, server, ann);
+        Assert.True(Team.isCrewLocked[0][0]);
+        Assert.Equal(Mass(0), Team.tMass[0]);
+        // C5: a private crew takes nobody. C3: the next captain seat, as the server and Ann see it; at most one
+        // change a second.
+        Assert.Contains("This crew is private", w.Do("wait 1.1", "click Crew_1-1"));
+        Assert.Contains("You cannot change positions so rapidly", w.Do("wait 1.1", "click Captain_Team_1", "click Captain_Team_2"));
+        World.Until(() => Text("Captain 1-2 Label") == "Me" && ann.Output.Contains("Captain 1-2 Label: Me"), w, server, ann);
+        Assert.Contains("You cannot change crew privacy so rapidly", w.Do("wait 1.1", "click Lock_Crew", "click Lock_Crew"));
+        // C6: leaving the seat empties it everywhere.
+        w.Do("wait 1.1", "click Spectate");
+        World.Until(() => Text("Captain 1-2 Label") == "No Captain" && server.Output.Contains("Captain 1-2 Label: No Captain"), w, server, ann);
+        // C4: once Ann opens her crew, this client joins it.
+        ann.Do("click Lock_Crew");
+        World.Until(() => !Team.isCrewLocked[0][0], w, server, ann);
+        w.Do("wait 1.1", "click Crew_1-1");
+        World.Until(() => Text("Crew 1-1 Label") == "1 / 4" && ann.Output.Contains("Crew 1-1 Label: 1 / 4"), w, server, ann);
     }
 
     [Fact]
@@ -169,11 +166,6 @@ public class LobbyTests
         }
         Assert.Equal("No Captain", Text("Captain 1-1 Label"));
         Assert.Equal(1500f, Team.tMass[0]);
-
-        // A client changes seats at most once a second.
-        World cw = Client();
-        Spawn("Me", 9, true);
-        Assert.Contains("You cannot change positions so rapidly", cw.Do("wait 1.1", "click Captain_Team_1", "click Captain_Team_2"));
     }
 
     [Fact]
@@ -188,12 +180,6 @@ public class LobbyTests
         Assert.Equal("4 / 4", Text("Crew 1-2 Label"));
         Assert.Equal(new[] { 0, 1, 1 }, new[] { crew[0].playerTeamNum, crew[0].playerCaptainNum, crew[0].playerCrewNum });
         Assert.Equal(-1, crew[4].playerTeamNum);
-
-        // A client is told when a crew is private.
-        World cw = Client();
-        Seat(Spawn("Ann", 2), 0, 1, -1, Ship(150), true);
-        Spawn("Me", 9, true);
-        Assert.Contains("This crew is private", cw.Do("wait 1.1", "click Crew_1-2"));
     }
 
     [Fact]
@@ -213,13 +199,6 @@ public class LobbyTests
         Cmd(ann, "CmdSendLockRequest", false);
         Cmd(bob, "CmdSendCrewRequest", 0, 1);
         Assert.Equal("1 / 4", Text("Crew 1-2 Label"));
-
-        // A client's lock toggle asks at most once a second; too soon it flips back.
-        World cw = Client();
-        Seat(Spawn("Me", 9, true), 0, 0, -1, Ship(150));
-        string said = cw.Do("wait 1.1", "click Lock_Crew", "click Lock_Crew");
-        Assert.Contains("You cannot change crew privacy so rapidly", said);
-        Assert.True(World.Find<Toggle>("Lock Crew").isOn);
     }
 
     [Fact]
@@ -282,36 +261,6 @@ public class LobbyTests
     }
 
     [Fact]
-    public void ReadyOnlyAfterAMinuteOfLobby()
-    {
-        World w = new World("multiplayerLobby");
-        // A client for longer than the menu waits for an answer.
-        NetworkManager.singleton.StartClient();
-        DMManager.mainMenu.readyUpButton.SetActive(true);
-        Spawn("Me", 9, true);
-        w.Do("wait 29.5", "click Ready_Up");
-        Assert.Equal("Ready Up", Text("Ready Label"));
-        Assert.Equal("4:30", Text("Lobby Timer"));
-        w.Do("wait 31", "click Ready_Up");
-        Assert.Equal("Unready", Text("Ready Label"));
-        Assert.Equal(Color.green, World.Find<Button>("Ready Up").targetGraphic.color);
-    }
-
-    [Fact]
-    public void EveryoneReadyLaunchesTheMatch()
-    {
-        World w = Server();
-        lobbyPlayerManager ann = Join("Ann"), bob = Join("Bob");
-        // What their ready messages do on the server.
-        ann.GetComponent<NetworkLobbyPlayer>().SendReadyToBeginMessage();
-        w.Do("frames 2");
-        Assert.Equal("multiplayerLobby", SceneManager.GetActiveScene().name);
-        bob.GetComponent<NetworkLobbyPlayer>().SendReadyToBeginMessage();
-        w.Do("frames 2");
-        Assert.Equal("deathmatch", SceneManager.GetActiveScene().name);
-    }
-
-    [Fact]
     public void LobbyClockLaunchesOnlyWithACaptainOnEachTeam()
     {
         World w = Server();
@@ -335,36 +284,19 @@ public class LobbyTests
     }
 
     [Fact]
-    public void PlayerListOrdersAndColoursTheBadges()
+    public void AClientShowsItsShipListsThePlayersAndOpensTheirMenus()
     {
-        World w = Client();
-        lobbyPlayerManager cid = Spawn("Cid", 4), ann = Spawn("Ann", 2), bob = Spawn("Bob", 3), me = Spawn("Me", 9, true);
-        Seat(ann, 0, 1, -1, Ship(150));
-        Seat(bob, 0, 1, 1);
-        Seat(null, 1, 0, 0);
-        w.Do("frames 2");
-        Transform list = Player.Find("Player List").transform;
-        string[] order = Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponent<PlayerBlock>().nameTag.text).ToArray();
-        Assert.Equal(new[] { "Ann", "Bob", "AI: Dune", "Cid", "Me" }, order);
-        Color[] colours = Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponent<PlayerBlock>().nameTagBackground.color).ToArray();
-        Assert.Equal(new[] { new Color(0, 0.2f, 1), new Color(0, 0.2f, 1), new Color(1, 0, 0), Color.white, Color.white }, colours);
-        Assert.Equal(1, bob.pb.md);
-        Assert.Equal(Color.red, ann.pb.isYouFlag.color);
-        Assert.Equal(Color.green, AiBadge().GetComponent<PlayerBlock>().isYouFlag.color);
-        Assert.Equal(new Color(1, 0.84f, 0), me.pb.isYouFlag.color);
-    }
-
-    [Fact]
-    public void BackgroundShowsTheShipTurningAndZooming()
-    {
-        World w = Client(true);
+        using Start server = ServerStart("click Add_AI_Team_2");
+        using Start ann = PlayerStart("Ann", server), bob = PlayerStart("Bob", server);
+        World w = Joined(server, 0, ann, bob);
+        // C12: the own ship turns behind the lobby: one frame of spin with the button down, then one more with the
+        // mouse moved; the wheel zooms.
         Transform location = Player.Find("Ship Location").transform;
         Transform own = location.GetChild(0);
         Assert.Equal(localPlayer.localBottle.shipFile.objID.Length, own.childCount);
         float turned = location.eulerAngles.y;
         w.Do("wait 1");
         Assert.Equal(turned + 20f, location.eulerAngles.y, 1);
-        // One frame of spin with the button down, then one more with the mouse moved.
         w.Do("button lmb down", "mouse 5 0");
         Assert.Equal(turned + 20f + 0.8f - 2f, location.eulerAngles.y, 1);
         w.Do("mouse 0 0 1000");
@@ -372,42 +304,42 @@ public class LobbyTests
         w.Do("mouse 0 0 -5000");
         Assert.Equal(50f, Camera.main.orthographicSize);
 
-        // Seated as captain, the captain's ship (as the server stored it) takes the place of the own one.
-        lobbyPlayerManager me = Spawn("Me", 9, true);
-        w.Do("frames 1");
-        saveData2 ship = Short;
-        Rpc(Team, "RpcPropogateCaptainPosition", me.gameObject, 0, 0, false, ship);
-        w.Do("frames 1");
+        // This client captains blue's first seat with Bob in its crew; Ann captains the second.
+        w.Do("wait 1.1", "click Captain_Team_1");
+        World.Until(() => Text("Captain 1-1 Label") == "Me", w, server, ann, bob);
+        bob.Do("wait 1.1", "click Crew_1-1");
+        ann.Do("wait 1.1", "click Captain_Team_1");
+        World.Until(() => Text("Crew 1-1 Label") == "1 / 4" && Text("Captain 1-2 Label") == "Ann", w, server, ann, bob);
+        // The captain's ship, as the server stored it, takes the place of the own one.
         Assert.False(own.gameObject.activeSelf);
-        Assert.Equal(ship.objID.Length, location.GetChild(1).childCount);
-    }
+        Assert.Equal(localPlayer.localBottle.shipFile.objID.Length, location.GetChild(1).childCount);
+        // C11: captains by seat with their crews, the AIs, then the others; seat colours; flags for this
+        // player, the AI and who is not ready.
+        Transform list = Player.Find("Player List").transform;
+        PlayerBlock[] badges = Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponent<PlayerBlock>()).ToArray();
+        Assert.Equal(new[] { "Me", "Bob", "Ann", "AI: Dune" }, badges.Select(b => b.nameTag.text));
+        Assert.Equal(new[] { new Color(0, 0, 1), new Color(0, 0, 1), new Color(0, 0.2f, 1), new Color(1, 0, 0) }, badges.Select(b => b.nameTagBackground.color));
+        Assert.Equal(1, badges[1].md);
+        Assert.Equal(new[] { new Color(1, 0.84f, 0), Color.red, Color.red, Color.green }, badges.Select(b => b.isYouFlag.color));
 
-    [Fact]
-    public void RightClickOpensTheSeatsMenuAtTheCursor()
-    {
-        World w = Client();
-        lobbyPlayerManager me = Spawn("Me", 9, true), bob = Spawn("Bob", 3), cid = Spawn("Cid", 4);
-        Seat(me, 0, 0, -1, Ship(150));
-        Seat(bob, 0, 0, 1);
-        Seat(null, 1, 2, 0, aiShip: 2);
-        w.Do("frames 2", "mousepos 300 200", "press Crew_1-1 right");
+        // C13: a right click on a seat opens its menu at the cursor; in the top half the AI menu opens 130 lower.
+        w.Do("mousepos 300 200", "press Crew_1-1 right");
         PopupMenu seat = World.Find<PopupMenu>("Seat Options");
         Assert.True(seat.gameObject.activeSelf);
         Assert.Equal(new Vector3(301, 199, 0), seat.transform.position);
         Assert.Equal(1, seat.id);
-        // In the top half the AI menu opens 130 lower.
         w.Do("mousepos 300 900");
         RightClick(AiBadge());
         Assert.Equal(new Vector3(301, 770, 0), Player.Find("AI Options").transform.position);
-        Assert.Equal(12, World.Find<PopupMenu>("AI Options").id);
+        Assert.Equal(10, World.Find<PopupMenu>("AI Options").id);
         // The own crew's member can be kicked, anyone else invited; a left click does nothing.
-        RightClick(bob.pb.gameObject);
-        Assert.Same(bob, World.Find<PopupMenu>("Kick Options").target);
+        RightClick(badges[1].gameObject);
+        Assert.Same(badges[1].lb, World.Find<PopupMenu>("Kick Options").target);
         Assert.False(Player.Find("Invite Options").activeSelf);
-        EventSystem.PointerDown(cid.pb.gameObject, PointerEventData.InputButton.Left);
+        EventSystem.PointerDown(badges[2].gameObject, PointerEventData.InputButton.Left);
         Assert.False(Player.Find("Invite Options").activeSelf);
-        RightClick(cid.pb.gameObject);
-        Assert.Same(cid, World.Find<PopupMenu>("Invite Options").target);
+        RightClick(badges[2].gameObject);
+        Assert.Same(badges[2].lb, World.Find<PopupMenu>("Invite Options").target);
         Assert.True(UIAudiomanager.UIAM.mouseover.isPlaying);
     }
 

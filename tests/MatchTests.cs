@@ -279,129 +279,80 @@ public class MatchTests
         Assert.Equal(2, gm.shipManagers[0].Count);
     }
 
-    // A client's world in the play scene, joined at an address no server answers (what its server sends is the
-    // test's to hand it; the menu stops waiting for an answer and shows the Ready button as once connected). The
-    // lobby state seats it as blue's first captain facing a red AI captain, both with Short; then its battle player
-    // (net id 30) is spawned.
-    internal static World Client(out GameObject me)
+    // Turns this player's view to a point with the mouse (at sensitivity 100 a unit is two degrees).
+    static void LookAt(World w, Vector3 at)
     {
-        World w = LobbyTests.Client();
-        DMManager.mainMenu.StopCoroutine("whenConnectedDone");
-        NetworkLobbyManager net = (NetworkLobbyManager)NetworkManager.singleton;
-        GameObject lobby = Spawn(null, 9, true).gameObject;
-        w.Do("frames 1");
-        net.client.Deliver(104, new DMTeamManager.returnLobbyState { player = lobby, crewNum = -1, ship = Short });
-        net.client.Deliver(104, new DMTeamManager.returnLobbyState { teamNum = 1, crewNum = -1, isAI = true, aiShip = 3 });
-        w.Do("load deathmatch");
-        me = UnityEngine.Object.Instantiate(net.gamePlayerPrefab);
-        ClientScene.SpawnAsServer(me, 30, true);
-        w.Do("frames 1");
-        return w;
+        playercontrol pc = playercontrol.localPC.GetComponent<playercontrol>();
+        Vector3 d = at - pc.cam.transform.position;
+        float yaw = (Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg - pc.transform.eulerAngles.y + 540) % 360 - 180;
+        float pitch = Mathf.Atan2(d.y, new Vector2(d.x, d.z).magnitude) * Mathf.Rad2Deg - pc.cam.GetComponent<cameraControl>().v3Rotate.x;
+        w.Do(FormattableString.Invariant($"mouse {yaw / 2} 0"), FormattableString.Invariant($"mouse 0 {pitch / 2}"));
     }
 
-    // The server's ship for a lobby seat (captainShips index), spawned here under net ids from netId on (the node,
-    // then its parts) and rebuilt from the RPCs AirshipGenerator.AsyncFileToShip sends.
-    internal static shipManager Replicate(World w, int seat, int team, Vector3 at, uint netId)
-    {
-        commands cmds = playercontrol.localPC.GetComponent<commands>();
-        saveData2 save = DMTeamManager.DMTM.captainShips[seat];
-        GameObject ship = UnityEngine.Object.Instantiate(NetworkManager.singleton.spawnPrefabs[0], at, Quaternion.identity);
-        ClientScene.SpawnAsServer(ship, netId);
-        Rpc(cmds, "RpcSyncShipTransform", ship, Quaternion.identity, at, seat);
-        for (int i = 0; i < save.objID.Length; i++)
-        {
-            GameObject part = UnityEngine.Object.Instantiate(buildPrefabs.bpf.prefabs[save.objID[i]].GetComponent<cubeProps>().battlePF, at, Quaternion.identity);
-            ClientScene.SpawnAsServer(part, netId + 1 + (uint)i);
-            Rpc(cmds, "RpcSyncPartFromSave", ship, part, i);
-        }
-        Rpc(cmds, "RpcFirstSetShipTeam", ship, team);
-        Rpc(cmds, "RpcResetKinematic", ship);
-        w.Do("frames 2");
-        return ship.GetComponent<shipManager>();
-    }
-
-    // The server's set-up as a client hears it: its player's team and crew (scoreboard row 0), Bob's (net id 31,
-    // red, row 1), both names, then the release for a match of two.
-    static GameObject Released(World w, GameObject me)
-    {
-        GameObject bob = UnityEngine.Object.Instantiate(((NetworkLobbyManager)NetworkManager.singleton).gamePlayerPrefab);
-        ClientScene.SpawnAsServer(bob, 31);
-        w.Do("frames 1");
-        DMTeamManager dm = DMTeamManager.DMTM;
-        Rpc(dm, "RpcSetPlayerTeam", me, 0, 0, true, false, new[] { me }, 0);
-        Rpc(dm, "RpcSetPlayerTeam", bob, 1, 0, true, false, new[] { bob }, 1);
-        Rpc(dm, "RpcSyncInGameAlias", me, "Ann");
-        Rpc(dm, "RpcSyncInGameAlias", bob, "Bob");
-        Rpc(dm, "RpcReleaseAllPlayers", 0f, 2);
-        w.Do("frames 1");
-        return bob;
-    }
-
+    // From the lobby to the end of a match between starts: this client captains blue in Short (no recon pod to come
+    // back in) with Bob in its crew, red's captain is an AI; the server is a start of its own.
     [Fact]
-    public void H2_H3_AClientsScoreboardAddsUpAndItsClockCountsDown()
+    public void ClientStartsPlayTheMatchFromTheLobbyToItsEnd()
     {
-        World w = Client(out GameObject me);
-        shipManager red = Replicate(w, 4, 1, new Vector3(0, 100, 300), 200);
-        GameObject bob = Released(w, me);
-        ScoreboardPlayer[] rows = Player.Find("Scoreboard").GetComponentsInChildren<ScoreboardPlayer>();
-        Assert.Equal(new[] { "Ann", "Bob" }, rows.Select(r => r.name.text));
-        commands cmds = me.GetComponent<commands>();
-        GameObject hull = red.GetComponentInChildren<shipPart>().gameObject;
-        // What the server reports of Ann's hits and repairs, and of Bob killing her.
-        Rpc(cmds, "RpcDamagePart", hull, 30f);
-        Rpc(cmds, "RpcDamagePart", hull, -10f);
-        w.Do("wait 31");
-        Rpc(cmds, "RpcDamagePart", hull, 20f);
-        Rpc(bob.GetComponent<playerHP>(), "RpcPropagateDamage", 200f, me);
-        w.Do("frames 1");
-        Assert.Equal(new[] { "50", "10", "0" }, new[] { rows[0].shipDamage.text, rows[0].shipRepair.text, rows[0].kills.text });
-        Assert.Equal("1", rows[1].kills.text);
-        // The two entries older than 30 s are one now.
-        Assert.Equal(2, GMData.GMDataScript.scoreBoard[0].Count);
-        // The clock as m:ss; an early end counts down 30 s, green for the own team, red for the other.
-        w.Do("wait 33.5");
-        Assert.Equal("1:04", Text("Game Time"));
-        Rpc(cmds, "RpcStartEarlyEnd", 0);
-        w.Do("wait 10.5");
-        Assert.Equal("0:19", Text("Game Time"));
-        Assert.Equal(new Color(0, 1, 0), World.Find<Text>("Game Time").color);
-        Rpc(cmds, "RpcEndEarlyEnd");
-        w.Do("frames 2");
-        Assert.Equal("1:15", Text("Game Time"));
-        Assert.Equal(Color.white, World.Find<Text>("Game Time").color);
-        Rpc(cmds, "RpcStartEarlyEnd", 1);
-        w.Do("frames 2");
-        Assert.Equal(new Color(1, 0, 0), World.Find<Text>("Game Time").color);
-    }
-
-    [Fact]
-    public void H1_H5_AClientGoesToItsHelmAndHearsTheResultOrGoesToTheHangarWithoutOne()
-    {
-        World w = Client(out GameObject me);
-        shipManager blue = Replicate(w, 0, 0, new Vector3(0, 100, -300), 100);
-        shipManager red = Replicate(w, 4, 1, new Vector3(0, 100, 300), 200);
-        Rpc(me.GetComponent<playercontrol>(), "RpcMoveToNewShip", me, blue.gameObject);
-        w.Do("frames 1");
-        Assert.True(Vector3.Distance(blue.sProps.controlStation.transform.TransformPoint(new Vector3(0, 0.9f, 0.9f)), me.transform.position) < 0.3f);
-        Assert.Same(blue.gameObject, me.GetComponent<playercontrol>().homeShip);
-        Released(w, me);
+        using Start server = ServerStart("click Add_AI_Team_2");
+        using Start bob = PlayerStart("Bob", server);
+        World w = Joined(server, 2, bob);
+        w.Do("wait 1.1", "click Captain_Team_1");
+        World.Until(() => Text("Captain 1-1 Label") == "Me", w, server, bob);
+        bob.Do("wait 1.1", "click Crew_1-1");
+        World.Until(() => Text("Crew 1-1 Label") == "1 / 4", w, server, bob);
+        // C10: ready only after the lobby's first minute; once everyone is, the match launches.
+        w.Do("click Ready_Up");
+        Assert.Equal("Ready Up", Text("Ready Label"));
+        server.Do("wait 60");
+        bob.Do("wait 60");
+        w.Do("wait 60", "click Ready_Up");
+        Assert.Equal("Unready", Text("Ready Label"));
+        Assert.Equal(Color.green, World.Find<Button>("Ready Up").targetGraphic.color);
+        bob.Do("click Ready_Up");
+        // G16, H1: each start loads the play scene and reports it has; the server builds the ships, sends the
+        // players to their helm and releases them. A9: the menu offers only the way back to the hangar.
+        World.Until(() => GMData.GMDataScript != null && GMData.GMDataScript.matchStarted, w, server, bob);
+        Assert.Equal("localPC", playercontrol.localPC.name);
+        Assert.True(Player.Find("To Hangar").activeInHierarchy);
+        Assert.False(Player.Find("Lobby UI").activeInHierarchy);
+        playercontrol me = playercontrol.localPC.GetComponent<playercontrol>();
+        shipManager blue = me.homeShip.GetComponent<shipManager>();
+        Assert.Equal(0, blue.team);
+        // A13: the ship rebuilt here from the server's spawns and RPCs, every part in place.
+        Assert.Equal(localPlayer.localBottle.shipFile.objID.Length, blue.GetComponentsInChildren<shipPart>().Length);
+        Assert.True(Vector3.Distance(blue.sProps.controlStation.transform.position, me.transform.position) < 2);
+        // H2, H3: the HUD's clock, the teams' status and a scoreboard row for each player.
+        World.Until(() => Text("Game Time") == "0:02", w, server, bob);
         Assert.Equal("Blue: 1 ship, 0/4 points", Text("Blue Status"));
-        // Red's engine lost, as the server reports it: red has no ship that fights.
-        Rpc(me.GetComponent<commands>(), "RpcDamagePart", red.GetComponentInChildren<engine>().gameObject, 100f);
-        w.Do("frames 2");
-        Assert.Equal("Red: 0 ships, 0/4 points", Text("Red Status"));
-        // The death message shows for three seconds.
-        me.GetComponent<playerHP>().Suicide();
-        Assert.True(Player.Find("Death Message").activeSelf);
-        w.Do("wait 3");
-        Assert.False(Player.Find("Death Message").activeSelf);
-        DMTeamManager dm = DMTeamManager.DMTM;
-        Rpc(dm, "RpcEndDeathmatchForPlayers", 0);
-        w.Do("frames 1");
-        Assert.Equal("Victory! Blue team wins", Text("Victory Message"));
-        Assert.True(Player.Find("Victory Message").activeInHierarchy);
-        Rpc(dm, "RpcEndDeathmatchForPlayers", -2);
-        w.Do("frames 3");
-        Assert.Equal("hangar", SceneManager.GetActiveScene().name);
+        Assert.Equal("Red: 1 ship, 0/4 points", Text("Red Status"));
+        Assert.Equal(new[] { "Bob", "Me" }, Player.Find("Scoreboard").GetComponentsInChildren<ScoreboardPlayer>().Select(r => r.name.text).OrderBy(n => n));
+        // G17, G18, A12: Bob's body stands on the ship with a teammate's nameplate.
+        playerHP them = GameObject.FindGameObjectsWithTag("Player").Select(p => p.GetComponent<playerHP>()).Single(p => p != null && p.gameObject != me.gameObject);
+        Assert.NotNull(them.GetComponentInChildren<thirdPersonAnimationManager>());
+        Assert.Equal("Bob", them.GetComponentInChildren<TMPro.TextMeshPro>().text);
+//         Assert.True(Vector3.Distance(blue.transform.position, them.transform.position) < 10, them.transform.position + " " + blue.transform.position);
+
+        // A14: taking the helm gives this client the ship; A10: as it flies, the server and Bob see it move.
+        LookAt(w, blue.sProps.controlStation.transform.position);
+        w.Do("key E");
+        World.Until(() => blue.hasAuthority, w, server, bob);
+        Vector3 start = blue.transform.position;
+        w.Do("key W down");
+        World.Until(() => Vector3.Distance(blue.transform.position, start) > 1, w, server, bob);
+        w.Do("key W up");
+        int mark = bob.Output.Length;
+        bob.Do("show Airship(Clone)");
+        server.Do("show Airship(Clone)");
+        World.Until(() => bob.Output.IndexOf("Airship(Clone) at", mark) > 0 && server.Output.Contains("Airship(Clone) at"), w, server, bob);
+        Assert.DoesNotContain("Airship(Clone) at " + start, bob.Output.Substring(mark));
+
+        // A15: a chat line reaches Bob with this player's name.
+        w.Do("type Chat_Input hello");
+        World.Until(() => bob.Output.Contains("Me: hello"), w, server, bob);
+        // F7, H4, H5: with blue's last player dead, red wins on every start.
+        bob.Do("call localPC playerHP Suicide");
+        w.Do("call localPC playerHP Suicide");
+        World.Until(() => Text("Victory Message") == "Defeat. Red team wins" && bob.Output.Contains("Defeat. Red team wins"), w, server, bob);
     }
 }

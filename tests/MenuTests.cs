@@ -105,10 +105,12 @@ public class MenuTests
     [Fact]
     public void RejectionStopsTheClient()
     {
+        // A6: a client of another version is told why and stopped.
+        using Start server = LobbyTests.ServerStart();
         World w = new World("multiplayerLobby");
-        w.Do("type IP_Field 10.1.2.3", "click Join");
-        NetworkManager.singleton.client.Deliver(109, new DMManager.RejectPlayer { Reason = 0 });
-        Assert.Contains("rejected\ndisconnected due to mismatched version", w.log.ToString());
+        World.Find<DMTeamManager>("Team Manager").version = "0.9";
+        w.Do("type IP_Field 127.0.0.1", "click Join");
+        World.Until(() => w.log.ToString().Contains("rejected\ndisconnected due to mismatched version"), w, server);
         Assert.False(NetworkClient.active);
     }
 
@@ -132,16 +134,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void BattleModeLeavesOnlyTheHangarButton()
-    {
-        World w = new World("multiplayerLobby");
-        w.Do("type IP_Field 10.1.2.3", "click Join", "load deathmatch");
-        Assert.True(Shown("To Hangar"));
-        Assert.False(Shown("Lobby UI") || Shown("Team Buttons") || Shown("Disconnect") || Shown("Ready Up") || Shown("Multiplayer Buttons"));
-    }
-
-    [Fact]
-    public void ChatPingAndVisibilityRelays()
+    public void PingAndVisibilityRelays()
     {
         World w = new World("multiplayerLobby");
         w.Do("click Play_Solo", "wait 0.5");
@@ -155,10 +148,6 @@ public class MenuTests
         GameObject skeleton = new GameObject("Skeleton");
         p.AddComponent<playercontrol>().skeleton = skeleton;
         NetworkServer.AddPlayerForConnection(remote.connection, p, 1);
-
-        MatchTests.Cmd(cmds, "CmdSendChatMessage", "hello", p, 0);
-        Assert.Contains(remote.received, m => m.msgType == 111);
-        Assert.Contains("Chat Text: <color=#ffffff>hello</color>", w.Do("frames 1"));
 
         // A ping that left the client 50 ms ago.
         MatchTests.Cmd(cmds, "CmdPing", Time.fixedTime - 0.05f);

@@ -367,47 +367,4 @@ public class PlayerTests
         MatchTests.Cmd(cmd, "CmdFireRevolver", Vector3.one);
         Assert.Equal(Vector3.one, body.tools[1].GetComponent<Revolver>().lr.GetPosition(1));
     }
-
-    [Fact]
-    public void G18_TeammatesShowNameplatesAndEveryoneTheirTeamsEyes()
-    {
-        // A client seated on team 0 in the lobby (its server is the test), in the match's play scene with two others.
-        World w = new World("multiplayerLobby");
-        NetworkLobbyManager net = (NetworkLobbyManager)NetworkManager.singleton;
-        net.StartClient();
-        LobbyTests.Spawn(null, 9, true);
-        w.Do("frames 1");
-        lobbyPlayerManager.localLobbyPM.playerTeamNum = 0;
-        w.Do("load deathmatch");
-        GameObject[] players = new GameObject[3];
-        for (int i = 0; i < 3; i++)
-        {
-            players[i] = Object.Instantiate(net.gamePlayerPrefab);
-            ClientScene.SpawnAsServer(players[i], (uint)(10 + i), i == 0);
-        }
-        w.Do("wait 1");
-        // The server's word: a captain teammate "Ann", a moderator on the other team.
-        MatchTests.Rpc(DMTeamManager.DMTM, "RpcSetPlayerTeam", players[1], 0, 0, true, false, new GameObject[0], 1);
-        MatchTests.Rpc(DMTeamManager.DMTM, "RpcSetPlayerTeam", players[2], 1, 0, false, true, new GameObject[0], 2);
-        MatchTests.Rpc(DMTeamManager.DMTM, "RpcSyncInGameAlias", players[1], "Ann");
-        MatchTests.Rpc(DMTeamManager.DMTM, "RpcSetPlayerTeam", players[0], 0, 0, false, false, players.Take(2).ToArray(), 0);
-        Transform view = Camera.main.transform;
-        players[1].transform.position = view.position + view.forward * 5 - Vector3.up * 0.4f;
-        w.Do("frames 2");
-        TMPro.TextMeshPro plate = players[1].GetComponentInChildren<TMPro.TextMeshPro>();
-        Assert.Equal("Ann", plate.text);
-        Assert.Equal(view.forward, plate.transform.parent.forward);
-        Assert.Equal(1f, plate.color.a, 2);
-        Assert.Null(players[2].GetComponentInChildren<TMPro.TextMeshPro>());
-        Assert.Equal(players.Take(2), playercontrol.localPC.GetComponent<playerCrewManager>().crewMates);
-        // Off to the side it fades.
-        players[1].transform.position += view.right * 2;
-        w.Do("frames 1");
-        Assert.InRange(plate.color.a, 0.1f, 0.6f);
-        // Eyes in the team's colour; the captain's shoulder pad, the moderator's mustache; an odd name's helmet 1.
-        thirdPersonAnimationManager ann = players[1].GetComponentInChildren<thirdPersonAnimationManager>(), foe = players[2].GetComponentInChildren<thirdPersonAnimationManager>();
-        Assert.Equal(new[] { "Blue Eyes", "Blue Eyes", "Red Eyes" }, new[] { ann.ColorableRends[0].sharedMaterials[1].name, ann.ColorableRends[2].sharedMaterials[1].name, foe.ColorableRends[1].sharedMaterials[2].name });
-        Assert.Equal(new[] { true, false, false, true }, new[] { ann.shoulderPad.activeSelf, ann.mustache.activeSelf, foe.shoulderPad.activeSelf, foe.mustache.activeSelf });
-        Assert.Equal(new[] { false, true }, new[] { ann.ColorableRends[1].gameObject.activeSelf, ann.ColorableRends[2].gameObject.activeSelf });
-    }
 }

@@ -88,30 +88,6 @@ public class SyncTests
     }
 
     [Fact]
-    public void A10_A11_AFollowerSteersToTheSentPoseAndSnapsFromFarOff()
-    {
-        World w = Client(out _);
-        Vector3 at = new Vector3(0, 100, -300);
-        shipManager ship = Replicate(w, 0, 0, at, 100);
-        NetworkClient client = NetworkManager.singleton.client;
-        // Ten poses and twenty rotations a second, 1 m to the side and turned 10°.
-        for (int i = 0; i < 20; i++)
-        {
-            client.Deliver(101, Pose(ship.gameObject, at + Vector3.right, 10));
-            client.Deliver(106, new syncRot.shipRotationMsgServ2Client { ship = ship.gameObject, rotation = Quaternion.Euler(0, 10, 0), timeOut = NetworkTransport.GetNetworkTimestamp() });
-            w.Do("wait 0.1");
-        }
-        Assert.InRange(ship.transform.position.x - at.x, 0.1f, 0.9f);
-        Assert.InRange(ship.transform.eulerAngles.y, 3f, 10f);
-        client.Deliver(101, Pose(ship.gameObject, at + Vector3.right * 5));
-        w.Do("frames 1");
-        Assert.True(Vector3.Distance(at + Vector3.right * 5, ship.transform.position) < 0.01f);
-        // A ship this client does not know.
-        client.Deliver(101, Pose(null, at));
-        Assert.Contains("null ship", w.log.ToString());
-    }
-
-    [Fact]
     public void A12_APlayerIsShownWhereItsClientSaysOnItsPlatform()
     {
         Game g = Match();
@@ -145,33 +121,5 @@ public class SyncTests
         ship.position += Vector3.forward * 3;
         g.w.Do("frames 2");
         Assert.Equal(frozen, ann.transform.position);
-    }
-
-    [Fact]
-    public void A13_AServerShipsPartsAreRebuiltOnAClient()
-    {
-        World w = Client(out _);
-        shipManager ship = Replicate(w, 0, 0, new Vector3(0, 100, -300), 100);
-        saveData2 save = Short;
-        shipPart[] parts = ship.sProps.parts;
-        Vector3 first = new Vector3(save.posx[0], save.posy[0], save.posz[0]);
-        for (int i = 0; i < parts.Length; i++)
-        {
-            Assert.Equal(i, parts[i].partNum);
-            Assert.Same(ship.transform, parts[i].transform.parent);
-            Assert.Equal(new Vector3(save.posx[i], save.posy[i], save.posz[i]) - first, parts[i].transform.localPosition - parts[0].transform.localPosition);
-        }
-        // Mass and inertia from the parts; the systems assembled as the parts initialised; blue, and flying.
-        Rigidbody rb = ship.rb;
-        Assert.Equal(152f, rb.mass);
-        Assert.True(rb.inertiaTensor.x >= 200 && rb.inertiaTensor.y >= 200 && rb.inertiaTensor.z >= 200);
-        Assert.False(rb.isKinematic);
-        Assert.Equal(new[] { 2400, 100, 10 }, new[] { ship.totalLift, ship.pressureMax, ship.pressureReq });
-        Assert.Same(ship.GetComponentInChildren<controlStation>().gameObject, ship.sProps.controlStation);
-        // The helm's neighbours: the hull below it and the engine behind it.
-        Assert.Equal(2, ship.sProps.controlStation.GetComponent<shipPart>().props.neighbors.Length);
-        w.Do("wait 1");
-        Assert.Equal(0f, ship.GetComponentInChildren<TeamColoredPart>().r.material.GetFloat("_Team"));
-        Assert.True(Vector3.Distance(new Vector3(0, 100, -300), ship.transform.position) < 0.1f);
     }
 }

@@ -41,8 +41,7 @@ public static partial class Scenes
         }).GetComponent<NetworkLobbyPlayer>();
         // In the play scene each connection's lobby player gives way to a battle player; ships are spawned nodes.
         net.gamePlayerPrefab = PlayerPrefab();
-        net.spawnPrefabs.Add(ShipNode());
-        net.spawnPrefabs.Add(ArmedCharge());
+        SpawnPrefabs(net);
 
         // The menu's Start runs first, then the server browser's (which writes ServerSettings.txt on a first start),
         // then the team manager's (which reads it).
@@ -62,8 +61,9 @@ public static partial class Scenes
         Toggle pub = Add<Toggle>("Public Host", mb);
         pub.isOn = true;
         InputField servName = Add<InputField>("Server Name", mb);
-        dm.toHangarButton = MenuButton("To Hangar", main, dm.toHangar).gameObject;
 
+        // Outside the main panel, so it stays where configureForBattle shows it once the panel is hidden.
+        dm.toHangarButton = MenuButton("To Hangar", menu, dm.toHangar).gameObject;
         dm.disconnectButton = MenuButton("Disconnect", menu, dm.disconnect).gameObject;
         dm.matchStartButton = MenuButton("Start Match", menu, dm.launchDM).gameObject;
         Button ready = MenuButton("Ready Up", menu, null);
@@ -114,6 +114,7 @@ public static partial class Scenes
         ChatManager chat = Add<ChatManager>("Chat", menu);
         chat.chatText = Label("Chat Text", chat.transform);
         chat.ipf = Add<InputField>("Chat Input", chat.transform);
+        chat.ipf.onEndEdit.AddPersistentListener(chat.SendLine);
 
         // The server browser lives outside the pages so it keeps polling while another page shows.
         ServerBrowser browser = Add<ServerBrowser>("Server Browser", menu);
@@ -180,6 +181,7 @@ public static partial class Scenes
             ai.gmdPrefab = gmd;
             ai.pb = block;
         });
+        net.spawnPrefabs.Add(dmtm.AIPlayer);
 
         // The menus a right click opens; each button acts on the menu's seat and closes it.
         PopupMenu aiOptions = Popup("AI Options", lobby);

@@ -216,6 +216,22 @@ public static partial class Scenes
         return shipNode;
     }
 
+    // The network's spawnPrefabs: the ship node (0), the armed charge (1), then what else the server spawns for
+    // client starts to make their copies of: the parts' battle prefabs and the shots of their guns.
+    static void SpawnPrefabs(NetworkManager net)
+    {
+        net.spawnPrefabs.Add(ShipNode());
+        net.spawnPrefabs.Add(ArmedCharge());
+        foreach (GameObject part in PartPrefabs())
+        {
+            GameObject battle = part.GetComponent<cubeProps>().battlePF;
+            net.spawnPrefabs.Add(battle);
+            foreach (fixedCannon gun in battle.GetComponentsInChildren<fixedCannon>(true))
+                if (gun.p != null && !net.spawnPrefabs.Contains(gun.p.gameObject))
+                    net.spawnPrefabs.Add(gun.p.gameObject);
+        }
+    }
+
     // Dune, Undertow, Exam and Short, in the order AILobbyPlayer names them.
     public static TextAsset[] AiShips()
     {

@@ -10,8 +10,7 @@ public static partial class Scenes
     {
         GameObject network = Obj("network", null, typeof(NetworkManager));
         network.tag = "network";
-        network.GetComponent<NetworkManager>().spawnPrefabs.Add(ShipNode());
-        network.GetComponent<NetworkManager>().spawnPrefabs.Add(ArmedCharge());
+        SpawnPrefabs(network.GetComponent<NetworkManager>());
         // A host spawns the local player at the spawn manager's player spawn.
         network.GetComponent<NetworkManager>().playerPrefab = PlayerPrefab();
         SandboxMenu();

@@ -44,6 +44,10 @@ namespace UnityEngine
                     }
                 }
             });
+            // A networked object remembers the prefab it comes from, for a client start to spawn its copy.
+            Networking.NetworkIdentity ni = root.GetComponent<Networking.NetworkIdentity>();
+            if (ni != null)
+                ni.prefab = source.isAsset ? source : source.GetComponent<Networking.NetworkIdentity>()?.prefab;
             return (Object)map[original];
         }
 

@@ -11,6 +11,8 @@ namespace UnityEngine
         [NonSerialized] internal Transform tr;
         [NonSerialized] internal bool isAsset;
         [NonSerialized] internal bool keepOnLoad;
+        // Made by a scene's builder: one of the scene's own objects, as opposed to those made at run time.
+        [NonSerialized] internal bool inScene;
         bool active = true;
 
         public string tag { get; set; } = "Untagged";
@@ -23,6 +25,7 @@ namespace UnityEngine
         {
             this.name = name;
             isAsset = Host.assetMode;
+            inScene = Host.buildingScene && !isAsset;
             tr = new Transform();
             Attach(tr);
             Host.Register(this);

@@ -21,7 +21,7 @@ namespace UnityEngine
         static int deferDepth;
         static int pendingScene = -1;
 
-        internal static bool assetMode;
+        internal static bool assetMode, buildingScene;
         internal static double time;
         internal static int fixedSteps;
         internal static Scene activeScene = new Scene(-1, "");
@@ -32,6 +32,7 @@ namespace UnityEngine
         public static TextWriter Out = Console.Out;
         // Engine hooks run by other parts of the stand-in (networking) each frame and on Reset.
         internal static event Action EarlyUpdate;
+        internal static event Action EndOfFrame;
         internal static Action<float> PhysicsStep;
         internal static event Action Resetting;
 
@@ -145,6 +146,7 @@ namespace UnityEngine
             SendAll("OnGUI");
             Coroutine.Resume(Coroutine.Phase.EndOfFrame);
             DestroyDue();
+            EndOfFrame?.Invoke();
             if (pendingScene >= 0)
             {
                 LoadPending();
@@ -201,7 +203,18 @@ namespace UnityEngine
                     DestroyNow(g);
             Scene previous = activeScene;
             activeScene = new Scene(index, scenes[index].Key);
-            Build(scenes[index].Value);
+            Build(() =>
+            {
+                buildingScene = true;
+                try
+                {
+                    scenes[index].Value();
+                }
+                finally
+                {
+                    buildingScene = false;
+                }
+            });
             SceneManager.RaiseActiveSceneChanged(previous, activeScene);
         }
 

@@ -101,6 +101,12 @@ namespace UnityEngine.Networking
             }
         }
 
+        public void WriteBytesAndSize(byte[] buffer, int count)
+        {
+            WritePackedUInt32((uint)count);
+            w.Write(buffer, 0, count);
+        }
+
         public byte[] ToArray()
         {
             w.Flush();
@@ -121,6 +127,7 @@ namespace UnityEngine.Networking
         public string ReadString() { return r.ReadString(); }
         public Vector3 ReadVector3() { return new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle()); }
         public Quaternion ReadQuaternion() { return new Quaternion(r.ReadSingle(), r.ReadSingle(), r.ReadSingle(), r.ReadSingle()); }
+        public byte[] ReadBytesAndSize() { return r.ReadBytes((int)ReadPackedUInt32()); }
         public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(ReadPackedUInt32()); }
 
         // The object with that net id in this world, or null where it is not spawned.

@@ -2,6 +2,7 @@
 // stand-in (stubs/Weaver) routes [Command] and [ClientRpc] calls and SyncVar setters through NetworkWeaver.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine.Networking
@@ -54,55 +55,73 @@ namespace UnityEngine.Networking
             rpcHandlers[cmdHash] = new KeyValuePair<Type, CmdDelegate>(invokeClass, func);
         }
 
-        // A woven RPC message ([short size][short 2][packed hash][netId][payload]) from the server: each local
-        // client runs the registered handler next frame on the object with that net id, the reader at the payload.
+        // A woven RPC message ([short size][short 2][packed hash][netId][payload]) from the server: each client
+        // (the local one next frame, client starts as it arrives) runs the registered handler on the object with that
+        // net id, the reader at the payload.
         protected void SendRPCInternal(NetworkWriter writer, int channelId, string rpcName)
         {
             if (!NetworkServer.active)
                 return;
             NetworkWeaver.Record(rpcName, null);
-            NetworkClient local = NetworkClient.localClient;
-            if (local == null)
-                return;
             byte[] data = writer.ToArray();
-            local.Queue(() =>
-            {
-                NetworkReader r = new NetworkReader(data);
-                r.ReadInt16();
-                r.ReadInt16();
-                int hash = (int)r.ReadPackedUInt32();
-                NetworkIdentity ni = NetworkIdentity.Find(r.ReadPackedUInt32());
-                if (ni == null || !rpcHandlers.TryGetValue(hash, out var h))
-                    return;
-                NetworkBehaviour target = ni.GetComponent(h.Key) as NetworkBehaviour;
-                if (target != null)
-                    h.Value(target, r);
-            });
+            NetworkServer.ToReadyLinks(Packet.RawRpc, w => w.WriteBytesAndSize(data, data.Length));
+            NetworkClient local = NetworkClient.localClient;
+            if (local != null)
+                local.Queue(() => RunRawRpc(data));
+        }
+
+        internal static void RunRawRpc(byte[] data)
+        {
+            NetworkReader r = new NetworkReader(data);
+            r.ReadInt16();
+            r.ReadInt16();
+            int hash = (int)r.ReadPackedUInt32();
+            NetworkIdentity ni = NetworkIdentity.Find(r.ReadPackedUInt32());
+            if (ni == null || !rpcHandlers.TryGetValue(hash, out var h))
+                return;
+            NetworkBehaviour target = ni.GetComponent(h.Key) as NetworkBehaviour;
+            if (target != null)
+                h.Value(target, r);
         }
     }
 
     // What the weaver's generated code calls. Arguments cross as they would on the wire (GameObjects as net ids).
     public static class NetworkWeaver
     {
-        // A command runs at once on the object when a server runs in this process; elsewhere it is dropped.
+        // A command runs at once on the object when a server runs in this process; a client start sends it to its
+        // server, for its player or an object it has authority over. A null receiver throws, as in Unity.
         public static void Command(NetworkBehaviour self, Type type, string method, object[] args)
         {
-            if (!NetworkServer.active)
-                return;
+            if ((object)self == null)
+                throw new NullReferenceException();
             MethodInfo m = Messages.Find(type, method);
-            Host.Invoke(m, self, Serial.ReadArgs(m, Serial.WriteArgs(m, args)));
+            byte[] data = Serial.WriteArgs(m, args);
+            if (NetworkServer.active)
+                Host.Invoke(m, self, Serial.ReadArgs(m, data));
+            else if (!self.isLocalPlayer && !self.hasAuthority)
+                Debug.Log("Trying to send command for object without authority.");
+            else if (NetworkClient.localClient != null)
+                NetworkClient.localClient.ToServer(Packet.Command, w => NetworkIdentity.WriteCall(w, self, method, data));
         }
 
-        // An RPC runs on the local client's next frame (a host's or a client world's); remote clients record it.
+        // An RPC from the server runs on the local client's next frame and goes to each client start; remote
+        // clients of this process record it. Called where no server runs, it is refused, as in Unity.
         public static void ClientRpc(NetworkBehaviour self, Type type, string method, object[] args)
         {
-            if (NetworkServer.active)
-                Record(method, args);
+            if ((object)self == null)
+                throw new NullReferenceException();
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function " + method + " called on client.");
+                return;
+            }
+            Record(method, args);
+            MethodInfo m = Messages.Find(type, method);
+            byte[] data = Serial.WriteArgs(m, args);
+            NetworkServer.ToReadyLinks(Packet.Rpc, w => NetworkIdentity.WriteCall(w, self, method, data));
             NetworkClient local = NetworkClient.localClient;
             if (local == null)
                 return;
-            MethodInfo m = Messages.Find(type, method);
-            byte[] data = Serial.WriteArgs(m, args);
             local.Queue(() =>
             {
                 if (self != null)
@@ -147,24 +166,24 @@ namespace UnityEngine.Networking
             return type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         }
 
-        // SyncVars are numbered from the base class down, in declaration order.
+        static readonly Dictionary<Type, FieldInfo[]> syncVars = new Dictionary<Type, FieldInfo[]>();
+
+        // A class's SyncVars, numbered from the base class down, in declaration order.
+        internal static FieldInfo[] SyncVars(Type type)
+        {
+            if (syncVars.TryGetValue(type, out FieldInfo[] found))
+                return found;
+            List<FieldInfo> fields = new List<FieldInfo>();
+            for (Type t = type; t != typeof(NetworkBehaviour); t = t.BaseType)
+                fields.InsertRange(0, t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    .Where(f => f.IsDefined(typeof(SyncVarAttribute), false)));
+            return syncVars[type] = fields.ToArray();
+        }
+
         static uint DirtyBit(Type type, FieldInfo field)
         {
-            List<Type> chain = new List<Type>();
-            for (Type t = type; t != typeof(NetworkBehaviour); t = t.BaseType)
-                chain.Insert(0, t);
-            int index = 0;
-            foreach (Type t in chain)
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    if (f == field)
-                        return 1u << index;
-                    if (f.IsDefined(typeof(SyncVarAttribute), false))
-                        index++;
-                }
-            }
-            return 0;
+            int index = Array.IndexOf(SyncVars(type), field);
+            return index < 0 ? 0 : 1u << index;
         }
     }
 }

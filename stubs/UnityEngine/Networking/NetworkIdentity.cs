@@ -1,9 +1,11 @@
 // Stand-in for Unity's NetworkIdentity and NetworkInstanceId: net ids of spawned objects in this process's one
-// world, their owners and authority as UNet defines them. The runtime state is [NonSerialized] so an
-// Instantiate copy starts unspawned.
+// world, their owners and authority as UNet defines them, and how a spawned object, its state (each behaviour's
+// OnSerialize, then its SyncVars) and calls of its behaviours cross to a client start. The runtime state is
+// [NonSerialized] so an Instantiate copy starts unspawned.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine.Networking
 {
@@ -28,6 +30,11 @@ namespace UnityEngine.Networking
         [NonSerialized] uint id;
         [NonSerialized] internal bool serverSide, sceneObject, localPlayer, clientAuthority;
         [NonSerialized] internal NetworkConnection conn, owner;
+        // The prefab this object was made from (a client start makes its copy from the registered prefab of that
+        // name), the state last sent to client starts, and this object's own behaviours.
+        [NonSerialized] internal GameObject prefab;
+        [NonSerialized] byte[] sentState;
+        [NonSerialized] NetworkBehaviour[] behaviours;
 
         static NetworkIdentity()
         {
@@ -68,6 +75,7 @@ namespace UnityEngine.Networking
                 return false;
             }
             owner = conn;
+            TellOwner(true);
             return true;
         }
 
@@ -78,8 +86,20 @@ namespace UnityEngine.Networking
                 Debug.LogError("RemoveClientAuthority for " + gameObject + " refused: the connection is not its owner.");
                 return false;
             }
+            TellOwner(false);
             owner = null;
             return true;
+        }
+
+        // A client start hears it has (or no longer has) authority over this object.
+        void TellOwner(bool authority)
+        {
+            if (owner.link != null && owner.ready)
+                owner.link.Send(Packet.Authority, w =>
+                {
+                    w.WritePackedUInt32(id);
+                    w.Write(authority);
+                });
         }
 
         internal void Register(uint netId, bool server)
@@ -101,16 +121,166 @@ namespace UnityEngine.Networking
         internal override void OnRemoved()
         {
             if (id != 0 && spawned.TryGetValue(id, out NetworkIdentity ni) && ni == (object)this)
+            {
                 spawned.Remove(id);
+                if (isServer)
+                    NetworkServer.ToReadyLinks(Packet.Destroy, w => w.WritePackedUInt32(id));
+            }
         }
 
-        // The world stopped: objects spawned at run time go, scene objects stay unspawned.
+        // The behaviours of this object and its children that are not under another identity, in the same order on
+        // every peer.
+        internal NetworkBehaviour[] Behaviours()
+        {
+            if (behaviours == null)
+                behaviours = GetComponentsInChildren<NetworkBehaviour>(true).Where(b => b.GetComponentInParent<NetworkIdentity>() == this).ToArray();
+            return behaviours;
+        }
+
+        byte[] State()
+        {
+            NetworkWriter w = new NetworkWriter();
+            foreach (NetworkBehaviour b in Behaviours())
+            {
+                b.OnSerialize(w, true);
+                foreach (FieldInfo f in NetworkWeaver.SyncVars(b.GetType()))
+                    Serial.Write(w, f.FieldType, f.GetValue(b));
+            }
+            return w.ToArray();
+        }
+
+        // The state, where it differs from what was last sent.
+        internal byte[] ChangedState()
+        {
+            byte[] state = State();
+            if (sentState != null && state.SequenceEqual(sentState))
+                return null;
+            sentState = state;
+            return state;
+        }
+
+        // On a client: the server's state. After the spawn, a SyncVar that changed goes through its hook.
+        internal void SetState(byte[] state, bool initial)
+        {
+            NetworkReader r = new NetworkReader(state);
+            foreach (NetworkBehaviour b in Behaviours())
+            {
+                b.OnDeserialize(r, initial);
+                foreach (FieldInfo f in NetworkWeaver.SyncVars(b.GetType()))
+                {
+                    object value = Serial.Read(r, f.FieldType);
+                    string hook = f.GetCustomAttribute<SyncVarAttribute>().hook;
+                    if (initial || string.IsNullOrEmpty(hook))
+                        f.SetValue(b, value);
+                    else if (!Equals(value, f.GetValue(b)))
+                        Host.Invoke(Messages.Find(b.GetType(), hook), b, new[] { value });
+                }
+            }
+        }
+
+        // A spawn for the client at to: the registered prefab's name, or else where the client already has the
+        // object (its path under the nearest spawned object above it, or from the root); the pose; whether it is
+        // that client's player or it has authority; the state.
+        internal void WriteSpawn(NetworkWriter w, NetworkConnection to)
+        {
+            Transform above = transform.parent;
+            while (above != null && (above.GetComponent<NetworkIdentity>() == null || above.GetComponent<NetworkIdentity>().id == 0))
+                above = above.parent;
+            string path = name;
+            for (Transform t = transform.parent; t != above; t = t.parent)
+                path = t.name + "/" + path;
+            w.WritePackedUInt32(id);
+            w.Write(prefab == null ? "" : prefab.name);
+            w.WritePackedUInt32(above == null ? 0 : above.GetComponent<NetworkIdentity>().id);
+            w.Write(path);
+            w.Write(transform.position);
+            w.Write(transform.rotation);
+            w.Write(to.playerControllers.Any(p => p.gameObject == gameObject));
+            w.Write(owner == to);
+            byte[] state = State();
+            w.WriteBytesAndSize(state, state.Length);
+        }
+
+        // On a client start: a spawn from the server makes the object (or finds it), registers it and activates it.
+        internal static void ReadSpawn(NetworkReader r)
+        {
+            uint netId = r.ReadPackedUInt32();
+            string prefabName = r.ReadString();
+            uint above = r.ReadPackedUInt32();
+            string path = r.ReadString();
+            Vector3 position = r.ReadVector3();
+            Quaternion rotation = r.ReadQuaternion();
+            bool player = r.ReadBoolean(), authority = r.ReadBoolean();
+            byte[] state = r.ReadBytesAndSize();
+            NetworkIdentity ni = Find(netId);
+            if (ni == null && prefabName != "")
+            {
+                GameObject prefab = NetworkManager.singleton == null ? null : NetworkManager.singleton.registeredPrefabs.FirstOrDefault(p => p != null && p.name == prefabName);
+                ni = prefab == null ? null : Instantiate(prefab, position, rotation).GetComponent<NetworkIdentity>();
+            }
+            else if (ni == null)
+            {
+                Transform top = above == 0 ? null : Find(above)?.transform;
+                IEnumerable<NetworkIdentity> candidates = top == null ? Host.Live().Select(g => g.GetComponent<NetworkIdentity>()) : top.GetComponentsInChildren<NetworkIdentity>(true);
+                ni = candidates.FirstOrDefault(c => c != null && c.id == 0 && c.PathFrom(top) == path);
+            }
+            if (ni == null)
+            {
+                Debug.LogError("Failed to spawn server object " + prefabName + path + " netId=" + netId);
+                return;
+            }
+            ni.Register(netId, false);
+            ni.localPlayer |= player;
+            ni.clientAuthority = authority;
+            ni.SetState(state, true);
+            ni.gameObject.SetActive(true);
+        }
+
+        string PathFrom(Transform top)
+        {
+            string path = name;
+            for (Transform t = transform.parent; t != top && t != null; t = t.parent)
+                path = t.name + "/" + path;
+            return path;
+        }
+
+        // A command or RPC on the wire: the object's net id, the behaviour's place among its behaviours, the method
+        // and its arguments.
+        internal static void WriteCall(NetworkWriter w, NetworkBehaviour b, string method, byte[] args)
+        {
+            NetworkIdentity ni = b.GetComponentInParent<NetworkIdentity>();
+            w.WritePackedUInt32(ni.id);
+            w.WritePackedUInt32((uint)Array.IndexOf(ni.Behaviours(), b));
+            w.Write(method);
+            w.WriteBytesAndSize(args, args.Length);
+        }
+
+        // Runs a call that arrived, where its object is here.
+        internal static void RunCall(NetworkReader r)
+        {
+            NetworkIdentity ni = Find(r.ReadPackedUInt32());
+            int index = (int)r.ReadPackedUInt32();
+            string method = r.ReadString();
+            byte[] args = r.ReadBytesAndSize();
+            if (ni == null)
+                return;
+            NetworkBehaviour b = ni.Behaviours()[index];
+            MethodInfo m = Messages.Find(b.GetType(), method);
+            Host.Invoke(m, b, Serial.ReadArgs(m, args));
+        }
+
+        // The world stopped: objects spawned at run time go (keeping their net ids until they are gone at the end of
+        // the frame), scene objects stay unspawned.
         internal static void ClearWorld()
         {
             foreach (NetworkIdentity ni in All())
             {
-                if (!ni.sceneObject && ni != null)
-                    Destroy(ni.gameObject);
+                if (!ni.sceneObject)
+                {
+                    if (ni != null)
+                        Destroy(ni.gameObject);
+                    continue;
+                }
                 ni.id = 0;
                 ni.serverSide = ni.sceneObject = ni.localPlayer = ni.clientAuthority = false;
                 ni.conn = ni.owner = null;

@@ -1,6 +1,7 @@
 // Stand-in for Unity's NetworkManager, NetworkLobbyManager and NetworkLobbyPlayer: one process is a dedicated
-// server, a host (server plus its local client sharing the same objects) or a client; players are added for each
-// connection; a networked scene change loads the scene here, spawns its objects and re-adds the players.
+// server, a host (server plus its local client sharing the same objects) or a client of a server start; players are
+// added for each connection; a networked scene change loads the scene here, spawns its objects and re-adds the
+// players (a client start's once it has loaded the scene too). A client start spawns from the registered prefabs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,7 +50,7 @@ namespace UnityEngine.Networking
         {
             if (NetworkServer.active)
                 return false;
-            NetworkServer.Listen();
+            NetworkServer.Listen(networkPort);
             OnStartServer();
             NetworkServer.SpawnSceneObjects();
             isNetworkActive = true;
@@ -105,6 +106,7 @@ namespace UnityEngine.Networking
         {
             if (!NetworkServer.active)
                 return;
+            NetworkServer.ChangeScene(newSceneName);
             SceneManager.LoadScene(newSceneName);
             UnityAction<Scene, Scene> loaded = null;
             loaded = (from, to) =>
@@ -112,13 +114,16 @@ namespace UnityEngine.Networking
                 SceneManager.activeSceneChanged -= loaded;
                 NetworkServer.SpawnSceneObjects();
                 foreach (NetworkConnection c in NetworkServer.connections.ToArray())
-                    if (c != null)
+                    if (c != null && c.link == null)
                         AddPlayer(c);
             };
             SceneManager.activeSceneChanged += loaded;
         }
 
         internal virtual void OnStartServer() { }
+
+        // What a client start may spawn: spawnPrefabs and the player prefab.
+        internal virtual IEnumerable<GameObject> registeredPrefabs { get { return spawnPrefabs.Append(playerPrefab); } }
 
         // The player the server creates for a connection that has none (players of an unloaded scene are gone).
         internal virtual void AddPlayer(NetworkConnection conn)
@@ -139,6 +144,11 @@ namespace UnityEngine.Networking
         [NonSerialized] public NetworkLobbyPlayer[] lobbySlots = new NetworkLobbyPlayer[0];
 
         internal override void OnStartServer() { lobbySlots = new NetworkLobbyPlayer[maxPlayers]; }
+
+        internal override IEnumerable<GameObject> registeredPrefabs
+        {
+            get { return base.registeredPrefabs.Append(lobbyPlayerPrefab == null ? null : lobbyPlayerPrefab.gameObject).Append(gamePlayerPrefab); }
+        }
 
         // In the lobby scene each connection gets a lobby player in a free slot, kept across scene loads; in
         // any other scene a game player takes its lobby player's place (the old object stays).
@@ -167,15 +177,33 @@ namespace UnityEngine.Networking
         [NonSerialized] public bool readyToBegin;
         [NonSerialized] public byte slot;
 
-        // From the client: the server marks this player (not) ready, then each local client hears of it.
-        public void SendReadyToBeginMessage() { SetReady(true); }
-        public void SendNotReadyToBeginMessage() { SetReady(false); }
+        // From the client (a client start sends it to its server): the server marks this player (not) ready, then
+        // each client hears of it.
+        public void SendReadyToBeginMessage() { AskReady(true); }
+        public void SendNotReadyToBeginMessage() { AskReady(false); }
 
-        void SetReady(bool ready)
+        void AskReady(bool ready)
+        {
+            if (NetworkServer.active)
+                SetReady(ready);
+            else if (NetworkClient.localClient != null)
+                NetworkClient.localClient.ToServer(Packet.LobbyReady, w =>
+                {
+                    w.WritePackedUInt32(netId.Value);
+                    w.Write(ready);
+                });
+        }
+
+        internal void SetReady(bool ready)
         {
             if (!NetworkServer.active)
                 return;
             readyToBegin = ready;
+            NetworkServer.ToReadyLinks(Packet.LobbyReady, w =>
+            {
+                w.WritePackedUInt32(netId.Value);
+                w.Write(ready);
+            });
             NetworkClient local = NetworkClient.localClient;
             if (local != null)
                 local.Queue(() =>

@@ -216,9 +216,12 @@ namespace UnityEngine.Networking
         // Milliseconds on the frame clock: peers of this process share it.
         public static int GetNetworkTimestamp() { return (int)(Host.time * 1000); }
 
+        // A peer in another process keeps its own clock: what it sends counts as sent this frame.
         public static int GetRemoteDelayTimeMS(int hostId, int connectionId, int remoteTime, out byte error)
         {
             error = 0;
+            if (hostId < 0 || connectionId < 0 || NetworkServer.Linked(connectionId))
+                return 0;
             return Math.Max(0, GetNetworkTimestamp() - remoteTime);
         }
     }
