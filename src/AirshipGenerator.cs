@@ -12,7 +12,7 @@ using UnityEngine.Networking;
 public static class AirshipGenerator
 {
     // Cells per axis of the grid the save positions index.
-    const int gridSize = 49;
+    public const int gridSize = 49;
     static readonly Vector3[] sides = { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
 
     // A save laid out as commands.RpcSyncShipTransform lays it out: part poses about the centre of mass, the mass
@@ -155,7 +155,7 @@ public static class AirshipGenerator
         return found;
     }
 
-    static IEnumerable<Vector3> Cells(cubeProps cp, Transform t)
+    public static IEnumerable<Vector3> Cells(cubeProps cp, Transform t)
     {
         yield return t.position;
         foreach (Vector3 b in cp.brothers)

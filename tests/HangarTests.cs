@@ -5,8 +5,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The hangar (scene 0): part tooltips (D1), undo backups (D2), the build wand (D3), going back to the hangar (A4) and
-// the ship saves.
+// The hangar (scene 0): part tooltips (D1), undo backups (D2), the build wand (D3), going back to the hangar (A4),
+// building with the wand and the ship saves.
 public class HangarTests
 {
     static garage Garage { get { return garage.garageObj.GetComponent<garage>(); } }
@@ -93,6 +93,26 @@ public class HangarTests
         Assert.Equal(0, names.value);
         Assert.Empty(Garage.partsThatExist);
         Assert.True(menu == null && net == null);
+    }
+
+    [Fact]
+    public void TheWandBuildsAShipThatSavesAndSailsInTheSandbox()
+    {
+        World w = new World("hangar");
+        // The first part goes to the grid's centre, the next against the hull's face the camera looks at (-z).
+        w.Do("click Pick_Hull", "button lmb tap", "click Pick_Helm", "button lmb tap");
+        Assert.Equal("Save your ship", QuestManager.qm.allQuests[0].questMenu.objectiveText.text);
+        // From below, the two-cell balloon would reach into the hull, so nothing is added; from above it goes on top.
+        w.Do("click Pick_Balloon", "mouse 0 90", "button lmb tap");
+        Assert.Equal(2, Garage.partsThatExist.Count);
+        w.Do("mouse 0 -180", "button lmb tap", "type Save_Name Kite");
+        Assert.Equal("0 24 24 24 0 0 0 1 0\n6 24 24 23 0 0 0 1 0\n1 24 25 24 0 0 0 1 0\n", File.ReadAllText(Path.Combine(garage.saveFolder, "Kite.txt")));
+        Assert.Equal(3, garage.undoCubes.Count);
+        Assert.True(QuestManager.qm.IsComplete(0));
+        w.Do("load sandbox", "click Play_Solo", "wait 1", "key C");
+        shipProps ship = GMData.GMDataScript.allAirships[0].GetComponent<shipProps>();
+        Assert.Equal(3, ship.parts.Length);
+        Assert.NotNull(ship.controlStation);
     }
 
     [Fact]

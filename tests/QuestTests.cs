@@ -19,8 +19,6 @@ public class QuestTests
         Assert.Equal("Place a part with the build wand", Objective(0));
         w.Do("call QuestManager QuestManager AdvanceQuest 0 3");
         Assert.Equal("Save your ship", Objective(0));
-        w.Do("call QuestManager QuestManager CompleteStage 0 10");
-        Assert.Equal("Launch it into the sandbox", Objective(0));
         w.Do("call QuestManager QuestManager UncompleteStage 0 0");
         Assert.Equal("Place a part with the build wand", Objective(0));
     }
@@ -29,14 +27,14 @@ public class QuestTests
     public void StagesAdvanceInOrderUnlessSkipped()
     {
         World w = new World("hangar");
-        w.Do("call QuestManager QuestManager AdvanceQuest 0 20");
+        w.Do("call QuestManager QuestManager AdvanceQuest 0 10");
         Assert.Equal("Place a part with the build wand", Objective(0));
-        w.Do("call QuestManager QuestManager AdvanceQuest 0 20 true");
+        w.Do("call QuestManager QuestManager AdvanceQuest 0 10 true");
         Assert.True(QuestManager.qm.IsComplete(0));
         Assert.False(World.Find<QuestMenu>("Build a ship Menu").gameObject.activeSelf);
         // A completed quest ignores further advances.
-        w.Do("call QuestManager QuestManager UncompleteStage 0 20", "call QuestManager QuestManager AdvanceQuest 0 0 true");
-        Assert.False(QuestManager.qm.allQuests[0].stageComplete[2]);
+        w.Do("call QuestManager QuestManager UncompleteStage 0 10", "call QuestManager QuestManager AdvanceQuest 0 0 true");
+        Assert.False(QuestManager.qm.allQuests[0].stageComplete[1]);
     }
 
     [Fact]

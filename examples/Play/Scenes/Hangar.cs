@@ -1,6 +1,7 @@
 // Scene 0, the hangar: the quest menus, the part catalogue, the local player that carries the current ship across
-// scenes, the garage (the ship being built under "Ship", the "Ship Names" dropdown of saves, the "Load Ship" button,
-// the "Save Name" field that saves on enter), the build wand and the part tooltip. The saves start with the AI ships.
+// scenes, the garage (the ship being built under "Ship", the camera, the part palette, the "Ship Names" dropdown of
+// saves, the "Load Ship" button, the "Save Name" field that saves on enter), the build wand and the part tooltip. The
+// saves start with the AI ships.
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,8 +15,8 @@ public static partial class Scenes
         Transform canvas = Obj("Quest Canvas", qm.transform).transform;
         qm.allQuests = new[]
         {
-            Quest("Build a ship", canvas, "Place a part with the build wand", "Save your ship", "Launch it into the sandbox"),
-            Quest("Fly", canvas, "Take the helm", "Fire a weapon group")
+            Quest("Build a ship", canvas, "Place a part with the build wand", "Save your ship"),
+            Quest("Fly", canvas, "Enter the sandbox")
         };
 
         GameObject[] catalogue = PartPrefabs();
@@ -34,6 +35,17 @@ public static partial class Scenes
         garage g = Add<garage>("Garage");
         g.ship = Obj("Ship", g.transform).transform;
         g.wand = Add<currentCube>("Build Wand");
+        // The camera looks at the grid's centre from 50 cells off its -z side; the garage turns it about the centre.
+        Transform pivot = Obj("Camera Pivot", g.transform).transform;
+        pivot.localPosition = Vector3.one * (AirshipGenerator.gridSize / 2);
+        g.cam = Add<Camera>("Hangar Camera", pivot).transform;
+        g.cam.localPosition = new Vector3(0, 0, -50);
+        // The part palette: "Pick <part>" puts a catalogue part on the wand.
+        for (int i = 0; i < catalogue.Length; i++)
+        {
+            int id = i;
+            Add<Button>("Pick " + catalogue[i].name, g.transform).onClick.AddListener(() => g.selectPart(id));
+        }
         Dropdown names = Add<Dropdown>("Ship Names", g.transform);
         names.captionText = Label("Ship Name", names.transform);
         g.nameLoader = names.gameObject;
