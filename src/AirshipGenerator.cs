@@ -116,11 +116,12 @@ public static class AirshipGenerator
     }
 
     /// <summary>
-    /// A local preview from the bottle's build parts, posed about the centre of mass; the caller parents and
-    /// destroys it.
+    /// A local preview from the bottle's build parts, posed about the centre of mass (empty for no ship); the caller
+    /// parents and destroys it.
     /// </summary>
     public static GameObject SaveToDisplay(saveData2 save, localPlayer bottle)
     {
+        save = save?.objID != null ? save : new saveData2(0);
         Layout plan = Plan(save, bottle.buildParts);
         GameObject display = new GameObject("Ship Display");
         for (int i = 0; i < plan.positions.Length; i++)

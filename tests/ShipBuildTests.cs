@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Ships built from saves: the sandbox keys (H7), bottled ships (D4), the lobby's one-part-a-frame build, and the
-// layout rules (neighbours, centre of mass, inertia).
+// Ships built from saves: the sandbox keys (H7), bottled ships (D4), the lobby's one-part-a-frame build and previews
+// (C4), and the layout rules (neighbours, centre of mass, inertia).
 public class ShipBuildTests
 {
     static saveData2 Save(string text)
@@ -73,6 +73,21 @@ public class ShipBuildTests
         Assert.All(sp.parts, p => Assert.Same(ship.transform, p.transform.parent));
         // The host's client ran RpcSyncShipTransform: the build instructions came from captainShips[0].
         Assert.Equal(17, sp.buildInstructions.partPositions.Length);
+    }
+
+    [Fact]
+    public void C4_CrewingASeatWithNoCaptainPreviewsNoShip()
+    {
+        World w = LobbyTests.Client(true);
+        lobbyPlayerManager me = LobbyTests.Spawn("Me", 9, true);
+        w.Do("frames 1");
+        // The server seats this client as crew of the empty seat 1-1.
+        MatchTests.Rpc(DMTeamManager.DMTM, "RpcPropogateCrewPosition", me.gameObject, 0, 0);
+        w.Do("frames 1");
+        Transform location = Player.Find("Ship Location").transform;
+        Assert.False(location.GetChild(0).gameObject.activeSelf);
+        Assert.Equal(0, location.GetChild(1).childCount);
+        Assert.Equal("1 / 4", LobbyTests.Text("Crew 1-1 Label"));
     }
 
     [Fact]
