@@ -48,9 +48,7 @@ public static partial class Scenes
                 engine e = g.AddComponent<engine>();
                 e.partData = g.GetComponent<shipPart>();
                 e.ps = Add<ParticleSystem>("Exhaust", g.transform);
-                ParticleSystem smoke = Add<ParticleSystem>("Smoke", g.transform);
-                smoke.gameObject.SetActive(false);
-                Set(e, "smps", smoke);
+                Set(e, "smps", Add<ParticleSystem>("Smoke", g.transform));
             }),
             Part(4, "Rudder", 3, 40, 0, 0, 5, 1, 1, g =>
             {

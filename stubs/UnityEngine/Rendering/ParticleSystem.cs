@@ -1,5 +1,6 @@
 // Stand-in for Unity's ParticleSystem: nothing is simulated; it keeps whether it plays, how many particles were
-// emitted and its module settings. The modules are handles: setting a stored copy changes the live system.
+// emitted and its module settings (Play on an inactive object does nothing). The modules are handles: setting a
+// stored copy changes the live system.
 using System;
 
 namespace UnityEngine
@@ -15,7 +16,7 @@ namespace UnityEngine
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
 
-        public void Play() => playing = true;
+        public void Play() => playing |= gameObject.activeInHierarchy;
         public void Stop() => playing = false;
 
         public void Emit(int count) => emitted += count;
