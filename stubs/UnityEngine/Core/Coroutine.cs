@@ -63,7 +63,17 @@ namespace UnityEngine
         {
             frameStamp = Time.frameCount;
             fixedStamp = Host.fixedSteps;
-            if (!routine.MoveNext())
+            bool more = false;
+            // What a routine throws is logged and ends it; the frame goes on, as in Unity.
+            try
+            {
+                more = routine.MoveNext();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
+            if (!more)
             {
                 Stop();
                 return;
