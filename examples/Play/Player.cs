@@ -190,7 +190,7 @@ public class Player
     static object Convert(string s, Type t)
     {
         int open = s.IndexOf('(');
-        if (open > 0 && s.EndsWith(")"))
+        if (open > 0 && s.EndsWith(")") && s.Substring(0, open).Contains('.'))
         {
             string[] name = s.Substring(0, open).Split('.');
             MethodInfo factory = typeof(Scenes).Assembly.GetReferencedAssemblies().Select(Assembly.Load).Append(typeof(Scenes).Assembly)
@@ -227,6 +227,9 @@ public class Player
                     .Where(p => p.DeclaringType != typeof(Component) && p.DeclaringType != typeof(UnityEngine.Object) && p.GetIndexParameters().Length == 0
                         && (p.PropertyType.IsPrimitive || p.PropertyType == typeof(Vector3) || p.PropertyType == typeof(string)))
                     .Select(p => p.Name + "=" + Describe(p.GetValue(c)));
+            // A renderer's material too, with its values (_Color, _Team...).
+            if (c is Renderer r && r.sharedMaterial != null)
+                fields = fields.Append("material=" + r.sharedMaterial.name).Concat(r.sharedMaterial.values.Select(v => v.Key + "=" + Describe(v.Value)));
             output.WriteLine("  " + c.GetType().Name + " " + string.Join(" ", fields));
         }
     }

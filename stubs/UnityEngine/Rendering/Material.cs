@@ -22,6 +22,9 @@ namespace UnityEngine
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
+        // Every property set, by name, for the host to show.
+        public IReadOnlyDictionary<string, object> values => props;
+
         public void SetColor(string name, Color value) => props[name] = value;
         public Color GetColor(string name) => props.TryGetValue(name, out object v) && v is Color c ? c : default;
         public void SetFloat(string name, float value) => props[name] = value;
