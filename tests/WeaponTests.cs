@@ -115,10 +115,13 @@ public class WeaponTests
         Assert.Equal(0f, g.temp);
         Assert.InRange(g.Bloom(), 0.5f, 1.5f);
         w.Do("wait 1.5");
-        // Firing from 4.5 s on; each shot heats the barrels by 0.01, and a hit costs 4.
+        // Firing from 4.5 s on; each shot heats the barrels by 0.01, and a hit costs 4, or 3 on a hull (its armour 2
+        // less the gatling's penetration 1).
         Assert.InRange(g.temp / 0.01f, 15, 19);
-        float hits = Lost(theirs).Sum() / 4f;
-        Assert.InRange(hits, 5, g.temp / 0.01f);
+        float[] hits = theirs.sProps.parts.Select(p => (p.props.maxHp - p.hp) / (p.props.type == 0 ? 3f : 4f)).ToArray();
+        Assert.All(hits, h => Assert.Equal(h, System.MathF.Round(h)));
+        Assert.Contains(theirs.sProps.parts, p => p.props.type == 0 && p.hp < p.props.maxHp);
+        Assert.InRange(hits.Sum(), 5, g.temp / 0.01f);
         Assert.True(ours.WeaponAudios[0].audios[4].isPlaying);
         Assert.NotEqual(0f, g.transform.Find("Barrels").localEulerAngles.z);
     }
@@ -198,26 +201,24 @@ public class WeaponTests
     }
 
     [Fact]
-    public void TurretAIHoldsFireOutOfGunRangeAndWhileAFriendIsInTheWay()
+    public void TurretAIHoldsFireWhileAFriendIsInTheWay()
     {
-        var (w, ours, theirs) = Battle(Raft + "17 25 21 24 0 0 0 1 0\n18 23 21 23 0 0 0 1 0\n", Short, 80);
-        turret[] t = ours.GetComponentsInChildren<turret>();
-        // Turned so that the rings start facing the enemy, with a friendly ship in the cannons' line.
+        var (w, ours, theirs) = Battle(Raft + "17 25 21 24 0 0 0 1 0\n", Short, 80);
+        turret t = ours.GetComponentInChildren<turret>();
+        // Turned so that the ring starts facing the enemy, with a friendly ship in the cannons' line.
         ours.transform.Rotate(0, 90, 0);
-        Vector3 gun = t[0].g1.transform.position;
+        Vector3 gun = t.g1.transform.position;
         Ship(Short, new Vector3(-6, gun.y + 0.7f, gun.z), 0, true);
         w.Do("wait 5");
-        // The cannons reach 200 and aim, but hold fire; the gatlings reach only 60.
-        Assert.True(t[0].onTarget);
-        Assert.True(t[0].g1.cloaded && t[0].g2.cloaded);
-        Assert.True(t[1].desiredRot == Quaternion.identity);
-        Assert.False(t[1].g1On);
+        // The cannons reach 200 and aim, but hold fire.
+        Assert.True(t.onTarget);
+        Assert.True(t.g1.cloaded && t.g2.cloaded);
     }
 
     [Fact]
     public void AHarpoonHoldsWhatItHitsAndTheCannonWaitsForItToBeReeledIn()
     {
-        var (w, ours, theirs) = Battle(Raft + "19 21 20 24" + Port, Short);
+        var (w, ours, theirs) = Battle(Raft + "18 21 20 24" + Port, Short);
         fixedCannon c = ours.sProps.portsideCannons[0].GetComponent<fixedCannon>();
         Harpoon h = (Harpoon)c.p;
         h.holdTime = 1;

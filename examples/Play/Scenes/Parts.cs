@@ -2,8 +2,8 @@
 // Each part is a hangar prefab (cubeProps, hitpoints, a unit box) whose battlePF is its battle prefab: a networked
 // shipPart (buildGO pointing back) with the part script and the inspector values it reads. Ids: 0 hull, 1 balloon
 // (two cells tall), 2 propellor, 3 engine, 4 rudder, 5 ballast, 6 helm (with the speed and pressure gauges), 7 fixed
-// cannon, 8 ram, 9 door, 10 ladder (climbable once down), 11 recon pod, 12 smoke screen, 13-19 weapons (Weapons.cs),
-// 20-26 tool cabinets, scrap box and water (PlayerPrefab.cs); battle parts are on
+// cannon, 8 ram, 9 door, 10 ladder (climbable once down), 11 recon pod, 12 smoke screen, 13-18 weapons (Weapons.cs),
+// 19-25 tool cabinets, scrap box and water (PlayerPrefab.cs); battle parts are on
 // layer 8. Forces are in newtons and masses in kilograms: a balloon carries 1200 N, about 120 kg. Parts E activates
 // are tagged ActivatableTag. The built-in AI ships
 // (GMData.aiShips) are text saves shipped with the game in Ships/.
@@ -131,6 +131,8 @@ public static partial class Scenes
                 Set(smoke, "fluid", Obj("Fluid", g.transform).transform);
             })
         };
+        // Hulls are armour: a hit loses 2 of its damage, less the shot's penetration.
+        parts[0].GetComponent<cubeProps>().damageReduction = 2;
         parts[1].GetComponent<cubeProps>().brothers = new[] { Vector3.up };
         parts[1].GetComponent<cubeProps>().COMOffset = new Vector3(0, 0.5f, 0);
         parts[7].GetComponent<cubeProps>().groupable = true;

@@ -2,8 +2,8 @@
 // prefab it instantiates (playerBrain, cameraControl, the arms), the third-person body other players see (legs that
 // plant their feet, the tools it holds, head and torso to hit, eyes and cosmetics) and the dead body; the tools
 // (toolID 0 boarding axe, 1 revolver, 2 morning star, 3 boarding charge, 4 spyglass) and the charge a boarding charge
-// plants (NetworkManager.spawnPrefabs[1]); the parts the player uses (20-24 a cabinet of each tool, 25 scrap box,
-// 26 water); and the HUD parts of a play scene the player scripts read (hp and scrap bars, tool slots, blackout,
+// plants (NetworkManager.spawnPrefabs[1]); the parts the player uses (19-23 a cabinet of each tool, 24 scrap box,
+// 25 water); and the HUD parts of a play scene the player scripts read (hp and scrap bars, tool slots, blackout,
 // water overlay, crosshair with its channel ring, sun) with the snow that follows the player.
 using System.Linq;
 using UnityEngine;
@@ -121,7 +121,7 @@ public static partial class Scenes
 
     static GameObject[] PlayerParts()
     {
-        GameObject[] cabinets = ToolPrefabs().Select((tool, i) => Part(20 + i, toolNames[i] + " Cabinet", 3, 40, 0, 0, 0, 0, 1, g =>
+        GameObject[] cabinets = ToolPrefabs().Select((tool, i) => Part(19 + i, toolNames[i] + " Cabinet", 3, 40, 0, 0, 0, 0, 1, g =>
         {
             g.tag = ActivatableTag;
             toolCabinent c = g.AddComponent<toolCabinent>();
@@ -133,7 +133,7 @@ public static partial class Scenes
         return cabinets.Concat(new[]
         {
             // E held for a second takes its scrap (ten seconds on another team's ship).
-            Part(25, "Scrap Box", 3, 40, 0, 0, 0, 0, 1, g =>
+            Part(24, "Scrap Box", 3, 40, 0, 0, 0, 0, 1, g =>
             {
                 g.tag = ActivatableTag;
                 scrapBox b = g.AddComponent<scrapBox>();
@@ -144,7 +144,7 @@ public static partial class Scenes
             }),
             // A cell of water on the "Water" layer (4) to walk into; its surface is the cell's top, so a player's head
             // goes under when crouching.
-            Part(26, "Water", 2, 40, 0, 0, 0, 0, 1, g =>
+            Part(25, "Water", 2, 40, 0, 0, 0, 0, 1, g =>
             {
                 g.layer = 4;
                 g.GetComponent<Collider>().isTrigger = true;

@@ -1,6 +1,6 @@
 // The weapon parts of the catalogue (see Parts.cs): 13 gatling, 14 railgun, 15 lens (tagged "focuser"; in line
-// ahead of a railgun it raises the beam's damage), 16 turret (manned), 17 AI turret, 18 AI gatling turret, 19 harpoon
-// cannon; and the shots they fire. Guns shoot along their -z axis, the railgun along +z.
+// ahead of a railgun it raises the beam's damage), 16 turret (manned), 17 AI turret, 18 harpoon cannon; and the shots
+// they fire. Guns shoot along their -z axis, the railgun along +z.
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -82,10 +82,10 @@ public static partial class Scenes
         r.fireAudioType = 1;
     }
 
-    // A ring turning on the part's top with a left and a right gun 1 above the part's centre (where turretAI measures
-    // from): slaves of the turret with their own network identity and sounds; an AI turret has turretAI on a child.
-    // Turret shots fly at 240, as turretAI reckons.
-    static void Turret(GameObject g, bool gatling, bool ai, projectile shot)
+    // A ring turning on the part's top with a left and a right cannon 1 above the part's centre (where turretAI
+    // measures from): slaves of the turret with their own network identity and sounds; an AI turret has turretAI on a
+    // child. Turret shots fly at 240, as turretAI reckons.
+    static void Turret(GameObject g, bool ai, projectile shot)
     {
         turret t = g.AddComponent<turret>();
         t.ring = Obj("Ring", g.transform);
@@ -95,7 +95,7 @@ public static partial class Scenes
         {
             GameObject gun = Obj(i == 0 ? "Left Gun" : "Right Gun", t.ring.transform, typeof(NetworkIdentity));
             gun.transform.localPosition = new Vector3(i == 0 ? -0.3f : 0.3f, 0.5f, 0);
-            guns[i] = gatling ? Gatling(gun) : Cannon(gun, shot);
+            guns[i] = Cannon(gun, shot);
             guns[i].audSrc = gun.AddComponent<AudioSource>();
             guns[i].slaveMode = true;
             guns[i].master = t;
@@ -121,10 +121,9 @@ public static partial class Scenes
             Part(13, "Gatling", 10, 60, 0, 0, 10, 3, 1, g => Gatling(g)),
             Part(14, "Railgun", 20, 80, 0, 0, 25, 3, 1, RailGun),
             Part(15, "Lens", 4, 30, 0, 0, 0, 0, 1, g => g.tag = "focuser"),
-            Part(16, "Turret", 25, 120, 0, 0, 0, 0, 1, g => Turret(g, false, false, turretShot)),
-            Part(17, "AI Turret", 25, 120, 0, 0, 0, 0, 1, g => Turret(g, false, true, turretShot)),
-            Part(18, "AI Gatling Turret", 25, 120, 0, 0, 0, 0, 1, g => Turret(g, true, true, turretShot)),
-            Part(19, "Harpoon Cannon", 12, 60, 0, 0, 15, 3, 1, g => Cannon(g, harpoon))
+            Part(16, "Turret", 25, 120, 0, 0, 0, 0, 1, g => Turret(g, false, turretShot)),
+            Part(17, "AI Turret", 25, 120, 0, 0, 0, 0, 1, g => Turret(g, true, turretShot)),
+            Part(18, "Harpoon Cannon", 12, 60, 0, 0, 15, 3, 1, g => Cannon(g, harpoon))
         };
         foreach (GameObject w in weapons)
             w.GetComponent<cubeProps>().groupable = w.GetComponent<cubeProps>().ttType == 3;
