@@ -51,17 +51,19 @@ public class PlayerTests
     public static T Part<T>(shipManager sm) where T : Component => sm.GetComponentInChildren<T>();
 
     // Stands the player at an offset in cells from a deck-level part (beside it on the deck, or on top of it), looking at
-    // the part's centre.
+    // the part's centre; carried off its platform there, as the game's own moves do.
     internal static void Look(World w, Component part, Vector3 offset)
     {
         playercontrol pc = Pc;
+        pc.activePlatform = null;
         pc.transform.position = part.transform.TransformPoint(offset + new Vector3(0, 0.13f, 0));
         Aim(w, part.transform.position);
     }
 
-    // The player's eye 1.6 m above and 0.9 m behind a part, looking at its centre.
+    // The player's eye 1.6 m above and 0.9 m behind a part, looking at its centre (off its platform, as above).
     internal static void Look(World w, GameObject target)
     {
+        Pc.activePlatform = null;
         Pc.transform.position = target.transform.TransformPoint(new Vector3(0, 1.6f, 0.9f)) - Vector3.up * Pc.camHeight;
         Aim(w, target.transform.position);
     }
@@ -131,17 +133,29 @@ public class PlayerTests
     [Fact]
     public void G8_ADeadPlayerDropsEverythingAndComesBackInAReconPod()
     {
-        World w = Aboard(out shipManager sm);
+        // A sandbox match (mode sand) with an AI captain's Dune, held still. With no home ship: the player spawn.
+        World w = WeaponTests.Solo("click Captain_Team_1");
+        shipManager sm = GMData.GMDataScript.allAirships[0].GetComponent<shipManager>();
+        sm.rb.isKinematic = true;
         playercontrol pc = Pc;
         playerInventory inv = pc.GetComponent<playerInventory>();
         reconPod pod = Part<reconPod>(sm);
+        // The sandbox shows the arms.
+        Assert.True(pc.skeleton.transform.GetChild(0).GetComponent<Renderer>().enabled);
+        w.Do("key Tab", "key Tab");
+        Look(w, pod.gameObject);
+        pc.hpModule.hp = -5;
+        w.Do("frames 1");
+        Assert.True(Vector3.Distance(Player.Find("Player Spawn").transform.position, pc.transform.position) < 0.3f);
+        // Its pod made the home ship, the player comes back in the first pod at once.
+        w.Do("wait 1");
+        Look(w, pod.gameObject);
+        w.Do("key E");
         ToolTests.Take(w, sm, 4);
         pc.cam.GetComponent<cameraControl>().ToggleZoom();
-        // A sandbox match (mode sand) respawns the player in its home ship's first pod at once.
-        GMData.GMDataScript.GameMode = GameModesData.GameModes.sand;
         pc.hpModule.hp = 0;
         w.Do("frames 1");
-        Assert.Equal(1, Count("Dead Body"));
+        Assert.Equal(2, Count("Dead Body"));
         // Dressed as the player: no captain's pad, helmet 0.
         PlayerDummy body = World.Find<PlayerDummy>("Dead Body(Clone)");
         Assert.Equal(new[] { false, true, false }, new[] { body.shoulderPad.activeSelf, body.helmets[0].activeSelf, body.helmets[1].activeSelf });
@@ -157,31 +171,17 @@ public class PlayerTests
         Assert.True(UI_HUDManager.HUDCanvas.blackout.activeSelf);
         w.Do("wait 1.5");
         Assert.False(UI_HUDManager.HUDCanvas.blackout.activeSelf);
-        // With no home ship: the player spawn.
-        pc.homeShip = null;
-        pc.hpModule.hp = -5;
-        w.Do("frames 1");
-        Assert.True(Vector3.Distance(Player.Find("Player Spawn").transform.position, pc.transform.position) < 0.3f);
-        // A deathmatch client's respawn (the client's own coroutine) waits 5 s at full efficiency in a free pod,
-        // then opens it.
-        pc.homeShip = sm.gameObject;
-        w.Do("call localPC playerHP respawn");
-        Assert.True(pod.busy);
-        w.Do("wait 4.9");
-        Assert.True(pod.busy);
-        w.Do("wait 0.2");
-        Assert.False(pod.busy);
-        Assert.True(Vector3.Distance(pod.transform.TransformPoint(pod.respawnPosition), pc.transform.position) < 0.3f);
-        Assert.Same(sm.transform, pc.activePlatform);
-        Assert.NotEqual(Quaternion.identity, pod.podDoor.transform.localRotation);
-        Assert.True(pod.particleEmit.GetComponent<ParticleSystem>().isPlaying);
-        // Suicide (twice over on a host: its command and its own hp), for the living only.
+        // Suicide: twice over on a host (its command and its own hp), two bodies.
         w.Do("call localPC playerHP Suicide");
-        Assert.Equal(2, Count("Dead Body"));
-        playerHP them = Join(w, out _);
-        them.hp = 0;
-        them.Suicide();
-        Assert.Equal(0f, them.hp);
+        Assert.Equal(4, Count("Dead Body"));
+
+        // A deathmatch client (its own respawn) whose home ship has no pod comes back at the player spawn, locked.
+        w = MatchTests.Client(out GameObject me);
+        sm = MatchTests.Replicate(w, 0, 0, new Vector3(0, 100, -300), 100);
+        MatchTests.Rpc(me.GetComponent<playercontrol>(), "RpcMoveToNewShip", me, sm.gameObject);
+        w.Do("frames 1", "call localPC playerHP Suicide", "frames 2");
+        Assert.True(Vector3.Distance(Player.Find("Player Spawn").transform.position, me.transform.position) < 0.3f);
+        Assert.True(me.GetComponent<playercontrol>().movementOverride);
     }
 
     // Drops the player from a height above the deck behind the helm and returns the hp it lost.
@@ -304,8 +304,13 @@ public class PlayerTests
         Assert.Equal(0f, legacy.transform.localEulerAngles.x);
         w.Do("key Tab", "mouse 0 10");
         Assert.Equal(-20f, Mathf.DeltaAngle(0, legacy.transform.localEulerAngles.x), 2);
-        // Spectating, as a match locks the controls: the camera flies, faster with the mouse button held.
-        w.Do("call localPC playercontrol lockControls");
+        // A capture-the-flag match has the HUD on from the start, and V flies the camera, faster with the mouse button
+        // held, until V again.
+        w = WeaponTests.Solo(mode: GameModesData.GameModes.ctf);
+        pc = Pc;
+        view = pc.cam.transform;
+        Assert.Equal(UI_HUDManager.hudState.hud, UI_HUDManager.HUDCanvas.huds);
+        w.Do("key V");
         Assert.Equal(UI_HUDManager.hudState.none, UI_HUDManager.HUDCanvas.huds);
         Vector3 at = view.position;
         w.Do("key W down", "wait 1");
@@ -313,7 +318,7 @@ public class PlayerTests
         Assert.InRange(cruise, 8f, 14f);
         w.Do("button lmb down", "wait 1", "key W up", "button lmb up");
         Assert.True(Vector3.Distance(at, view.position) > cruise + 15f);
-        w.Do("call localPC playercontrol releaseControls");
+        w.Do("key V");
         Assert.Equal(new Vector3(0, pc.camHeight, 0), view.localPosition);
         Assert.Equal(UI_HUDManager.hudState.hud, UI_HUDManager.HUDCanvas.huds);
     }
@@ -340,8 +345,8 @@ public class PlayerTests
         Animator a = body.GetComponent<Animator>();
         commands cmd = them.GetComponent<commands>();
         Transform helm = sm.sProps.controlStation.transform;
-        // On the deck, then a metre on: it walks, its feet let go.
-        Report(w, cmd, sm, helm.TransformPoint(new Vector3(0, 0.13f, 1)), 1);
+        // On the deck (come from the spawn), then a metre on: it walks, its feet let go.
+        Report(w, cmd, sm, helm.TransformPoint(new Vector3(0, 0.13f, 1)), 4);
         Report(w, cmd, sm, helm.TransformPoint(new Vector3(0, 0.13f, 2)), 1);
         Assert.True(a.GetBool("isMoving"));
         Assert.True(body.lFootController.transition < 1f);

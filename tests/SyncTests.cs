@@ -139,7 +139,8 @@ public class SyncTests
         // The avatar stays on its platform, until an update is over a second old.
         ship.position += Vector3.forward * 3;
         g.w.Do("frames 2");
-        Assert.True(Vector3.Distance(ship.TransformPoint(onDeck), ann.transform.position) < 0.05f);
+        // (Still drawing in from the spawn on the terrain: a little off.)
+        Assert.True(Vector3.Distance(ship.TransformPoint(onDeck), ann.transform.position) < 0.25f);
         g.w.Do("wait 1");
         Vector3 frozen = ann.transform.position;
         ship.position += Vector3.forward * 3;

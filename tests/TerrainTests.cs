@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// I1, I2, J2, J3: the terrain of the "build" scene.
+// I1, I2, J2, J3: the terrain of the "build" scene, and of the play scenes.
 public class TerrainTests
 {
     [Fact]
@@ -21,10 +21,16 @@ public class TerrainTests
         Assert.NotNull(Player.Find("Grass Container"));
         int Count(System.Func<CakeChunk, GameObject> part) => lc.chunks.Sum(c => part(c).transform.childCount);
         Assert.True(Count(c => c.grass) > 0 && Count(c => c.trees) > 0 && Count(c => c.rocks) > 0 && Count(c => c.clouds) > 0);
+    }
 
+    [Fact]
+    public void ADeathmatchClientBuildsTheTerrainWithGrassAroundTheCamera()
+    {
+        World w = new World("multiplayerLobby");
+        w.Do("type IP_Field 10.0.0.1", "click Join", "load deathmatch");
+        LayerCake lc = GMData.GMDataScript.lc;
+        Assert.Equal(256, lc.chunks.Length);
         // Update shows grass only in the 5 x 5 cells around the camera (cell 8, 8 for the origin).
-        lc.enabled = true;
-        w.Do("frames 1");
         Assert.Equal(25, lc.chunks.Count(c => c.grass.activeSelf));
         Assert.True(lc.chunks[8 * 16 + 8].grass.activeSelf);
         Assert.False(lc.chunks[0].grass.activeSelf);

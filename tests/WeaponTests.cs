@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -12,15 +11,12 @@ public class WeaponTests
     // Turned so that a gun (shooting along its -z) faces port (-x); a railgun (along +z) with RailPort.
     public const string Port = " 0 0.7071068 0 0.7071068 0\n", RailPort = " 0 -0.7071068 0 0.7071068 0\n";
 
-    // Play Solo in the sandbox with the player's scoreboard row, as a sandbox match makes it.
-    public static World Solo()
+    // A match played solo from the lobby (after the given lobby lines), a sandbox match (mode sand) unless given: it
+    // makes the player's scoreboard row.
+    public static World Solo(string lobby = "wait 0", GameModesData.GameModes mode = GameModesData.GameModes.sand)
     {
-        World w = new World("sandbox");
-        w.Do("click Play_Solo", "wait 1");
-        GMData.GMDataScript.scoreBoard = new[] { new List<GMData.ScoreboardEntry>() };
-        ScoreboardPlayer row = new GameObject("Scoreboard Row").AddComponent<ScoreboardPlayer>();
-        row.shipDamage = row.shipRepair = row.kills = row.gameObject.AddComponent<UnityEngine.UI.Text>();
-        GMData.GMDataScript.AllScoreboardEntries = new[] { row };
+        World w = new World("multiplayerLobby", mode);
+        w.Do("click Public_Host", "click Play_Solo", "wait 1", lobby, "click Start_Match", "wait 10");
         return w;
     }
 

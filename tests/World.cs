@@ -1,4 +1,5 @@
-// Boots the start's world for a test: fresh folders, the build scenes, the given scene, and the player's console.
+// Boots the start's world for a test: fresh folders, the lobby's play mode (deathmatch unless given), the build
+// scenes, the given scene, and the player's console.
 using System;
 using System.IO;
 using UnityEngine;
@@ -11,8 +12,9 @@ public class World
     public readonly StringWriter log = new StringWriter();
     public readonly Player player;
 
-    public World(string scene)
+    public World(string scene, GameModesData.GameModes mode = GameModesData.GameModes.dm)
     {
+        Settings.mode = mode;
         string root = Path.Combine(Path.GetTempPath(), "airships-tests", Guid.NewGuid().ToString("N"));
         Settings.dataPath = Path.Combine(root, "Data");
         Settings.persistentDataPath = Path.Combine(root, "PersistentData");

@@ -1,6 +1,6 @@
 // The start: plays the part of the Unity player. Registers the build scenes, loads the one named on the command
 // line and runs frames, reading the player's input from standard input one line at a time (see Player).
-//   dotnet run --project examples/Play -- <scene> [--data DIR] [--persistent DIR] [--listhost ADDRESS]
+//   dotnet run --project examples/Play -- <scene> [--data DIR] [--persistent DIR] [--listhost ADDRESS] [--mode MODE]
 using System;
 using UnityEngine;
 
@@ -17,6 +17,8 @@ public static class Program
                 Settings.persistentDataPath = args[++i];
             else if (args[i] == "--listhost")
                 Settings.listHost = args[++i];
+            else if (args[i] == "--mode")
+                Settings.mode = (GameModesData.GameModes)Enum.Parse(typeof(GameModesData.GameModes), args[++i]);
             else
                 scene = args[i];
         }
@@ -31,11 +33,12 @@ public static class Program
     }
 }
 
-// Settings of the start: the folders behind Application.dataPath and persistentDataPath, and the address of the
-// server-list host (this machine unless set).
+// Settings of the start: the folders behind Application.dataPath and persistentDataPath, the address of the
+// server-list host (this machine unless set) and the game mode of the lobby's play scene (deathmatch unless set).
 public static class Settings
 {
     public static string dataPath = "Data";
     public static string persistentDataPath = "PersistentData";
     public static string listHost = "127.0.0.1";
+    public static GameModesData.GameModes mode = GameModesData.GameModes.dm;
 }

@@ -1,7 +1,7 @@
-// Scene "build": a terrain with LayerCake (which builds its chunks at Start in this scene), the crater painter
-// terrainDeformer, CraterManager and a cliff for AutoCliff. The terrain's corner sits at (-512, 0, -512) as the
-// scripts assume; 16 x 16 chunks over a 257-sample height map. The terrain texture is 2048 wide, as ColorizeMesh
-// assumes, and 128 rows tall to keep the build quick.
+// Scene "build": the terrain (LayerCake builds its chunks at Start in this scene), CraterManager and a cliff for
+// AutoCliff. The terrain, which the play scenes carry too, has LayerCake and the crater painter terrainDeformer; its
+// corner sits at (-512, 0, -512) as the scripts assume; 16 x 16 chunks over a 257-sample height map. The terrain
+// texture is 2048 wide, as ColorizeMesh assumes, and 128 rows tall to keep the build quick.
 using UnityEngine;
 
 public static partial class Scenes
@@ -12,7 +12,21 @@ public static partial class Scenes
         cam.tag = "MainCamera";
         cam.transform.position = new Vector3(0, 120, 0);
 
-        TerrainData data = new TerrainData(257, new Vector3(1024, 200, 1024), 256, 3);
+        LayerCake lc = LayerCakeTerrain();
+        Add<CraterManager>("CraterManager").lc = lc;
+
+        GameObject cliff = Obj("Cliff", null, typeof(MeshFilter), typeof(MeshRenderer));
+        cliff.transform.position = new Vector3(100, 40, 100);
+        cliff.transform.localScale = new Vector3(20, 30, 20);
+        AutoCliff ac = cliff.AddComponent<AutoCliff>();
+        ac.mf = cliff.GetComponent<MeshFilter>();
+        ac.startMesh = Box();
+        ac.mf.sharedMesh = ac.startMesh;
+    }
+
+    static LayerCake LayerCakeTerrain()
+    {
+        TerrainData data = new TerrainData(257, new Vector3(1024, 100, 1024), 256, 3);
         float[,] h = new float[257, 257];
         for (int y = 0; y < 257; y++)
             for (int x = 0; x < 257; x++)
@@ -40,7 +54,7 @@ public static partial class Scenes
         lc.steepBlend = 40;
         lc.grassCutoff = 30;
         lc.grassNoiseScale = 8;
-        lc.grassDensityCurve = Ramp(1, 1);
+        lc.grassDensityCurve = Ramp(0.2f, 0.2f);
         lc.treeDensityCurve = Ramp(0.1f, 0.1f);
         lc.rockDensity = 0.05f;
         lc.grassArray = new[] { Scenery("Grass", typeof(SpriteRenderer), typeof(GrassBlade)) };
@@ -58,17 +72,7 @@ public static partial class Scenes
         td.dirtSplash = Effect("Dirt Splash");
         td.deformAudio = Host.Prefab("Impact Sound", g => g.AddComponent<AudioSource>());
         td.doNotDeform = 2;
-
-        CraterManager cm = Add<CraterManager>("CraterManager");
-        cm.lc = lc;
-
-        GameObject cliff = Obj("Cliff", null, typeof(MeshFilter), typeof(MeshRenderer));
-        cliff.transform.position = new Vector3(100, 40, 100);
-        cliff.transform.localScale = new Vector3(20, 30, 20);
-        AutoCliff ac = cliff.AddComponent<AutoCliff>();
-        ac.mf = cliff.GetComponent<MeshFilter>();
-        ac.startMesh = Box();
-        ac.mf.sharedMesh = ac.startMesh;
+        return lc;
     }
 
     // A terrain chunk: CakeChunk with its mesh, LOD group, LOD child (child 0) and scatter containers.

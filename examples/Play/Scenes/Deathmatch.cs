@@ -1,6 +1,6 @@
 // Scene "deathmatch" (3): the lobby's play scene. Battle's HUD, spawn manager (eight ship spawn points, four per
-// team, and the player spawn) and part catalogue, with GMData in the deathmatch mode: the scoreboard (its container
-// and row prefab, blue and red) and four capture beacons between the teams.
+// team, and the player spawn) and part catalogue, with GMData in the start's mode (deathmatch unless set): the
+// scoreboard (its container and row prefab, blue and red) and four capture beacons between the teams.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,7 +8,7 @@ public static partial class Scenes
 {
     static void Deathmatch()
     {
-        GMData gm = Battle(GameModesData.GameModes.dm);
+        GMData gm = Battle(Settings.mode);
         UI_HUDManager hud = gm.gameTimeText.transform.parent.GetComponent<UI_HUDManager>();
         gm.blueTeamColor = new Color(0, 0.2f, 1);
         gm.redTeamColor = Color.red;

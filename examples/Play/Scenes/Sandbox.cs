@@ -19,8 +19,8 @@ public static partial class Scenes
     }
 
     // What a play scene's GMData reads at load: the HUD canvas with the match clock, the AI ships, the part catalogue
-    // ships are built from, and the spawn manager with the player spawn and eight ship spawn points, four per team
-    // facing each other.
+    // ships are built from, the terrain, and the spawn manager with the player spawn and eight ship spawn points, four
+    // per team facing each other; and the scene's camera, which the local player's own replaces.
     static GMData Battle(GameModesData.GameModes mode)
     {
         UI_HUDManager hud = Add<UI_HUDManager>("HUD");
@@ -30,11 +30,15 @@ public static partial class Scenes
         PlayerHud(hud);
         MatchHud(hud);
         gm.aiShips = AiShips();
+        gm.lc = LayerCakeTerrain();
+        Add<Camera>("Main Camera").tag = "MainCamera";
         Add<buildPrefabs>("Build Prefabs").prefabs = PartPrefabs();
 
         spawnManager spm = Add<spawnManager>("Spawn Manager");
         spm.tag = "spawnMan";
         spm.playerSpawn = Obj("Player Spawn", spm.transform);
+        // On the ground at the centre.
+        spm.playerSpawn.transform.position = new Vector3(0, gm.lc.terr.terrainData.GetInterpolatedHeight(0.5f, 0.5f) + 1, 0);
         spm.spawnPoints = new GameObject[8];
         for (int i = 0; i < 8; i++)
         {

@@ -67,10 +67,11 @@ namespace UnityEngine
             axis = s < 1e-6f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
         }
 
+        // All zeros (a rotation never set) stay so, as Unity's conjugate leaves them.
         public static Quaternion Inverse(Quaternion q)
         {
             float n = Dot(q, q);
-            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+            return n == 0f ? q : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
