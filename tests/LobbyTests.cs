@@ -116,9 +116,14 @@ public class LobbyTests
         World.Until(() => Text("Captain 1-1 Label") == "Ann" && Text("Captain 2-1 Label") == "AI Captain", w, server, ann);
         Assert.True(Team.isCrewLocked[0][0]);
         Assert.Equal(Mass(0), Team.tMass[0]);
-        // C5: a private crew takes nobody. C3: the next captain seat, as the server and Ann see it; at most one
-        // change a second.
+        // C5: a private crew takes nobody. C4: a crew seat whose captain seat is empty has no ship to preview.
         Assert.Contains("This crew is private", w.Do("wait 1.1", "click Crew_1-1"));
+        w.Do("wait 1.1", "click Crew_2-2");
+        World.Until(() => Text("Crew 2-2 Label") == "1 / 4", w, server, ann);
+        Transform location = Player.Find("Ship Location").transform;
+        Assert.False(location.GetChild(0).gameObject.activeSelf);
+        Assert.Equal(0, location.GetChild(1).childCount);
+        // C3: the next captain seat, as the server and Ann see it; at most one change a second.
         Assert.Contains("You cannot change positions so rapidly", w.Do("wait 1.1", "click Captain_Team_1", "click Captain_Team_2"));
         World.Until(() => Text("Captain 1-2 Label") == "Me" && ann.Output.Contains("Captain 1-2 Label: Me"), w, server, ann);
         Assert.Contains("You cannot change crew privacy so rapidly", w.Do("wait 1.1", "click Lock_Crew", "click Lock_Crew"));

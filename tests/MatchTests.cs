@@ -350,9 +350,12 @@ public class MatchTests
         // A15: a chat line reaches Bob with this player's name.
         w.Do("type Chat_Input hello");
         World.Until(() => bob.Output.Contains("Me: hello"), w, server, bob);
-        // F7, H4, H5: with blue's last player dead, red wins on every start.
+        // F7, H4, H5: a dead player with no recon pod to come back in waits at the player spawn; with blue's last
+        // player dead, red wins on every start.
         bob.Do("call localPC playerHP Suicide");
-        w.Do("call localPC playerHP Suicide");
+        w.Do("call localPC playerHP Suicide", "frames 2");
+        Assert.True(Vector3.Distance(Player.Find("Player Spawn").transform.position, me.transform.position) < 0.3f);
+        Assert.True(me.movementOverride);
         World.Until(() => Text("Victory Message") == "Defeat. Red team wins" && bob.Output.Contains("Defeat. Red team wins"), w, server, bob);
     }
 }

@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Ships built from saves: the sandbox keys (H7), bottled ships (D4), the lobby's one-part-a-frame build, and the
-// layout rules (neighbours, centre of mass, inertia).
+// Ships built from saves: the sandbox keys (H7), bottled ships (D4), the lobby's one-part-a-frame build and previews
+// (C4), and the layout rules (neighbours, centre of mass, inertia).
 public class ShipBuildTests
 {
     static saveData2 Save(string text)
