@@ -38,7 +38,15 @@ namespace UnityEngine.Networking
                 foreach (NetworkClient c in all)
                     c.link?.Flush();
             };
-            Host.Resetting += () => all.Clear();
+            Host.Resetting += () =>
+            {
+                foreach (NetworkClient c in all)
+                {
+                    c.link?.Close();
+                    c.tcp?.Dispose();
+                }
+                all.Clear();
+            };
         }
 
         public NetworkClient() { all.Add(this); }
