@@ -186,13 +186,10 @@ namespace UnityEngine.Networking
             Transform above = transform.parent;
             while (above != null && (above.GetComponent<NetworkIdentity>() == null || above.GetComponent<NetworkIdentity>().id == 0))
                 above = above.parent;
-            string path = name;
-            for (Transform t = transform.parent; t != above; t = t.parent)
-                path = t.name + "/" + path;
             w.WritePackedUInt32(id);
             w.Write(prefab == null ? "" : prefab.name);
             w.WritePackedUInt32(above == null ? 0 : above.GetComponent<NetworkIdentity>().id);
-            w.Write(path);
+            w.Write(PathFrom(above));
             w.Write(transform.position);
             w.Write(transform.rotation);
             w.Write(to.playerControllers.Any(p => p.gameObject == gameObject));
