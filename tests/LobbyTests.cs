@@ -8,7 +8,7 @@ using Xunit;
 using static MatchTests;
 
 // C1-C13: the lobby of multiplayerLobby on its dedicated server, where other clients of this process stand for the
-// players, and in a client's world handed what the server sends.
+// players, and between starts, where a client (this process's world) asks a server start for seats.
 public class LobbyTests
 {
     static DMTeamManager Team { get { return DMTeamManager.DMTM; } }

@@ -8,7 +8,7 @@ using Xunit;
 using static LobbyTests;
 
 // H1-H6: the deathmatch from the lobby to its end on the lobby's dedicated server, where other clients of this
-// process stand for the players, and in a client's world handed what the server sends; then the rules they rest on:
+// process stand for the players, and between starts as the players' clients play it; then the rules they rest on:
 // TryToEnd's winners, the scoreboard's merge, the capture contest.
 public class MatchTests
 {
@@ -33,12 +33,6 @@ public class MatchTests
     internal static void Cmd(NetworkBehaviour b, string name, params object[] args)
     {
         NetworkWeaver.Command(b, b.GetType(), name, args);
-    }
-
-    // What the server sends: run in this client's world next frame.
-    internal static void Rpc(NetworkBehaviour b, string name, params object[] args)
-    {
-        NetworkWeaver.ClientRpc(b, b.GetType(), name, args);
     }
 
     // Everyone seated and ready: the server loads the play scene with a battle player for each.
@@ -341,11 +335,13 @@ public class MatchTests
         w.Do("key W down");
         World.Until(() => Vector3.Distance(blue.transform.position, start) > 1, w, server, bob);
         w.Do("key W up");
-        int mark = bob.Output.Length;
-        bob.Do("show Airship(Clone)");
-        server.Do("show Airship(Clone)");
-        World.Until(() => bob.Output.IndexOf("Airship(Clone) at", mark) > 0 && server.Output.Contains("Airship(Clone) at"), w, server, bob);
-        Assert.DoesNotContain("Airship(Clone) at " + start, bob.Output.Substring(mark));
+        foreach (Start s in new[] { bob, server })
+        {
+            int mark = s.Output.Length;
+            s.Do("show Airship(Clone)");
+            World.Until(() => s.Output.IndexOf("Airship(Clone) at", mark) > 0, w, server, bob);
+            Assert.DoesNotContain("Airship(Clone) at " + start, s.Output.Substring(mark));
+        }
 
         // A15: a chat line reaches Bob with this player's name.
         w.Do("type Chat_Input hello");

@@ -5,8 +5,8 @@ using Xunit;
 using static MatchTests;
 
 // A10-A14: ships and players kept in step. What a server sends its remote clients (other clients of this process)
-// and does with what they send; what a client's world does with what it is handed; then the guards: packets for
-// unknown ships or from a non-owner, stale player updates.
+// and does with what they send (a client start's side is in MatchTests); then the guards: packets for unknown
+// ships or from a non-owner, stale player updates.
 public class SyncTests
 {
     // The messages of that id the server has sent this client since the last look.
@@ -15,11 +15,6 @@ public class SyncTests
         T[] got = c.received.Where(m => m.msgType == id).Select(m => m.ReadMessage<T>()).ToArray();
         c.received.RemoveAll(m => m.msgType == id);
         return got;
-    }
-
-    static syncPos.shipPositionMsgServ2Client Pose(GameObject ship, Vector3 at, float yaw = 0)
-    {
-        return new syncPos.shipPositionMsgServ2Client { ship = ship, position = at, rotation = Quaternion.Euler(0, yaw, 0), timeOut = NetworkTransport.GetNetworkTimestamp() };
     }
 
     // A ship's pose from the client that owns it, sent 40 ms ago.
