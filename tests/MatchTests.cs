@@ -327,19 +327,29 @@ public class MatchTests
         Assert.Equal("Bob", them.GetComponentInChildren<TMPro.TextMeshPro>().text);
 //         Assert.True(Vector3.Distance(blue.transform.position, them.transform.position) < 10, them.transform.position + " " + blue.transform.position);
 
-        // A14: taking the helm gives this client the ship; A10: as it flies, the server and Bob see it move.
+        // A14: taking the helm gives this client the ship. A10: as it flies, the server and Bob see it move. F1: flown
+        // level with red's ship (Space held while below its height, a second ahead) to 60 behind it, the forward
+        // cannon's shot takes hp off red's parts on every start.
         LookAt(w, blue.sProps.controlStation.transform.position);
         w.Do("key E");
         World.Until(() => blue.hasAuthority, w, server, bob);
         Vector3 start = blue.transform.position;
+        shipManager red = GMData.GMDataScript.allAirships.Select(s => s.GetComponent<shipManager>()).Single(s => s != blue);
         w.Do("key W down");
-        World.Until(() => Vector3.Distance(blue.transform.position, start) > 1, w, server, bob);
-        w.Do("key W up");
+        foreach (float gap in new[] { 300f, 60f })
+            World.Until(() =>
+            {
+                w.Do(red.transform.position.y + 0.6f - blue.transform.position.y - blue.rb.velocity.y > 0 ? "key Space down" : "key Space up");
+                return blue.transform.position.z > red.transform.position.z - gap;
+            }, w, server, bob);
+        w.Do("key Alpha3", "key W up", "key Space up");
+        World.Until(() => red.sProps.parts.Any(p => p.hp < p.props.maxHp), w, server, bob);
+        shipPart struck = red.sProps.parts.First(p => p.hp < p.props.maxHp);
         foreach (Start s in new[] { bob, server })
         {
             int mark = s.Output.Length;
-            s.Do("show Airship(Clone)");
-            World.Until(() => s.Output.IndexOf("Airship(Clone) at", mark) > 0, w, server, bob);
+            s.Do("wait 0.5", "show Airship(Clone)", "show " + struck.name.Replace(' ', '_'));
+            World.Until(() => s.Output.IndexOf(FormattableString.Invariant($" hp={struck.hp}"), mark) > 0, w, server, bob);
             Assert.DoesNotContain("Airship(Clone) at " + start, s.Output.Substring(mark));
         }
 

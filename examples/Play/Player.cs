@@ -119,7 +119,11 @@ public class Player
                 Host.Frames((int)Number(w[1]));
                 break;
             case "show":
-                Show(Find(string.Join(" ", w.Skip(1))));
+                // Every object of that name: the ships of a match are all Airship(Clone), with parts of the same names
+                // (Find says when there is none).
+                string name = string.Join(" ", w.Skip(1));
+                foreach (GameObject g in Named(name).DefaultIfEmpty(Find(name)))
+                    Show(g);
                 break;
             case "load":
                 SceneManager.LoadScene(SceneIndex(w[1]));
@@ -153,9 +157,14 @@ public class Player
     }
 
     // The first live object of that name (_ standing for spaces), active ones first.
+    static GameObject[] Named(string name)
+    {
+        return Host.LiveObjects().Where(g => g.name == name || g.name == name.Replace('_', ' ')).ToArray();
+    }
+
     public static GameObject Find(string name)
     {
-        GameObject[] all = Host.LiveObjects().Where(g => g.name == name || g.name == name.Replace('_', ' ')).ToArray();
+        GameObject[] all = Named(name);
         GameObject found = all.FirstOrDefault(g => g.activeInHierarchy) ?? all.FirstOrDefault();
         if (found == null)
             throw new ArgumentException("no object named " + name);
