@@ -336,6 +336,7 @@ public class MatchTests
         Vector3 start = blue.transform.position;
         shipManager red = GMData.GMDataScript.allAirships.Select(s => s.GetComponent<shipManager>()).Single(s => s != blue);
         w.Do("key W down");
+        // In two legs, each well within Until's minute.
         foreach (float gap in new[] { 300f, 60f })
             World.Until(() =>
             {
