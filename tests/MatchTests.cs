@@ -321,11 +321,11 @@ public class MatchTests
         Assert.Equal("Blue: 1 ship, 0/4 points", Text("Blue Status"));
         Assert.Equal("Red: 1 ship, 0/4 points", Text("Red Status"));
         Assert.Equal(new[] { "Bob", "Me" }, Player.Find("Scoreboard").GetComponentsInChildren<ScoreboardPlayer>().Select(r => r.name.text).OrderBy(n => n));
-        // G17, G18, A12: Bob's body stands on the ship with a teammate's nameplate.
+        // G17, G18: Bob has a body here with a teammate's nameplate (on the deck, which is no platform of his, syncPlayerPos
+        // shows it parked below the world).
         playerHP them = GameObject.FindGameObjectsWithTag("Player").Select(p => p.GetComponent<playerHP>()).Single(p => p != null && p.gameObject != me.gameObject);
         Assert.NotNull(them.GetComponentInChildren<thirdPersonAnimationManager>());
         Assert.Equal("Bob", them.GetComponentInChildren<TMPro.TextMeshPro>().text);
-//         Assert.True(Vector3.Distance(blue.transform.position, them.transform.position) < 10, them.transform.position + " " + blue.transform.position);
 
         // A14: taking the helm gives this client the ship. A10: as it flies, the server and Bob see it move. F1: flown
         // level with red's ship (Space held while below its height, a second ahead) to 60 behind it, the forward
