@@ -109,8 +109,9 @@ public class LobbyTests
     {
         using Start server = ServerStart("click Add_AI_Team_2");
         using Start ann = PlayerStart("Ann", server);
-        ann.Do("wait 1.1", "click Captain_Team_1", "wait 1.1", "click Lock_Crew");
-        World.Until(() => server.Output.Contains("Captain 1-1 Label: Ann"), null, server, ann);
+        // Shown once Ann's start has locked: the lock is then on its way to the server, ahead of this client.
+        ann.Do("wait 1.1", "click Captain_Team_1", "wait 1.1", "click Lock_Crew", "show Lock_Crew");
+        World.Until(() => server.Output.Contains("Captain 1-1 Label: Ann") && ann.Output.Contains("Lock Crew at"), null, server, ann);
         // C1: the seats taken before this client came, Ann's crew locked, her ship in her team's mass.
         World w = Joined(server, 0, ann);
         World.Until(() => Text("Captain 1-1 Label") == "Ann" && Text("Captain 2-1 Label") == "AI Captain", w, server, ann);
