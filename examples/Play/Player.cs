@@ -122,7 +122,8 @@ public class Player
                 // Every object of that name: the ships of a match are all Airship(Clone), with parts of the same names
                 // (Find says when there is none).
                 string name = string.Join(" ", w.Skip(1));
-                foreach (GameObject g in Named(name).DefaultIfEmpty(Find(name)))
+                GameObject[] named = Named(name);
+                foreach (GameObject g in named.Length > 0 ? named : new[] { Find(name) })
                     Show(g);
                 break;
             case "load":
@@ -156,12 +157,13 @@ public class Player
         return float.Parse(s, CultureInfo.InvariantCulture);
     }
 
-    // The first live object of that name (_ standing for spaces), active ones first.
+    // The live objects of that name (_ standing for spaces).
     static GameObject[] Named(string name)
     {
         return Host.LiveObjects().Where(g => g.name == name || g.name == name.Replace('_', ' ')).ToArray();
     }
 
+    // The first live object of that name, active ones first.
     public static GameObject Find(string name)
     {
         GameObject[] all = Named(name);
