@@ -109,9 +109,12 @@ public class LobbyTests
     {
         using Start server = ServerStart("click Add_AI_Team_2");
         using Start ann = PlayerStart("Ann", server);
-        // Shown once Ann's start has locked: the lock is then on its way to the server, ahead of this client.
-        ann.Do("wait 1.1", "click Captain_Team_1", "wait 1.1", "click Lock_Crew", "show Lock_Crew");
-        World.Until(() => server.Output.Contains("Captain 1-1 Label: Ann") && ann.Output.Contains("Lock Crew at"), null, server, ann);
+        // Ann's start locks only once it knows her as captain; shown after the lock, which is then on its way to the
+        // server, ahead of this client.
+        ann.Do("wait 1.1", "click Captain_Team_1");
+        World.Until(() => ann.Output.Contains("Captain 1-1 Label: Ann"), null, server, ann);
+        ann.Do("wait 1.1", "click Lock_Crew", "show Lock_Crew");
+        World.Until(() => ann.Output.Contains("Lock Crew at"), null, server, ann);
         // C1: the seats taken before this client came, Ann's crew locked, her ship in her team's mass.
         World w = Joined(server, 0, ann);
         World.Until(() => Text("Captain 1-1 Label") == "Ann" && Text("Captain 2-1 Label") == "AI Captain", w, server, ann);
