@@ -22,7 +22,8 @@ using UnityEngine.UI;
 public class Player
 {
     readonly TextWriter output;
-    Dictionary<string, string> seen = new Dictionary<string, string>();
+    // Keyed by the line and its object too: objects of the same path (two lobby players' name tags) are told apart.
+    Dictionary<(string line, GameObject of), string> seen = new Dictionary<(string line, GameObject of), string>();
 
     public Player(TextWriter output)
     {
@@ -262,30 +263,30 @@ public class Player
     // Prints what changed since the last report: the scene, texts, objects shown or hidden, files written.
     void Report()
     {
-        Dictionary<string, string> now = new Dictionary<string, string>();
-        now["scene"] = SceneManager.GetActiveScene().name;
+        Dictionary<(string line, GameObject of), string> now = new Dictionary<(string line, GameObject of), string>();
+        now[("scene", null)] = SceneManager.GetActiveScene().name;
         foreach (GameObject g in Host.LiveObjects())
         {
             string p = Path(g);
-            now["active " + p] = g.activeInHierarchy ? "shown" : "hidden";
+            now[("active " + p, g)] = g.activeInHierarchy ? "shown" : "hidden";
             foreach (Text t in g.GetComponents<Text>())
-                now["text " + p] = t.text;
+                now[("text " + p, g)] = t.text;
         }
         foreach (string dir in new[] { Application.dataPath, Application.persistentDataPath })
             foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
-                now["file " + System.IO.Path.GetFileName(dir) + "/" + System.IO.Path.GetRelativePath(dir, f)] = new FileInfo(f).Length + " bytes " + File.GetLastWriteTimeUtc(f).Ticks;
+                now[("file " + System.IO.Path.GetFileName(dir) + "/" + System.IO.Path.GetRelativePath(dir, f), null)] = new FileInfo(f).Length + " bytes " + File.GetLastWriteTimeUtc(f).Ticks;
         foreach (var kv in now)
         {
             if (!seen.TryGetValue(kv.Key, out string was) || was != kv.Value)
             {
-                if (kv.Key.StartsWith("active ") && was == null && kv.Key.Contains('/'))
+                if (kv.Key.line.StartsWith("active ") && was == null && kv.Key.line.Contains('/'))
                     continue;
-                string value = kv.Key.StartsWith("file ") ? kv.Value.Substring(0, kv.Value.IndexOf(" bytes") + 6) : kv.Value;
-                output.WriteLine(kv.Key + ": " + value);
+                string value = kv.Key.line.StartsWith("file ") ? kv.Value.Substring(0, kv.Value.IndexOf(" bytes") + 6) : kv.Value;
+                output.WriteLine(kv.Key.line + ": " + value);
             }
         }
-        foreach (string gone in seen.Keys.Except(now.Keys).Where(k => k.StartsWith("active ") && !k.Contains('/')))
-            output.WriteLine(gone + ": gone");
+        foreach (var gone in seen.Keys.Except(now.Keys).Where(k => k.line.StartsWith("active ") && !k.line.Contains('/')))
+            output.WriteLine(gone.line + ": gone");
         seen = now;
     }
 }
