@@ -142,6 +142,24 @@ public class LobbyTests
     }
 
     [Fact]
+    public void AClientGetsEachAiCaptainOnce()
+    {
+        // C1: the AIs seated before this client came (a seat's number picks the ship, Add AI the next seat's).
+        using Start server = ServerStart("type Ships_Per_Team 3", "click Captain_1-1", "click Captain_2-2", "click Add_AI_Team_1");
+        World w = Joined(server, 2);
+        World.Until(() => Text("Captain 2-2 Label") == "AI Captain", w, server);
+        Assert.Equal("AI Captain", Text("Captain 1-2 Label"));
+        Assert.Equal(Mass(0) + Mass(1), Team.tMass[0], 1);
+        Assert.Equal(Mass(1), Team.tMass[1], 1);
+        // C7: one seated while it is here.
+        server.Do("click Captain_2-1");
+        World.Until(() => Text("Captain 2-1 Label") == "AI Captain", w, server);
+        w.Do("wait 0.5");
+        Transform list = Player.Find("Player List").transform;
+        Assert.Equal(new[] { "AI: Dune", "AI: Undertow", "AI: Dune", "AI: Undertow", "Me" }, Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponent<PlayerBlock>().nameTag.text));
+    }
+
+    [Fact]
     public void ShipsPerTeamShowsTheTeamsAndEmptiesTheSeats()
     {
         World w = Server();

@@ -181,7 +181,6 @@ public static partial class Scenes
             ai.gmdPrefab = gmd;
             ai.pb = block;
         });
-        net.spawnPrefabs.Add(dmtm.AIPlayer);
 
         // The menus a right click opens; each button acts on the menu's seat and closes it.
         PopupMenu aiOptions = Popup("AI Options", lobby);
