@@ -379,6 +379,7 @@ public class playerHP : NetworkBehaviour
                         pc.cam.GetComponent<cameraControl>().UnZoom();
                         //acid bath if no pods available
                         FDImmune = true;
+                        pc.activePlatform = null;
                         transform.position = GameObject.FindGameObjectWithTag("spawnMan").GetComponent<spawnManager>().playerSpawn.transform.position;
                         CmdResetHP(gameObject);
                     }

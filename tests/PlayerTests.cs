@@ -142,11 +142,11 @@ public class PlayerTests
         reconPod pod = Part<reconPod>(sm);
         // The sandbox shows the arms.
         Assert.True(pc.skeleton.transform.GetChild(0).GetComponent<Renderer>().enabled);
-        w.Do("key Tab", "key Tab");
-        Look(w, pod.gameObject);
-        pc.hpModule.hp = -5;
-        w.Do("frames 1");
-        Assert.True(Vector3.Distance(Player.Find("Player Spawn").transform.position, pc.transform.position) < 0.3f);
+        // A few steps off the spawn, on the terrain, the player dies, and comes back there to stay. Suicide is twice over
+        // on a host (its command and its own hp): two bodies.
+        w.Do("key Tab", "key Tab", "key W down", "wait 1", "key W up", "call localPC playerHP Suicide", "wait 1");
+        Assert.True(Vector3.Distance(Player.Find("Player Spawn").transform.position, pc.transform.position) < 0.5f);
+        Assert.Equal(2, Count("Dead Body"));
         // Its pod made the home ship, the player comes back in the first pod at once.
         w.Do("wait 1");
         Look(w, pod.gameObject);
@@ -155,7 +155,7 @@ public class PlayerTests
         pc.cam.GetComponent<cameraControl>().ToggleZoom();
         pc.hpModule.hp = 0;
         w.Do("frames 1");
-        Assert.Equal(2, Count("Dead Body"));
+        Assert.Equal(3, Count("Dead Body"));
         // Dressed as the player: no captain's pad, helmet 0.
         PlayerDummy body = World.Find<PlayerDummy>("Dead Body(Clone)");
         Assert.Equal(new[] { false, true, false }, new[] { body.shoulderPad.activeSelf, body.helmets[0].activeSelf, body.helmets[1].activeSelf });
@@ -171,10 +171,6 @@ public class PlayerTests
         Assert.True(UI_HUDManager.HUDCanvas.blackout.activeSelf);
         w.Do("wait 1.5");
         Assert.False(UI_HUDManager.HUDCanvas.blackout.activeSelf);
-        // Suicide: twice over on a host (its command and its own hp), two bodies.
-        w.Do("call localPC playerHP Suicide");
-        Assert.Equal(4, Count("Dead Body"));
-
     }
 
     // Drops the player from a height above the deck behind the helm and returns the hp it lost.
