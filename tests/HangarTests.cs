@@ -70,7 +70,11 @@ public class HangarTests
     public void LeavingForTheHangarShowsAndLoadsTheLastShip()
     {
         World w = new World("hangar");
-        w.Do("select Ship_Names 2", "click Load_Ship", "load sandbox", "click Play_Solo", "wait 1", "click To_Hangar", "frames 2");
+        w.Do("select Ship_Names 2", "click Load_Ship", "load sandbox", "click Play_Solo", "wait 1");
+        // While playing To Hangar is hidden, so a click on it does nothing; Disconnect in the menu shows it.
+        Assert.Contains("! To_Hangar is hidden", w.Do("click To_Hangar", "frames 2"));
+        Assert.True(NetworkServer.active);
+        w.Do("key Tab", "click Disconnect", "click To_Hangar", "frames 2");
         Dropdown names = Garage.nameLoader.GetComponent<Dropdown>();
         Assert.Equal("hangar", SceneManager.GetActiveScene().name);
         Assert.False(NetworkServer.active);

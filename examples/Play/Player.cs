@@ -92,21 +92,21 @@ public class Player
                 Input.mousePosition = new Vector3(Number(w[1]), Number(w[2]), 0);
                 break;
             case "click":
-                Click(Find(string.Join(" ", w.Skip(1))));
+                Click(Control(string.Join(" ", w.Skip(1))));
                 Host.Frame();
                 break;
             case "press":
-                EventSystem.PointerDown(Find(w[1]), w.Length > 2 && w[2] == "right" ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left);
+                EventSystem.PointerDown(Control(w[1]), w.Length > 2 && w[2] == "right" ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left);
                 Host.Frame();
                 break;
             case "type":
-                InputField field = Find(w[1]).GetComponent<InputField>();
+                InputField field = Control(w[1]).GetComponent<InputField>();
                 field.text = rest;
                 field.onEndEdit.Invoke(rest);
                 Host.Frame();
                 break;
             case "select":
-                Find(w[1]).GetComponent<Dropdown>().value = (int)Number(w[2]);
+                Control(w[1]).GetComponent<Dropdown>().value = (int)Number(w[2]);
                 Host.Frame();
                 break;
             case "call":
@@ -171,6 +171,15 @@ public class Player
         GameObject found = all.FirstOrDefault(g => g.activeInHierarchy) ?? all.FirstOrDefault();
         if (found == null)
             throw new ArgumentException("no object named " + name);
+        return found;
+    }
+
+    // A control the player sees: a Unity player gives a hidden one no input, so the line changes nothing.
+    static GameObject Control(string name)
+    {
+        GameObject found = Find(name);
+        if (!found.activeInHierarchy)
+            throw new InvalidOperationException(name + " is hidden");
         return found;
     }
 
