@@ -146,9 +146,9 @@ public class LobbyTests
     {
         // C1: the AIs seated before this client came (a seat's number picks the ship, Add AI the next seat's).
         using Start server = ServerStart("type Ships_Per_Team 3", "click Captain_1-1", "click Captain_2-2", "click Add_AI_Team_1");
+        World.Until(() => server.Output.Contains("Captain 1-2 Label: AI Captain"), null, server);
         World w = Joined(server, 2);
-        World.Until(() => Text("Captain 2-2 Label") == "AI Captain", w, server);
-        Assert.Equal("AI Captain", Text("Captain 1-2 Label"));
+        World.Until(() => Text("Captain 1-2 Label") == "AI Captain" && Text("Captain 2-2 Label") == "AI Captain", w, server);
         Assert.Equal(Mass(0) + Mass(1), Team.tMass[0], 1);
         Assert.Equal(Mass(1), Team.tMass[1], 1);
         // C7: one seated while it is here.

@@ -336,8 +336,8 @@ public class MatchTests
         Vector3 start = blue.transform.position;
         shipManager red = GMData.GMDataScript.allAirships.Select(s => s.GetComponent<shipManager>()).Single(s => s != blue);
         w.Do("key W down");
-        // In two legs, each well within Until's minute.
-        foreach (float gap in new[] { 300f, 60f })
+        // In legs of at most 150, each well within Until's minute.
+        foreach (float gap in new[] { 450f, 300f, 180f, 60f })
             World.Until(() =>
             {
                 w.Do(red.transform.position.y + 0.6f - blue.transform.position.y - blue.rb.velocity.y > 0 ? "key Space down" : "key Space up");

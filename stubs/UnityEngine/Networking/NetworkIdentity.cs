@@ -223,7 +223,7 @@ namespace UnityEngine.Networking
             }
             if (ni == null)
             {
-                Debug.LogError("Failed to spawn server object " + prefabName + path + " netId=" + netId);
+                Debug.LogError("Failed to spawn server object " + (prefabName != "" ? prefabName : path) + " netId=" + netId);
                 return;
             }
             ni.Register(netId, false);
