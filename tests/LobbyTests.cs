@@ -99,6 +99,13 @@ public class LobbyTests
         return GameObject.FindGameObjectsWithTag("ai")[n].GetComponent<AILobbyPlayer>().pb.gameObject;
     }
 
+    // The badges of the Player List, in its order.
+    static PlayerBlock[] Badges()
+    {
+        Transform list = Player.Find("Player List").transform;
+        return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponent<PlayerBlock>()).ToArray();
+    }
+
     static void RightClick(GameObject target)
     {
         EventSystem.PointerDown(target, PointerEventData.InputButton.Right);
@@ -155,8 +162,7 @@ public class LobbyTests
         server.Do("click Captain_2-1");
         World.Until(() => Text("Captain 2-1 Label") == "AI Captain", w, server);
         w.Do("wait 0.5");
-        Transform list = Player.Find("Player List").transform;
-        Assert.Equal(new[] { "AI: Dune", "AI: Undertow", "AI: Dune", "AI: Undertow", "Me" }, Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponent<PlayerBlock>().nameTag.text));
+        Assert.Equal(new[] { "AI: Dune", "AI: Undertow", "AI: Dune", "AI: Undertow", "Me" }, Badges().Select(b => b.nameTag.text));
     }
 
     [Fact]
@@ -342,8 +348,7 @@ public class LobbyTests
         Assert.Equal(localPlayer.localBottle.shipFile.objID.Length, location.GetChild(1).childCount);
         // C11: captains by seat with their crews, the AIs, then the others; seat colours; flags for this
         // player, the AI and who is not ready.
-        Transform list = Player.Find("Player List").transform;
-        PlayerBlock[] badges = Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponent<PlayerBlock>()).ToArray();
+        PlayerBlock[] badges = Badges();
         Assert.Equal(new[] { "Me", "Bob", "Ann", "AI: Dune" }, badges.Select(b => b.nameTag.text));
         Assert.Equal(new[] { new Color(0, 0, 1), new Color(0, 0, 1), new Color(0, 0.2f, 1), new Color(1, 0, 0) }, badges.Select(b => b.nameTagBackground.color));
         Assert.Equal(1, badges[1].md);
