@@ -50,11 +50,12 @@ public class Activatable : NetworkBehaviour
 	void OnDisable ()
 	{
 		ExtraDisable ();
-		// Disabling stops the coroutine, so the saved speed and the crosshair are restored here
-		// instead.
+		// Disabling stops the coroutine, so the saved speed, the crosshair and the channel flag are
+		// restored here instead.
 		if (channelling) {
 			lastAct.pc.speedMod = spd;
 			CrosshairManager.crosshair.spinOverride = 0f;
+			channelling = false;
 		}
 	}
 

@@ -35,5 +35,6 @@ public class ballast : MonoBehaviour
 
         ship.UnsubscribeDraw(GetPressureDraw);
         gameObject.transform.parent.GetComponent<shipProps>().uThrustParts.Remove(this);
+        gameObject.transform.parent.GetComponent<shipProps>().ballastThrust -= lift;
     }
 }

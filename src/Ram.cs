@@ -27,7 +27,7 @@ public class Ram : NetworkBehaviour {
         shipPart hurtPart = target.GetComponent<shipPart>();
         float implementingDamage = Mathf.Clamp(speedInDamage - hurtPart.props.damageReduction + Mathf.Clamp(armorPenetration, 0, hurtPart.props.damageReduction), 0, 1500);
 
-        if (!isServer) // for localhost
+        if (!isServer || isClient) // a client's or a host's pilot; a dedicated server has no local player
         {
             playercontrol.localPC.GetComponent<commands>().CallCmdDamagePart(target, implementingDamage);
             playercontrol.localPC.GetComponent<commands>().CallCmdDamagePart(gameObject, Mathf.Clamp(implementingDamage, 0, hurtPart.hp) * reflectionMultiplier);

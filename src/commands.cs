@@ -433,7 +433,7 @@ public class commands : NetworkBehaviour {
         turret actState = actObj.GetComponent<turret>();
         int ourTeam = GetComponent<playerHP>().team;
 
-        if(actState.sm.team == ourTeam && actState.isActive && actState.user.GetComponent<playerHP>().team != ourTeam) {
+        if(actState.sm.team == ourTeam && actState.isActive && actState.user != null && actState.user.GetComponent<playerHP>().team != ourTeam) {
             RpcDismountTurret(actState.gameObject, actState.user);
             actState.user = null;
             actState.isActive = false;
@@ -710,7 +710,7 @@ public class commands : NetworkBehaviour {
 
             foreach(shipPart sp in rt.GetComponent<shipProps>().parts) {
                 if(sp.alive) {
-                    tCOM += sp.props.mass / rb.mass * new Vector3(rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.thrustOff)).x, rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.thrustOff)).y, rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.thrustOff)).z);
+                    tCOM += sp.props.mass / rb.mass * new Vector3(rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.COMOff)).x, rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.COMOff)).y, rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.COMOff)).z);
                     partsAlive++;
                 }
             }
@@ -719,7 +719,7 @@ public class commands : NetworkBehaviour {
 
             foreach(shipPart sp in rt.GetComponent<shipProps>().parts) {
                 if(sp.alive) {
-                    MMOI += new Vector3(Mathf.Pow(rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.thrustOff)).x - rb.centerOfMass.x, 2) * sp.props.mass, Mathf.Pow(rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.thrustOff)).y - rb.centerOfMass.y, 2) * sp.props.mass, Mathf.Pow(rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.thrustOff)).z - rb.centerOfMass.z, 2) * sp.props.mass);
+                    MMOI += new Vector3(Mathf.Pow(rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.COMOff)).x - rb.centerOfMass.x, 2) * sp.props.mass, Mathf.Pow(rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.COMOff)).y - rb.centerOfMass.y, 2) * sp.props.mass, Mathf.Pow(rt.InverseTransformPoint(sp.transform.TransformPoint(sp.props.COMOff)).z - rb.centerOfMass.z, 2) * sp.props.mass);
                 }
             }
 
@@ -789,6 +789,11 @@ public class commands : NetworkBehaviour {
                     MMOI += new Vector3(Mathf.Pow(pt.transform.parent.InverseTransformPoint(pt.transform.TransformPoint(pt.props.COMOff)).x - ship.GetComponent<Rigidbody>().centerOfMass.x, 2) * pt.props.mass, Mathf.Pow(pt.transform.parent.InverseTransformPoint(pt.transform.TransformPoint(pt.props.COMOff)).y - ship.GetComponent<Rigidbody>().centerOfMass.y, 2) * pt.props.mass, Mathf.Pow(pt.transform.parent.InverseTransformPoint(pt.transform.TransformPoint(pt.props.COMOff)).z - ship.GetComponent<Rigidbody>().centerOfMass.z, 2) * pt.props.mass);
                 }
             }
+
+            float MMOItemp = 200f;
+            MMOI.x = Mathf.Clamp(MMOI.x, MMOItemp, Mathf.Infinity);
+            MMOI.y = Mathf.Clamp(MMOI.y, MMOItemp, Mathf.Infinity);
+            MMOI.z = Mathf.Clamp(MMOI.z, MMOItemp, Mathf.Infinity);
 
             ship.GetComponent<Rigidbody>().inertiaTensor = MMOI;
 

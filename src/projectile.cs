@@ -163,7 +163,8 @@ public class projectile : MonoBehaviour
                         else
                         {
                             hitParts.Add(predict.collider.gameObject);
-                            hit = true;
+                            // The ground (layer 19) is no hit.
+                            hit = predict.collider.gameObject.layer == 8;
                         }
                 }
                 playerHP hp = predict.collider.transform.root.GetComponent<playerHP>();
@@ -255,15 +256,21 @@ public class projectile : MonoBehaviour
         if (!detonated)
         {
             detonated = true;
-            hitPuff.transform.parent = null;
-            hitPuff.transform.position = transform.position;
-            hitPuff.gameObject.SetActive(true);
-            hitPuff.Play();
-            audSrc.transform.position = transform.position;
-            audSrc.transform.parent = null;
-            audSrc.gameObject.SetActive(true);
-            audSrc.enabled = true;
-            audSrc.Play();
+            if (hitPuff != null)
+            {
+                hitPuff.transform.parent = null;
+                hitPuff.transform.position = transform.position;
+                hitPuff.gameObject.SetActive(true);
+                hitPuff.Play();
+            }
+            if (audSrc != null)
+            {
+                audSrc.transform.position = transform.position;
+                audSrc.transform.parent = null;
+                audSrc.gameObject.SetActive(true);
+                audSrc.enabled = true;
+                audSrc.Play();
+            }
             ExtraDetonate();
             gameObject.SetActive(false);
         }

@@ -31,6 +31,7 @@ public class shipInABottle : MonoBehaviour
         airshipNode.GetComponent<Rigidbody>().inertiaTensor = ship.shipNode.GetComponent<Rigidbody>().inertiaTensor;
 
 
+        List<shipPart> copies = new List<shipPart>();
         foreach(shipPart p in parts)
         {
             GameObject o = Instantiate<GameObject>(p.gameObject, p.transform.position, p.transform.rotation);
@@ -39,9 +40,10 @@ public class shipInABottle : MonoBehaviour
             o.transform.localRotation = p.transform.localRotation;
             
             o.GetComponent<shipPart>().props = p.props;
+            copies.Add(o.GetComponent<shipPart>());
         }
 
-        airshipNode.GetComponent<shipProps>().parts = parts;
+        airshipNode.GetComponent<shipProps>().parts = copies.ToArray();
         airshipNode.transform.position = globalPosition;
 
         airshipNode.name = "new Airship";

@@ -151,8 +151,8 @@ public class syncPos : NetworkBehaviour
                 // Dead reckoning: 5 m/s with 40 + 60 ms of age moves the target 0.5 m. This
                 // happens once per packet.
                 netPosition += netVelocity * (delay + timeStamp) / 1000;
-                // rotVelocity is in rad/s and is converted to degrees for Euler.
-                netRotation *= Quaternion.Euler(Mathf.Rad2Deg * netRotVelocity * (timeStamp + delay) / 1000);
+                // rotVelocity is in rad/s about world axes and is converted to degrees for Euler.
+                netRotation = Quaternion.Euler(Mathf.Rad2Deg * netRotVelocity * (timeStamp + delay) / 1000) * netRotation;
                 freshPos = false;
             }
 
@@ -214,7 +214,7 @@ public class syncPos : NetworkBehaviour
     private void seekNetRot()
     {
         //shortest route isn't taken on local hosts
-        netRotation *= Quaternion.Euler(netRotVelocity * Time.fixedDeltaTime * Mathf.Rad2Deg);
+        netRotation = Quaternion.Euler(netRotVelocity * Time.fixedDeltaTime * Mathf.Rad2Deg) * netRotation;
         // idealRot holds the target rotation. Its localEulerAngles are that rotation relative to
         // idealRot's parent, read as the error.
         idealRot.rotation = netRotation;

@@ -65,7 +65,7 @@ public class syncRot : NetworkBehaviour
                     NetworkManager.singleton.client.connection.connectionId, unDecryptedTime, out error);
             }
 
-            netRotation *= Quaternion.Euler(netRotVelocity * (timeStamp + delay5) / 1000);
+            netRotation = Quaternion.Euler(Mathf.Rad2Deg * netRotVelocity * (timeStamp + delay5) / 1000) * netRotation;
             if (Quaternion.Angle(transform.rotation, netRotation) > 10)
             {
                 rb.MoveRotation(Quaternion.RotateTowards(transform.rotation, netRotation, 0.5f));
@@ -86,7 +86,7 @@ public class syncRot : NetworkBehaviour
 
     void seekNetRot()
     {
-        netRotation *= Quaternion.Euler(netRotVelocity * Time.fixedDeltaTime);
+        netRotation = Quaternion.Euler(Mathf.Rad2Deg * netRotVelocity * Time.fixedDeltaTime) * netRotation;
 
         Quaternion q = netRotation;
 
@@ -138,6 +138,16 @@ public class syncRot : NetworkBehaviour
         byte error;
         int delay5 = NetworkTransport.GetRemoteDelayTimeMS(NetworkServer.serverHostId,
                     netMsg.conn.connectionId, msg1.timeOut, out error);
+        if (msg1.ship == null)
+        {
+            print("null ship");
+            return;
+        }
+        // Only the connection holding client authority over this ship may turn it.
+        if (msg1.ship.GetComponent<NetworkIdentity>().clientAuthorityOwner != netMsg.conn)
+        {
+            return;
+        }
         msg1.ship.GetComponent<syncRot>().netRotation = msg1.rotation;
         msg1.ship.GetComponent<syncRot>().netRotVelocity = msg1.rotVelocity;
 

@@ -46,7 +46,9 @@ public class terrainDeformer : MonoBehaviour
 
     void OnEnable()
     {
-        StartCoroutine(deformer());
+        // On the first enable Start has not run yet and starts it there.
+        if (terr != null)
+            StartCoroutine(deformer());
     }
 
     public int terrainDeformationTextureNum = 1;
@@ -145,8 +147,9 @@ public class terrainDeformer : MonoBehaviour
         // 5.
         int craterSizeAlpha = (int)(craterSizeInMeters * (alphaMapWidth / terr.terrainData.size.x));
         int craterSizeAlphaZ = (int)(craterSizeInMeters * (alphaMapHeight / terr.terrainData.size.z));
-        int xAlphaOrigin = (int)(alphaRelPos.x - craterSizeAlpha / 2);
-        int zAlphaOrigin = (int)(alphaRelPos.z - craterSizeAlphaZ / 2);
+        // Kept inside the alpha map: a crater at the edge is painted whole, just inside it.
+        int xAlphaOrigin = Mathf.Clamp((int)(alphaRelPos.x - craterSizeAlpha / 2), 0, alphaMapWidth - craterSizeAlpha);
+        int zAlphaOrigin = Mathf.Clamp((int)(alphaRelPos.z - craterSizeAlphaZ / 2), 0, alphaMapHeight - craterSizeAlphaZ);
         float[,,] alphaMap = terr.terrainData.GetAlphamaps(xAlphaOrigin, zAlphaOrigin, craterSizeAlpha, craterSizeAlphaZ);
         float xDist;
         float zDist;
@@ -168,10 +171,10 @@ public class terrainDeformer : MonoBehaviour
                     distFromMid = Mathf.Abs(Mathf.Sqrt(xDist * xDist + zDist * zDist));
                     if (distFromMid < craterSizeInMeters / 2)
                     {
-                        // Position in meters from the terrain's centre. Texel 384 of 512 across
-                        // 1000 m gives (384 - 256) / 512 * 1000 = 250.
-                        Vector3 position = new Vector3(((float)(xAlphaOrigin + x) - (float)(alphaMapWidth / 2)) / alphaMapWidth * terr.terrainData.size.x, terr.terrainData.GetHeight((xAlphaOrigin + x), (zAlphaOrigin + z)),
-                            ((float)(zAlphaOrigin + z) - (float)(alphaMapHeight / 2)) / alphaMapHeight * terr.terrainData.size.z);
+                        // Position in meters from the terrain's corner. Texel 384 of 512 across
+                        // 1000 m gives 384 / 512 * 1000 = 750; the height is read at the heightmap cell there.
+                        Vector3 position = terr.transform.position + new Vector3((float)(xAlphaOrigin + x) / alphaMapWidth * terr.terrainData.size.x, terr.terrainData.GetHeight((xAlphaOrigin + x) * hmWidth / alphaMapWidth, (zAlphaOrigin + z) * hmHeight / alphaMapHeight),
+                            (float)(zAlphaOrigin + z) / alphaMapHeight * terr.terrainData.size.z);
                         ParticleSystem.EmitParams emitParams = new ParticleSystem.EmitParams();
                         emitParams.position = position;
                         splashPS.Emit(emitParams, 1);

@@ -47,10 +47,10 @@ public class turretAI : NetworkBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (!onServer | !GMData.GMDataScript.matchStarted)
+        if (!onServer || !GMData.GMDataScript.matchStarted)
             return;
 
-        if (priTarg != null)
+        if (priTarg != null && subTarget != null)
         {
             float yDist = subTarget.transform.position.y - transform.position.y - 1;
             Vector2 horPos = new Vector2(subTarget.transform.position.x - transform.position.x, subTarget.transform.position.z - transform.position.z);
@@ -211,7 +211,7 @@ public class turretAI : NetworkBehaviour
     void findSubTarget(GameObject ship)
     {
         shipProps targProps = ship.GetComponent<shipProps>();
-        if (targProps.engines.Count > 0)
+        if (targProps.engines.Exists(targ => targ.GetComponent<shipPart>().hp > 0))
         {
             // This takes the first engine in list order with hp above zero, not the weakest one.
             var engineSorted = targProps.engines.Where(targ => targ.GetComponent<shipPart>().hp > 0);

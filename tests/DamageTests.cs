@@ -39,6 +39,12 @@ public class DamageTests
         Assert.Equal(new[] { 30f, 0f, 500f, 0f }, Scores.Select(e => e.shipDamageDealt));
         Assert.Equal(50f, Scores[1].shipDamageRepaired);
         Assert.Equal(10f, Scores[3].teamShipDamage);
+        // A volley that kills the propellor (5) takes its mass off the centre of mass, as a single hit does.
+        com = rb.centerOfMass;
+        Vector3 propellor = theirs.transform.InverseTransformPoint(p[13].transform.position);
+        cmd.CmdDamageManyParts(theirs.gameObject, new[] { 13 }, 500, 0);
+        Assert.False(p[13].alive);
+        Assert.True(Vector3.Distance((com * rb.mass + com * 5 - propellor * 5) / rb.mass, rb.centerOfMass) < 0.001f);
         // A volley through the hull row leaves fewer than five parts: the ship is dead.
         cmd.CmdDamageManyParts(theirs.gameObject, new[] { 0, 1, 2, 3, 4, 5 }, 1000, 0);
         Assert.True(p.Count(x => x.alive) < 5);

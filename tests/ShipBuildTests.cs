@@ -41,6 +41,7 @@ public class ShipBuildTests
         GameObject copy = new GameObject("Bottle").AddComponent<shipInABottle>().buildAirship(ship, new bottledShip { shipNode = ship }, new Vector3(0, 200, 0));
         Assert.Equal("new Airship", copy.name);
         Assert.Equal(17, copy.GetComponentsInChildren<shipPart>().Length);
+        Assert.All(copy.GetComponent<shipProps>().parts, p => Assert.Same(copy.transform, p.transform.parent));
         Assert.NotNull(copy.GetComponent<NetworkIdentity>());
         Assert.Equal(ship.GetComponent<Rigidbody>().mass, copy.GetComponent<Rigidbody>().mass);
         Assert.True(copy.GetComponent<Rigidbody>().inertiaTensor == ship.GetComponent<Rigidbody>().inertiaTensor);

@@ -306,6 +306,8 @@ public class ShipSystemsTests
         Assert.True(ram.speedInDamage > 1f);
         Assert.True(ram.aud.isPlaying && ram.ps.isPlaying);
         Assert.InRange(sm.rammingCD, 0.4f, 1f);
+        // The host's pilot deals the damage.
+        Assert.Contains(enemy.GetComponent<shipProps>().parts, p => p.hp < p.props.maxHp);
         enemy.velocity = Vector3.zero;
         // During the cooldown, or below 1 damage, a contact does nothing.
         System.Reflection.MethodInfo hit = typeof(Ram).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);

@@ -64,10 +64,13 @@ public class SyncTests
         syncPos.shipPositionMsgServ2Client relayed = Take<syncPos.shipPositionMsgServ2Client>(g.clients[1], 101).Single();
         Assert.Equal(at + Vector3.right, relayed.position);
         Assert.Equal(40, relayed.delayIn);
-        // Bob's packet for Ann's ship is dropped.
+        // Bob's packets for Ann's ship are dropped.
         Take<syncPos.shipPositionMsgServ2Client>(g.clients[0], 101);
+        Take<syncRot.shipRotationMsgServ2Client>(g.clients[0], 106);
         Send(g.clients[1], blue, at + Vector3.left * 10);
+        g.clients[1].Send(107, new syncRot.shipRotationMsgClient2Serv { ship = blue, rotation = Quaternion.Euler(0, 90, 0), timeOut = NetworkTransport.GetNetworkTimestamp() });
         Assert.DoesNotContain(Take<syncPos.shipPositionMsgServ2Client>(g.clients[0], 101), p => p.ship == blue);
+        Assert.DoesNotContain(Take<syncRot.shipRotationMsgServ2Client>(g.clients[0], 106), p => p.ship == blue);
         // The server's copy steers toward Ann's pose, and snaps to it from beyond 2 units.
         g.w.Do("wait 1");
         Assert.InRange(blue.transform.position.x - at.x, 0.01f, 0.5f);
@@ -76,6 +79,19 @@ public class SyncTests
         Assert.True(Vector3.Distance(at + Vector3.right * 5, blue.transform.position) < 0.01f);
         g.clients[0].Send(102, new syncPos.shipPositionMsgClient2Serv());
         Assert.Contains("null ship", g.w.log.ToString());
+        // Pitched up and turning at 1 rad/s about the world's up: the server's targets turn on about that axis, at that
+        // rate (half a second, and the packet's 40 ms).
+        Quaternion pitched = Quaternion.Euler(-90, 0, 0);
+        Vector3 pos = blue.transform.position;
+        g.clients[0].Send(102, new syncPos.shipPositionMsgClient2Serv { ship = blue, position = pos, rotation = pitched, rotVelocity = Vector3.up, timeOut = NetworkTransport.GetNetworkTimestamp() - 40 });
+        g.clients[0].Send(107, new syncRot.shipRotationMsgClient2Serv { ship = blue, rotation = pitched, rotVelocity = Vector3.up, timeOut = NetworkTransport.GetNetworkTimestamp() - 40 });
+        g.w.Do("wait 0.5");
+        foreach (Quaternion target in new[] { blue.GetComponent<syncPos>().netRotation, blue.GetComponent<syncRot>().netRotation })
+        {
+            Quaternion turn = target * Quaternion.Inverse(pitched);
+            Assert.True(Vector3.Angle(Vector3.up, turn * Vector3.up) < 0.5f);
+            Assert.InRange(Quaternion.Angle(Quaternion.identity, turn), 28f, 34f);
+        }
         // Bob takes the helm: the ship is his.
         Cmd(g.players[1].GetComponent<playercontrol>(), "CmdGiveOwnership", blue);
         Assert.Same(g.clients[1].connection, ni.clientAuthorityOwner);

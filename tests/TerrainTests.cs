@@ -78,5 +78,11 @@ public class TerrainTests
         w.Do("frames 2");
         Assert.Equal(1f, data.GetAlphamaps(128, 128, 1, 1)[0, 0, 1]);
         Assert.True(Player.Find("Dirt Splash(Clone)").GetComponent<ParticleSystem>().particleCount > 0);
+        // A crater at the terrain's corner is painted just inside it, and the next impact after it too.
+        Assert.True(td.addToQueue(deformation.newDefo(new Vector3(511, data.GetHeight(256, 256), 511), 8)));
+        Assert.True(td.addToQueue(deformation.newDefo(new Vector3(100, data.GetHeight(153, 153), 100), 8)));
+        w.Do("wait 0.1");
+        Assert.Equal(1f, data.GetAlphamaps(255, 255, 1, 1)[0, 0, 1]);
+        Assert.Equal(1f, data.GetAlphamaps(153, 153, 1, 1)[0, 0, 1]);
     }
 }
