@@ -347,8 +347,8 @@ public class DMTeamManager : NetworkBehaviour
     }
 
     /// <summary>
-    /// Only the server broadcasts the change; clients run the same method from the Rpc with
-    /// isServer false. The seat must already hold an AI captain.
+    /// Only the server broadcasts the change; remote clients run the same method from the Rpc
+    /// with isServer false. The seat must already hold an AI captain.
     /// </summary>
     public void ChangeAIShip(int team, int captain, int ship)
     {
@@ -370,6 +370,11 @@ public class DMTeamManager : NetworkBehaviour
     [ClientRpc]
     public void RpcChangeAIShip(int team, int captain, int ship)
     {
+        // A host has already changed it on the server; running it here would send the Rpc again.
+        if (isServer)
+        {
+            return;
+        }
         ChangeAIShip(team, captain, ship);
     }
 
@@ -699,8 +704,8 @@ public class DMTeamManager : NetworkBehaviour
     void UpdateMassBalance()
     {
         // Team 1's share of the total mass sets the bar width out of 128.3. With 6000 and 2000,
-        // the width is 0.75 * 128.3, about 96.2.
-        massBalance.sizeDelta = new Vector2((tMass[0] / (tMass[0] + tMass[1]))*128.3f, massBalance.sizeDelta.y);
+        // the width is 0.75 * 128.3, about 96.2. With no mass on either team the shares are even.
+        massBalance.sizeDelta = new Vector2((tMass[0] + tMass[1] > 0 ? tMass[0] / (tMass[0] + tMass[1]) : 0.5f)*128.3f, massBalance.sizeDelta.y);
         if (tMass[0] > 1000)
         {
             // Shown in thousands, rounded to a whole number: 12400 gives "12K". Totals of 1000 or
@@ -794,16 +799,27 @@ public class DMTeamManager : NetworkBehaviour
     [ClientRpc]
     public void RpcAbandonPost(GameObject traitor)
     {
+        // A host has already cleared the seat on the server, and may have seated the player anew
+        // since; running it here would clear that seat and send the Rpc again.
+        if (isServer)
+        {
+            return;
+        }
         abandonPost(traitor);
     }
 
     /// <summary>
     /// Clients destroy their local AI copy for the seat, reset the label and remove the ship's mass
-    /// from the team total.
+    /// from the team total. A host has already done so on the server, where the seat may by now
+    /// hold the player who replaced the AI, so only remote clients apply it.
     /// </summary>
     [ClientRpc]
     public void RpcEmptyByID(int team, int captainNum)
     {
+        if (isServer)
+        {
+            return;
+        }
         if (teamCaptains[team][captainNum].tag == "ai")
         {
             Destroy(teamCaptains[team][captainNum]);
@@ -952,12 +968,17 @@ public class DMTeamManager : NetworkBehaviour
     }
 
     /// <summary>
-    /// Mirrors a captain change on every client. For an AI, the client creates its own AI object
-    /// and loads the built-in ship for that seat number.
+    /// Mirrors a captain change on every remote client; a host has already made it on the server.
+    /// For an AI, the client creates its own AI object and loads the built-in ship for that seat
+    /// number.
     /// </summary>
     [ClientRpc]
     void RpcPropogateCaptainPosition(GameObject sender, int team, int captainNum, bool AI, saveData2 ship)
     {
+        if (isServer)
+        {
+            return;
+        }
         if (!AI)
         {
             unready();
@@ -1251,11 +1272,19 @@ public class DMTeamManager : NetworkBehaviour
         RedrawPlayerList();
     }
 
+    /// <summary>
+    /// Mirrors a crew change on remote clients; a host has already made it on the server. The old
+    /// seat is left before the new one is taken, as in registerCrew.
+    /// </summary>
     [ClientRpc]
     void RpcPropogateCrewPosition(GameObject sender, int team, int captainNum)
     {
-        teamCrews[team][captainNum].Add(sender);
+        if (isServer)
+        {
+            return;
+        }
         abandonPost(sender);
+        teamCrews[team][captainNum].Add(sender);
         sender.GetComponent<lobbyPlayerManager>().setPosition(captainNum, 1, team);
         configureCrewSlot(sender, team, captainNum);
         if (sender == lobbyPlayerManager.localLobbyPlayer)

@@ -45,6 +45,14 @@ public class LobbyTests
         return w;
     }
 
+    // The lobby played alone: a host, whose own client runs each RPC the server sends.
+    static World Solo()
+    {
+        World w = new World("multiplayerLobby");
+        w.Do("click Play_Solo", "wait 0.5");
+        return w;
+    }
+
     // A remote player joins; its lobby player's Start sends its name and the ship it brought.
     internal static lobbyPlayerManager Join(string alias, saveData2 ship, out NetworkClient c)
     {
@@ -213,6 +221,17 @@ public class LobbyTests
         Assert.Equal("4 / 4", Text("Crew 1-2 Label"));
         Assert.Equal(new[] { 0, 1, 1 }, new[] { crew[0].playerTeamNum, crew[0].playerCaptainNum, crew[0].playerCrewNum });
         Assert.Equal(-1, crew[4].playerTeamNum);
+
+        // On a host the seats stay as the server gave them, and each seat left is told once.
+        w = Solo();
+        ann = Join("Ann", Ship(150), out NetworkClient c);
+        Cmd(ann, "CmdSendCaptainRequest", ann.gameObject, 0, 1);
+        lobbyPlayerManager bob = Join("Bob");
+        Cmd(bob, "CmdSendCrewRequest", 0, 1);
+        w.Do("frames 3");
+        Assert.Equal(new[] { "Ann", "1 / 4" }, new[] { Text("Captain 1-2 Label"), Text("Crew 1-2 Label") });
+        Assert.Equal(new[] { 0, 1, 1 }, new[] { bob.playerTeamNum, bob.playerCaptainNum, bob.playerCrewNum });
+        Assert.Equal(2, c.rpcs.Count(r => r.Key == "RpcAbandonPost"));
     }
 
     [Fact]
@@ -262,6 +281,12 @@ public class LobbyTests
         w.Do("click Add_AI_Team_2", "click Add_AI_Team_1", "click Add_AI_Team_2");
         Assert.Equal(4, GameObject.FindGameObjectsWithTag("ai").Length);
         Assert.Equal("No Captain", Text("Captain 2-3 Label"));
+
+        // On a host too, each AI is one object.
+        w = Solo();
+        w.Do("click Captain_Team_1", "frames 1", "click Captain_2-2", "frames 1", "click Add_AI_Team_2", "click Add_AI_Team_1", "frames 1");
+        Assert.Equal(4, GameObject.FindGameObjectsWithTag("ai").Length);
+        Assert.Equal(new[] { "AI Captain", "AI Captain" }, new[] { Text("Captain 2-1 Label"), Text("Captain 1-2 Label") });
     }
 
     [Fact]
@@ -278,6 +303,14 @@ public class LobbyTests
         Assert.Equal(Mass(3), Team.tMass[1]);
         Assert.Single(c.rpcs, r => r.Key == "RpcChangeAIShip");
         Assert.False(Player.Find("AI Options").activeSelf);
+
+        // On a host, whose own client runs the RPC, it is still sent once.
+        w = Solo();
+        Join("Ann", null, out c);
+        w.Do("click Captain_2-3", "frames 1");
+        RightClick(AiBadge());
+        w.Do("click Short", "frames 3");
+        Assert.Single(c.rpcs, r => r.Key == "RpcChangeAIShip");
     }
 
     [Fact]
@@ -388,5 +421,14 @@ public class LobbyTests
         Assert.Equal(1500f, Team.tMass[0]);
         Cmd(ann, "CmdSendSmartCaptainRequest", 1);
         Assert.Equal(new[] { 0f, 1500f }, Team.tMass);
+
+        // On a host as well, Ann keeps the AI's seat and her ship's mass.
+        w = Solo();
+        ann = Join("Ann", Ship(150));
+        w.Do("click Captain_Team_1", "frames 1");
+        Cmd(ann, "CmdSendCaptainRequest", ann.gameObject, 0, 0);
+        w.Do("frames 2");
+        Assert.Equal("Ann", Text("Captain 1-1 Label"));
+        Assert.Equal(1500f, Team.tMass[0]);
     }
 }
