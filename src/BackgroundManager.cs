@@ -22,6 +22,11 @@ public class BackgroundManager : MonoBehaviour {
         }
 	}
     public void BuildShip(saveData2 s) {
+        // As in Start, without a bottle there are no parts to build a preview from, and no
+        // preview to hide.
+        if (localPlayer.localBottle == null) {
+            return;
+        }
         // Hides the current preview. After the first rebuild, ship and captainsShip are the same
         // object, so it is also destroyed below.
         ship.gameObject.SetActive(false);
@@ -33,6 +38,9 @@ public class BackgroundManager : MonoBehaviour {
         captainsShip.parent = shipLocation;
     }
     public void BuildCaptainsShip() {
+        if (localPlayer.localBottle == null) {
+            return;
+        }
         ship.gameObject.SetActive(false);
         if (captainsShip != null) {
             DestroyImmediate(captainsShip.gameObject);

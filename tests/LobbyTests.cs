@@ -154,6 +154,13 @@ public class LobbyTests
         World.Until(() => !Team.isCrewLocked[0][0], w, server, ann);
         w.Do("wait 1.1", "click Crew_1-1");
         World.Until(() => Text("Crew 1-1 Label") == "1 / 4" && ann.Output.Contains("Crew 1-1 Label: 1 / 4"), w, server, ann);
+        // C12: a start that came to the lobby with no ship of its own has no preview to build for its seat.
+        using Start cid = new Start("multiplayerLobby");
+        cid.Do("type IP_Field 127.0.0.1", "click Join");
+        World.Until(() => cid.Output.Contains("Captain 2-1 Label: AI Captain"), w, server, ann, cid);
+        cid.Do("wait 1.1", "click Crew_2-1");
+        World.Until(() => cid.Output.Contains("Crew 2-1 Label: 1 / 4"), w, server, ann, cid);
+        Assert.DoesNotContain("Exception", cid.Output);
     }
 
     [Fact]
