@@ -589,16 +589,16 @@ public class GMData : MonoBehaviour {
 				w = 1;
 			}
 			// This acts only when the winner changes. A change back to -1 cancels a running early
-			// end.
+			// end. StartQuickEnd still sees the old winner, so a new one restarts the countdown.
 			if(w != winner){
-				winner = w;
 				if(w != -1){
-					StartQuickEnd(winner);
+					StartQuickEnd(w);
 				} else if(quickEnding){
 					commands.cmds.CallRpcEndEarlyEnd();
 					quickEnding = false;
 					quickEndTimer = 0f;
 				}
+				winner = w;
 			}
 			// A timeout ends the match as a draw (-1) unless an early end is running.
 			if(matchTime > matchLength & !quickEnding){

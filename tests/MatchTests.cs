@@ -232,6 +232,24 @@ public class MatchTests
         Assert.Empty(Ends(g));
         g.w.Do("wait 1");
         Assert.Equal(new[] { -1 }, Ends(g));
+
+        // Blue's capture countdown runs, blue's ship is disabled, then red takes a beacon back: red is the winner at
+        // once, and its own countdown starts.
+        g = Match();
+        gm = GMData.GMDataScript;
+        Transform blue = g.ships[0].transform, red = g.ships[1].transform;
+        gm.matchTime = 179f;
+        for (int i = 0; i < 4; i++)
+        {
+            blue.position = gm.captureBeacons[i].position + new Vector3(100, 50, 0);
+            g.w.Do("wait 1.1");
+        }
+        Hit<engine>(g, 1, g.ships[0], 100);
+        red.position = gm.captureBeacons[3].position - new Vector3(100, 50, 0);
+        g.w.Do("wait 1.1");
+        Assert.Equal(new[] { 0, 1 }, EarlyEnds(g));
+        g.w.Do("wait 30");
+        Assert.Equal(new[] { 1 }, Ends(g));
     }
 
     [Fact]
