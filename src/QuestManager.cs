@@ -56,7 +56,7 @@ public class QuestManager : MonoBehaviour
                 allQuests[q].currentStage = allQuests[q].stages[i]+1;
                 allQuests[q].stageComplete[i] = true;
                 if (IsComplete(q))
-                    allQuests[0].questMenu.gameObject.SetActive(false);
+                    allQuests[q].questMenu.gameObject.SetActive(false);
                 break;
             }
             else if (!skip && !allQuests[q].stageComplete[i])

@@ -35,6 +35,10 @@ public class QuestTests
         // A completed quest ignores further advances.
         w.Do("call QuestManager QuestManager UncompleteStage 0 10", "call QuestManager QuestManager AdvanceQuest 0 0 true");
         Assert.False(QuestManager.qm.allQuests[0].stageComplete[1]);
+        // Quest 1's last stage, reached in the sandbox, hides quest 1's own menu.
+        w.Do("load sandbox", "frames 1");
+        Assert.True(QuestManager.qm.IsComplete(1));
+        Assert.False(World.Find<QuestMenu>("Fly Menu").gameObject.activeSelf);
     }
 
     [Fact]
