@@ -373,6 +373,12 @@ public class ServerBrowser : MonoBehaviour
                     }
                     break;
                 case NetworkEventType.DisconnectEvent:
+                    // A browser whose list host is unreachable or gone stops here, so the periodic
+                    // refresh asks again.
+                    if (!server)
+                    {
+                        started = false;
+                    }
                     break;
             }
 

@@ -8,6 +8,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 // B1-B3 (with A7 and A8 on a public server): the server list between three starts of the game on this machine;
@@ -55,6 +56,15 @@ public class BrowserTests
         typeof(ServerBrowser).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sb, new object[] { buffer });
     }
 
+    // What the list host sends a browser: the payload, and its kind (0 the size, 1 a chunk) in the last byte.
+    static void Send(int host, int connection, object payload, byte kind)
+    {
+        byte[] buffer = new byte[1024];
+        new BinaryFormatter().Serialize(new MemoryStream(buffer, 0, 1023), payload);
+        buffer[1023] = kind;
+        NetworkTransport.Send(host, connection, 0, buffer, buffer.Length, out _);
+    }
+
     [Fact]
     public void ListIsKeptAndSentInChunksOfKnownTypes()
     {
@@ -84,5 +94,15 @@ public class BrowserTests
         // Any other type in the data is refused.
         Exception e = Assert.Throws<TargetInvocationException>(() => Receive(sb, "ReceiveServerListSize", new ArrayList()));
         Assert.IsType<SerializationException>(e.InnerException);
+
+        // A list host that drops the browser before the list has come: the refresh 30 s on asks again, and gets it.
+        int listHost = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 10), 8888);
+        w.Do("click Refresh", "frames 2");
+        NetworkTransport.Disconnect(listHost, 1, out _);
+        w.Do("frames 2", "wait 31");
+        Send(listHost, 2, 1, 0);
+        Send(listHost, 2, list.GetSubset(0, 1), 1);
+        w.Do("frames 3");
+        Assert.Equal(new[] { "A (In Game)/1.0" }, sb.servers.names);
     }
 }
