@@ -98,6 +98,7 @@ public class multiBattleBegin : NetworkBehaviour {
 							print("host started");
 							beginHost();
 							attemptingConnectionButton.SetActive(false);
+							StopCoroutine("connectingStatus");
 							yield break;
 						}
 						break;
@@ -107,6 +108,7 @@ public class multiBattleBegin : NetworkBehaviour {
 							print("single player started");
 							beginSingle();
 							attemptingConnectionButton.SetActive(false);
+							StopCoroutine("connectingStatus");
 							yield break;
 						}
 						break;
@@ -116,6 +118,7 @@ public class multiBattleBegin : NetworkBehaviour {
 							print("connected to server");
 							beginClient();
 							attemptingConnectionButton.SetActive(false);
+							StopCoroutine("connectingStatus");
 							yield break;
 						}
 						break;
@@ -190,9 +193,9 @@ public class multiBattleBegin : NetworkBehaviour {
 
 		if (localPlayer.localBottle != null && localPlayer.localBottle.GetComponent<localPlayer>().savedAirship != null) {
 			Destroy(localPlayer.localBottle.GetComponent<localPlayer>().savedAirship.shipNode);
-			Destroy(localPlayer.localBottle);
+			Destroy(localPlayer.localBottle.gameObject);
 		} else if (localPlayer.localBottle != null) {
-			Destroy(localPlayer.localBottle);
+			Destroy(localPlayer.localBottle.gameObject);
 		}
 
 		Cursor.lockState = CursorLockMode.Locked;
@@ -216,7 +219,8 @@ public class multiBattleBegin : NetworkBehaviour {
 		Dropdown dd = garage.garageObj.GetComponent<garage>().nameLoader.GetComponent<Dropdown>();
 		dd.captionText.text = PlayerPrefs.GetString("lastShip");
 		garage.garageObj.GetComponent<garage>().hardLoad(false);
-		// Ends as the index of the first option whose text matches the saved ship name.
+		// Ends as the index of the first option whose text matches the saved ship name, or as the
+		// option count when none does, which leaves the dropdown's choice as it is.
 		int selected = 0;
 		foreach(Dropdown.OptionData o in dd.options) {
 			if (o.text == dd.captionText.text) {
@@ -224,8 +228,10 @@ public class multiBattleBegin : NetworkBehaviour {
 			}
 			selected++;
 		}
-		dd.value = selected;
-		dd.captionText.text = dd.options[selected].text;
+		if (selected < dd.options.Count) {
+			dd.value = selected;
+			dd.captionText.text = dd.options[selected].text;
+		}
 		Destroy(gameObject);
 	}
 }

@@ -97,6 +97,11 @@ public class HangarTests
         Assert.Equal(0, names.value);
         Assert.Empty(Garage.partsThatExist);
         Assert.True(menu == null && net == null);
+
+        // From the sandbox menu as well: the choice is left and the menu goes.
+        w.Do("load sandbox", "click Play_Solo", "wait 1", "key Tab", "click Disconnect", "click To_Hangar", "frames 2");
+        Assert.Equal("Gone", Garage.nameLoader.GetComponent<Dropdown>().captionText.text);
+        Assert.DoesNotContain(Host.LiveObjects(), g => g.GetComponent<multiBattleBegin>() != null);
     }
 
     [Fact]
