@@ -19,7 +19,7 @@ public class BattlePlayerSync : MonoBehaviour
 		public void setServerTime(GameObject player){
 			byte error;
 			timeFromClient = NetworkTransport.GetRemoteDelayTimeMS(
-				NetworkServer.serverHostId, player.GetComponent<NetworkIdentity>().clientAuthorityOwner.hostId, timeFromClient, out error);
+				NetworkServer.serverHostId, player.GetComponent<NetworkIdentity>().clientAuthorityOwner.connectionId, timeFromClient, out error);
 		}
 		public void setClientTime(){
 			byte error;

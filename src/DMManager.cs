@@ -233,8 +233,8 @@ public class DMManager : NetworkBehaviour {
     /// <summary>
     /// Polls every 0.1 seconds, and timeout counts the polls, so it gives up after about 10
     /// seconds. Host waits for NetworkServer.active, client waits for IsClientConnected, and single
-    /// goes ahead as soon as the network is active. On success the connecting indicator is hidden.
-    /// On timeout it also stops the dot animation and returns the side menu to index 0. A client
+    /// goes ahead as soon as the network is active. Either way the connecting indicator is hidden
+    /// and its dot animation stopped. On timeout it also returns the side menu to index 0. A client
     /// additionally gets a red chat error and is stopped.
     /// </summary>
     IEnumerator whenConnectedDone(string gameType) {
@@ -250,17 +250,20 @@ public class DMManager : NetworkBehaviour {
                         if (NetworkServer.active) {
                             beginHost();
                             attemptingConnectionButton.SetActive(false);
+                            StopCoroutine("connectingStatus");
                             yield break;
                         }
                         break;
                     case "single":
                         beginSingle();
                         attemptingConnectionButton.SetActive(false);
+                        StopCoroutine("connectingStatus");
                         yield break;
                     case "client":
                         if (NetworkManager.singleton.IsClientConnected()) {
                             beginClient();
                             attemptingConnectionButton.SetActive(false);
+                            StopCoroutine("connectingStatus");
                             yield break;
                         }
                         break;
