@@ -148,16 +148,16 @@ public class animationManager : MonoBehaviour
             {
                 passTarg = passTarg.transform.root.gameObject;
                 float dmg = tool.damage;
-                // Players at zero hp or below get no damage or effect. The local hp is lowered
-                // straight after the command, so later checks on this client see the reduced
-                // value.
+                // Players at zero hp or below get no damage or effect. On a client the local hp is
+                // lowered straight after the command, so later checks on this client see the
+                // reduced value; on a host the command has already lowered it.
                 if (passTarg.GetComponent<playerHP>().hp > 0)
                 {
                     CrosshairManager.crosshair.HitMarker();
                     player.GetComponent<playerHP>().CallCmdSendDamage(dmg, passTarg);
                     Destroy(Instantiate(tool.a1HitSuccess, cData.point, Quaternion.FromToRotation(Vector3.forward, cData.normal)), 3.5f);
                     player.GetComponent<commands>().CallCmdMeleeHitEffect(tool.toolID);
-                    passTarg.GetComponent<playerHP>().hp -= dmg;
+                    if (!pc.isServer) passTarg.GetComponent<playerHP>().hp -= dmg;
                 }
             }
             else if (passTarg.GetComponent<shipPart>() != null)
@@ -190,7 +190,7 @@ public class animationManager : MonoBehaviour
         }
         else
         {
-            Destroy(Instantiate(tool.a1HitMiss, cData.point, Quaternion.identity), 3.5f);
+            Destroy(Instantiate(tool.a1HitMiss, playerCam.transform.position + playerCam.transform.forward * 2f, Quaternion.identity), 3.5f);
         }
     }
 
@@ -227,7 +227,7 @@ public class animationManager : MonoBehaviour
                     CrosshairManager.crosshair.HitMarker();
                     player.GetComponent<playerHP>().CallCmdSendDamage(dmg, passTarg);
                     Destroy(Instantiate(tool.a1HitSuccess, cData.point, Quaternion.FromToRotation(Vector3.forward, cData.normal)), 3.5f);
-                    passTarg.GetComponent<playerHP>().hp -= dmg;
+                    if (!pc.isServer) passTarg.GetComponent<playerHP>().hp -= dmg;
                 }
             }
             else if (passTarg.GetComponent<shipPart>() != null)
@@ -256,7 +256,7 @@ public class animationManager : MonoBehaviour
         }
         else
         {
-            Destroy(Instantiate(tool.a1HitMiss, cData.point, Quaternion.identity), 3.5f);
+            Destroy(Instantiate(tool.a1HitMiss, playerCam.transform.position + playerCam.transform.forward * tool.reach + playerCam.transform.TransformDirection(tool.e) * tool.reach / 30, Quaternion.identity), 3.5f);
         }
         return cData.point;
     }

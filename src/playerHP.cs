@@ -192,7 +192,7 @@ public class playerHP : NetworkBehaviour
     void RpcPropagateDamage(float damage, GameObject target)
     {
         playerHP thp = target.GetComponent<playerHP>();
-        if (thp.hp - (isLocalPlayer ? 0 : damage) <= 0f)
+        if (!isServer && thp.hp - (isLocalPlayer ? 0 : damage) <= 0f)
         {
             GMData.GMDataScript.AddScoreboardEntry(gameObject, GetComponent<commands>().scoreboardPosition, target, 2);
         }
@@ -249,7 +249,7 @@ public class playerHP : NetworkBehaviour
                     fallTime = 0;
                     //write damage to variable to prevent overlap
                     CmdSendDamage(dmg, gameObject);
-                    hp -= dmg;
+                    if (!isServer) hp -= dmg;
                 }
                 else if (!cc.isGrounded && !pc.ladderMode)
                 {
@@ -305,7 +305,7 @@ public class playerHP : NetworkBehaviour
         if (!dead && hp > 0)
         {
             CmdSendDamage(200, gameObject);
-            hp -= 200;
+            if (!isServer) hp -= 200;
         }
     }
 

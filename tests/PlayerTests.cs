@@ -142,11 +142,11 @@ public class PlayerTests
         reconPod pod = Part<reconPod>(sm);
         // The sandbox shows the arms.
         Assert.True(pc.skeleton.transform.GetChild(0).GetComponent<Renderer>().enabled);
-        // A few steps off the spawn, on the terrain, the player dies, and comes back there to stay. Suicide is twice over
-        // on a host (its command and its own hp): two bodies.
+        // A few steps off the spawn, on the terrain, the player dies, and comes back there to stay. On a host the
+        // command alone lowers its hp: one body.
         w.Do("key Tab", "key Tab", "key W down", "wait 1", "key W up", "call localPC playerHP Suicide", "wait 1");
         Assert.True(Vector3.Distance(Player.Find("Player Spawn").transform.position, pc.transform.position) < 0.5f);
-        Assert.Equal(2, Count("Dead Body"));
+        Assert.Equal(1, Count("Dead Body"));
         // Its pod made the home ship, the player comes back in the first pod at once.
         w.Do("wait 1");
         Look(w, pod.gameObject);
@@ -155,7 +155,7 @@ public class PlayerTests
         pc.cam.GetComponent<cameraControl>().ToggleZoom();
         pc.hpModule.hp = 0;
         w.Do("frames 1");
-        Assert.Equal(3, Count("Dead Body"));
+        Assert.Equal(2, Count("Dead Body"));
         // Dressed as the player: no captain's pad, helmet 0.
         PlayerDummy body = World.Find<PlayerDummy>("Dead Body(Clone)");
         Assert.Equal(new[] { false, true, false }, new[] { body.shoulderPad.activeSelf, body.helmets[0].activeSelf, body.helmets[1].activeSelf });
@@ -187,14 +187,14 @@ public class PlayerTests
     public void G9_ALongFallHurtsUnlessJustTeleported()
     {
         World w = Aboard(out shipManager sm);
-        // 12 m take about 1.26 s, a quarter second past the 1 s threshold: 0.26 squared times 4, taken twice on a host
-        // (its own command and its own hp).
-        Assert.InRange(Drop(w, sm, 12), 0.4f, 0.7f);
+        // 12 m take about 1.26 s, a quarter second past the 1 s threshold: 0.26 squared times 4, taken once on a host
+        // (its own command).
+        Assert.InRange(Drop(w, sm, 12), 0.2f, 0.35f);
         // Straight after a teleport the first 30 steps do not count.
         Pc.hpModule.fallDmgImmune();
         Assert.Equal(0f, Drop(w, sm, 12));
-        // 30 m, 2 s: 1 squared times 4, twice.
-        Assert.InRange(Drop(w, sm, 30), 7.5f, 8.5f);
+        // 30 m, 2 s: 1 squared times 4.
+        Assert.InRange(Drop(w, sm, 30), 3.75f, 4.25f);
         Assert.Equal(Pc.hpModule.hp / 100, World.Find<UnityEngine.UI.Image>("HP Bar").fillAmount);
     }
 

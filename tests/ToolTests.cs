@@ -145,14 +145,18 @@ public class ToolTests
         Assert.Equal(80f, hull.hp);
         Assert.Equal(50.5f, Inv.scrap);
         Assert.Equal(1, Count("Glance Effect"));
-        // A player: on a host its command and its own hit each take 20. Others see the hit.
+        // A player: 20, taken once on a host (by its command). Others see the hit.
         them.transform.position = Pc.transform.position + Pc.transform.forward;
         Aim(w, them.transform.position + Vector3.up * 0.3f);
         w.Do("call Arms animationManager hit");
-        Assert.Equal(60f, them.hp);
+        Assert.Equal(80f, them.hp);
         Assert.Contains(other.rpcs, r => r.Key == "RpcMeleeHitEffect");
         w.Do("wait 3.5");
         Assert.Equal(0, Count("Hit Effect"));
+        // A swing at nothing shows its miss at the end of its reach.
+        Aim(w, Pc.transform.position + Vector3.up * 5);
+        w.Do("call Arms animationManager hit");
+        Assert.InRange(Vector3.Distance(Pc.cam.transform.position, Player.Find("Miss Effect(Clone)").transform.position), 1.9f, 2.1f);
     }
 
     [Fact]
@@ -223,9 +227,9 @@ public class ToolTests
         w.Do("button lmb tap");
         Assert.True(Arms.ConsumeTrigger("Revolver Fire") && gun.selfA.ConsumeTrigger("Fire"));
         Assert.Equal(0.6f, Pc.reloadTime);
-        // Standing still it goes where it looks: 25 (twice on a host, as for a swing).
+        // Standing still it goes where it looks: 25 (once on a host, as for a swing).
         Assert.Equal(Vector2.zero, gun.e);
-        Assert.Equal(50f, them.hp);
+        Assert.Equal(75f, them.hp);
         Assert.True(Vector3.Distance(gun.barrelTip.transform.position, gun.lr.GetPosition(0)) < 0.05f);
         Assert.True(Vector3.Distance(them.transform.position + Vector3.up * 0.3f, gun.lr.GetPosition(1)) < 0.4f);
         Assert.True(gun.ps.isPlaying && gun.audSrc.isPlaying);
@@ -233,18 +237,21 @@ public class ToolTests
         // Not while the gun's own animation plays.
         gun.selfA.SetState(0, "fire");
         w.Do("button lmb tap");
-        Assert.Equal(50f, them.hp);
+        Assert.Equal(75f, them.hp);
         gun.selfA.SetState(0, "idle");
         // The head takes 2.5 times as much (after the gun's 0.6 s).
         them.hp = 100;
         Aim(w, them.transform.position + Vector3.up * 0.82f);
         w.Do("wait 0.6", "button lmb tap");
-        Assert.Equal(100f - 2 * 62.5f, them.hp);
-        // On the move the shot strays; a miss still draws the tracer out to the gun's reach.
+        Assert.Equal(100f - 62.5f, them.hp);
+        // On the move (the other player stepped aside, short of the engine) the shot strays; a miss still draws the
+        // tracer out to the gun's reach, and shows its miss there.
+        them.transform.position = helm.TransformPoint(new Vector3(3, 0.13f, 2.5f));
         Aim(w, Pc.transform.position + new Vector3(0, 10, 3));
-        w.Do("key W down", "wait 0.6", "button lmb tap", "key W up");
+        w.Do("key W down", "wait 0.3", "button lmb tap", "key W up");
         Assert.InRange(gun.e.magnitude, 0.001f, 0.5f * 5);
         Assert.InRange(Vector3.Distance(Pc.cam.transform.position, gun.lr.GetPosition(1)), 59f, 62f);
+        Assert.True(Vector3.Distance(gun.lr.GetPosition(1), Player.Find("Miss Effect(Clone)").transform.position) < 0.01f);
     }
 
     [Fact]
