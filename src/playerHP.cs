@@ -423,6 +423,7 @@ public class playerHP : NetworkBehaviour
                         if (t > 5f) break;
                         if (chosenShip.efficiency == 0)
                         {
+                            CmdSetPodBusy(chosenPod, false);
                             chosenPod = null;
                             break;
                         }

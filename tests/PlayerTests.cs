@@ -4,8 +4,8 @@ using UnityEngine.Networking;
 using Xunit;
 
 // The player's jobs (G1, G8-G12, G14, G16-G18 and the snow) on Dune, the hangar's first ship, built as the player's own
-// in the sandbox on a host (G18 on a deathmatch client); and the rules they rest on: scrap clamping, the fall damage
-// formula.
+// in the sandbox on a host (G18, and G8's wait in a recon pod, on a deathmatch client); and the rules they rest on:
+// scrap clamping, the fall damage formula.
 public class PlayerTests
 {
     // The hangar's ship (0 Dune, 1 Exam, 2 Short, 3 Undertow) built as the player's own in the sandbox (C): the player
@@ -171,6 +171,29 @@ public class PlayerTests
         Assert.True(UI_HUDManager.HUDCanvas.blackout.activeSelf);
         w.Do("wait 1.5");
         Assert.False(UI_HUDManager.HUDCanvas.blackout.activeSelf);
+    }
+
+    // G8 on a deathmatch client, the captain of Dune against an AI: the dead player waits in its home ship's free recon
+    // pod, which every machine then holds as busy; when the ship loses its pressure meanwhile, the pod is free again.
+    [Fact]
+    public void G8_ADeathmatchClientWaitsInAReconPodThatALostShipFreesAgain()
+    {
+        using Start server = LobbyTests.ServerStart("click Add_AI_Team_2");
+        World w = LobbyTests.Joined(server, 0);
+        w.Do("wait 1.1", "click Captain_Team_1");
+        World.Until(() => LobbyTests.Text("Captain 1-1 Label") == "Me", w, server);
+        server.Do("wait 60");
+        w.Do("wait 60", "click Ready_Up");
+        World.Until(() => GMData.GMDataScript != null && GMData.GMDataScript.matchStarted, w, server);
+        shipManager sm = Pc.homeShip.GetComponent<shipManager>();
+        reconPod pod = Part<reconPod>(sm);
+        w.Do("call localPC playerHP Suicide");
+        World.Until(() => pod.busy, w, server);
+        // Its engine lost, the ship has no pressure left.
+        engine eng = Part<engine>(sm);
+        eng.partData.hp = 0;
+        eng.damageEngine(eng.partData.props.maxHp);
+        World.Until(() => !pod.busy, w, server);
     }
 
     // Drops the player from a height above the deck behind the helm and returns the hp it lost.
