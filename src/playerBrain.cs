@@ -126,7 +126,7 @@ public class playerBrain : NetworkBehaviour
             if (a.GetCurrentAnimatorStateInfo(0).IsTag("idle"))
             {
                 targ = passTarg;
-                if (hitData.collider.CompareTag(activatableTag))
+                if (hitData.collider.CompareTag(activatableTag) && targ.GetComponent<Activatable>())
                 {
                     targ.GetComponent<Activatable>().TryActivate(gameObject);
                 }

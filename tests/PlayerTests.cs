@@ -128,6 +128,14 @@ public class PlayerTests
         Assert.Equal(100f, inv.scrap);
         inv.scrap -= 150;
         Assert.Equal(0f, inv.scrap);
+        // A tagged collider with nothing to activate shows no hint, and E there does nothing.
+        w.Do("key E up");
+        GameObject sign = new GameObject("Sign", typeof(BoxCollider));
+        sign.tag = Scenes.ActivatableTag;
+        sign.transform.position = pc.cam.transform.position + pc.cam.transform.forward;
+        w.Do("frames 1");
+        Assert.Equal("", Note());
+        Assert.DoesNotContain("Exception", w.Do("key E", "frames 1"));
     }
 
     [Fact]
