@@ -154,7 +154,7 @@ public class playercontrol : NetworkBehaviour {
 		if (terrain != null) {
 			activePlatform = terrain.transform;
 			activeGlobalPlatformPoint = transform.position;
-			activeLocalPlatformPoint = activePlatform.InverseTransformPoint(activeGlobalPlatformPoint);
+			activeLocalPlatformPoint = activePlatform.root.InverseTransformPoint(activeGlobalPlatformPoint);
 			terrain = null;
 		}
 
@@ -163,7 +163,7 @@ public class playercontrol : NetworkBehaviour {
 			gameObject.GetComponent<playercontrol> ().skeleton.transform.GetChild (0).GetComponent<SkinnedMeshRenderer> ().enabled = true;//shows arms in sandbox
 			break;
 		case GameModesData.GameModes.dm:
-            spectating = true;
+            if (isLocalPlayer) spectating = true;
 			break;
 		}
 	}
@@ -260,8 +260,8 @@ public class playercontrol : NetworkBehaviour {
 	//it is always called after RpcSyncRB, so this call checks to make sure the parent exists before activating
 	[ClientRpc]
 	public void RpcSyncProps(GameObject targ, int[] neighbors, int partNum, int groupNum){
-		targ.GetComponent<shipPart> ().groupNum = groupNum;
 		if (targ != null) {
+			targ.GetComponent<shipPart> ().groupNum = groupNum;
 			assignProps (targ, partNum, neighbors);
 		} else {
 			StartCoroutine (assignPropsDelay (targ, partNum, neighbors));
@@ -399,7 +399,7 @@ public class playercontrol : NetworkBehaviour {
 	/// <param name="locPos">Local position.</param>
 	IEnumerator syncSubTranDelayed(GameObject targ, Quaternion locRot, Vector3 locPos){
 		while (true) {
-			if (targ != null && targ.transform.parent.gameObject != (targ)) {
+			if (targ != null && targ.transform.parent != null) {
 				targ.transform.localRotation = locRot;
 				targ.transform.localPosition = locPos;
 				targ.transform.parent.gameObject.GetComponent<shipProps> ().checkExtents (locPos);
@@ -448,7 +448,7 @@ public class playercontrol : NetworkBehaviour {
 	/// </summary>
 	[ClientRpc]
 	public void RpcMoveToNewShip(GameObject sender, GameObject ship){
-        localPC.GetComponent<playerHP> ().fallDmgImmune ();
+        sender.GetComponent<playerHP> ().fallDmgImmune ();
 		sender.GetComponent<playercontrol> ().homeShip = ship;
 		UI_HUDManager.HUDCanvas.RedrawVictoryHUD ();
 		if (ship.GetComponent<shipProps> ().controlStation == null)
@@ -537,7 +537,7 @@ public class playercontrol : NetworkBehaviour {
 		gameObject.layer = 18;//prevents player capsule from colliding with player camera
 
 		if (activePlatform != null) {
-			Vector3 newGlobalPlatformPoint = activePlatform.TransformPoint (activeLocalPlatformPoint);//finds where the player would actually be
+			Vector3 newGlobalPlatformPoint = activePlatform.root.TransformPoint (activeLocalPlatformPoint);//finds where the player would actually be
 			Quaternion platformRotation = activePlatform.root.transform.rotation * activeLocalPlatformRotation;
 			Quaternion playerRotationDif = platformRotation * Quaternion.Inverse (activeGlobalPlatformRotation);
 			//ignore changes in platform rotation if player switches parents from a hierarchy

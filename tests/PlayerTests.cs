@@ -277,6 +277,10 @@ public class PlayerTests
         sm.transform.position += new Vector3(3, 0, 0);
         w.Do("frames 2");
         Assert.True(Vector3.Distance(on, ladder.transform.InverseTransformPoint(pc.transform.position)) < 0.05f);
+        // A platform that is one of the ship's parts carries the player as well.
+        pc.activePlatform = helm;
+        w.Do("frames 2");
+        Assert.True(Vector3.Distance(on, ladder.transform.InverseTransformPoint(pc.transform.position)) < 0.05f);
     }
 
     [Fact]
