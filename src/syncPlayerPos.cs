@@ -106,7 +106,7 @@ public class syncPlayerPos : NetworkBehaviour {
 			} else {
 				lastPosTime = currentState.getServ2ClientDelay (this.gameObject);
 			}
-			if (!(isServer == true && isClient == true) && connectedController.skeleton.GetComponent<Animator> ().isInitialized) {
+			if (!(isServer == true && isClient == true) && connectedController.skeleton != null && connectedController.skeleton.GetComponent<Animator> ().isInitialized) {
 				lastSetLean = connectedController.skeleton.GetComponent<Animator> ().GetFloat ("lean");
 			}
 			lastState.worldRotation = transform.rotation;
@@ -201,7 +201,7 @@ public class syncPlayerPos : NetworkBehaviour {
 			if (connectedController.skeleton != null) {
 				connectedController.skeleton.GetComponent<thirdPersonAnimationManager> ().setWalkingState (true);
 			}
-		} else {
+		} else if (connectedController.skeleton != null) {
 			connectedController.skeleton.GetComponent<thirdPersonAnimationManager> ().setWalkingState (false);
 		}
 	}
