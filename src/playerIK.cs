@@ -97,8 +97,8 @@ public class playerIK : MonoBehaviour {
 		float cosineAngle = (upperArmLength*upperArmLength - forearmLength*forearmLength + distance*distance)/(2*distance);
 		float angle = Mathf.Acos(cosineAngle/upperArmLength)*Mathf.Rad2Deg;
 		// A NaN comes from a target closer than the bones can fold, or at zero distance. The rest
-		// of the solve and the blend are skipped for that frame.
-		if(float.IsNaN(angle)){ return; }
+		// of the solve is skipped for that frame, and the bones keep their animated pose.
+		if(float.IsNaN(angle)){ transform.rotation = c_upperRotation; forearm.rotation = c_forearmRotation; return; }
 		transform.RotateAround (transform.position, transform.forward, angle);
 
 		armIK.position = forearm.position;
@@ -108,7 +108,7 @@ public class playerIK : MonoBehaviour {
 		armRotation.rotation = forearm.rotation;
 		armIK.LookAt (target, transform.forward);
 
-		armRotation.localRotation = Quaternion.Euler(new Vector3(armRotation.localRotation.x + forearmOff, 90f, 0.0f));
+		armRotation.localRotation = Quaternion.Euler(new Vector3(armRotation.localEulerAngles.x + forearmOff, 90f, 0.0f));
 
 		forearm.rotation = armRotation.rotation;
 

@@ -84,6 +84,9 @@ public class thirdPersonAnimationManager : MonoBehaviour
             1f, 1 << 8 | 1 << 0, //looks only at default mask and island mask
             QueryTriggerInteraction.Ignore
             );
+        // A foot whose ray misses stands at its default, as when both miss below.
+        if (RtargetPoint.collider == null)
+            RtargetPoint.point = transform.TransformPoint(rightFootDefault);
         rFootIK.transform.position = new Vector3(rFootIK.position.x, RtargetPoint.point.y + heel, rFootIK.position.z);
         rFootController.footNorm = RtargetPoint.normal;
         // A hit closer than 0.1, or a miss (distance 0), samples crouchCurve at 1 below.
@@ -103,6 +106,8 @@ public class thirdPersonAnimationManager : MonoBehaviour
             1f, 1 << 8 | 1 << 0, //looks only at default mask and island mask
             QueryTriggerInteraction.Ignore
             );
+        if (LtargetPoint.collider == null)
+            LtargetPoint.point = transform.TransformPoint(leftFootDefault);
         lFootIK.transform.position = new Vector3(lFootIK.position.x, LtargetPoint.point.y + heel, lFootIK.position.z);
         lFootController.footNorm = LtargetPoint.normal;
         if (LtargetPoint.distance < .1f)

@@ -395,5 +395,21 @@ public class PlayerTests
         Assert.Equal(1, a.GetInteger("Grip"));
         MatchTests.Cmd(cmd, "CmdFireRevolver", Vector3.one);
         Assert.Equal(Vector3.one, body.tools[1].GetComponent<Revolver>().lr.GetPosition(1));
+        // At the deck's side edge, its left foot over it: that foot stands at its default height, by the other, and the
+        // body stays up, not drawn toward the world's zero height.
+        Report(w, cmd, sm, helm.TransformPoint(new Vector3(-1.5f, 0.13f, 2)), 4);
+        w.Do("wait 0.5");
+        Assert.InRange(body.lFootIK.position.y - helm.TransformPoint(new Vector3(0, -0.45f, 2)).y, -0.05f, 0.05f);
+        Assert.InRange(body.transform.localPosition.y, -0.7f, -0.55f);
+        // A knee turned about its own length keeps that turn through the solve: two copies of the left leg, one with
+        // its knee at rest and one with it turned 40 degrees, reach for the same foot and end 40 degrees apart.
+        Transform knee = body.lFootController.forearm;
+        knee.localRotation = Quaternion.identity;
+        playerIK straight = Object.Instantiate(body.lFootController);
+        knee.localRotation = Quaternion.Euler(40, 0, 0);
+        playerIK turned = Object.Instantiate(body.lFootController);
+        straight.transition = turned.transition = 1;
+        w.Do("frames 1");
+        Assert.Equal(40f, Quaternion.Angle(straight.forearm.rotation, turned.forearm.rotation), 0);
     }
 }
