@@ -53,7 +53,7 @@ public class waterManager : MonoBehaviour
         if(nullSwimmer)
         {
             nullSwimmer = false;
-            swimmers.Remove(null);
+            swimmers.RemoveWhere(g => g == null);
         }
     }
 
