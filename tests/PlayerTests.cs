@@ -4,8 +4,8 @@ using UnityEngine.Networking;
 using Xunit;
 
 // The player's jobs (G1, G8-G12, G14, G16-G18 and the snow) on Dune, the hangar's first ship, built as the player's own
-// in the sandbox on a host (G18 on a deathmatch client); and the rules they rest on: scrap clamping, the fall damage
-// formula.
+// in the sandbox on a host (G18, and G8's wait in a recon pod, on a deathmatch client); and the rules they rest on:
+// scrap clamping, the fall damage formula.
 public class PlayerTests
 {
     // The hangar's ship (0 Dune, 1 Exam, 2 Short, 3 Undertow) built as the player's own in the sandbox (C): the player
@@ -128,6 +128,14 @@ public class PlayerTests
         Assert.Equal(100f, inv.scrap);
         inv.scrap -= 150;
         Assert.Equal(0f, inv.scrap);
+        // A tagged collider with nothing to activate shows no hint, and E there does nothing.
+        w.Do("key E up");
+        GameObject sign = new GameObject("Sign", typeof(BoxCollider));
+        sign.tag = Scenes.ActivatableTag;
+        sign.transform.position = pc.cam.transform.position + pc.cam.transform.forward;
+        w.Do("frames 1");
+        Assert.Equal("", Note());
+        Assert.DoesNotContain("Exception", w.Do("key E", "frames 1"));
     }
 
     [Fact]
@@ -142,11 +150,11 @@ public class PlayerTests
         reconPod pod = Part<reconPod>(sm);
         // The sandbox shows the arms.
         Assert.True(pc.skeleton.transform.GetChild(0).GetComponent<Renderer>().enabled);
-        // A few steps off the spawn, on the terrain, the player dies, and comes back there to stay. Suicide is twice over
-        // on a host (its command and its own hp): two bodies.
+        // A few steps off the spawn, on the terrain, the player dies, and comes back there to stay. On a host the
+        // command alone lowers its hp: one body.
         w.Do("key Tab", "key Tab", "key W down", "wait 1", "key W up", "call localPC playerHP Suicide", "wait 1");
         Assert.True(Vector3.Distance(Player.Find("Player Spawn").transform.position, pc.transform.position) < 0.5f);
-        Assert.Equal(2, Count("Dead Body"));
+        Assert.Equal(1, Count("Dead Body"));
         // Its pod made the home ship, the player comes back in the first pod at once.
         w.Do("wait 1");
         Look(w, pod.gameObject);
@@ -155,7 +163,7 @@ public class PlayerTests
         pc.cam.GetComponent<cameraControl>().ToggleZoom();
         pc.hpModule.hp = 0;
         w.Do("frames 1");
-        Assert.Equal(3, Count("Dead Body"));
+        Assert.Equal(2, Count("Dead Body"));
         // Dressed as the player: no captain's pad, helmet 0.
         PlayerDummy body = World.Find<PlayerDummy>("Dead Body(Clone)");
         Assert.Equal(new[] { false, true, false }, new[] { body.shoulderPad.activeSelf, body.helmets[0].activeSelf, body.helmets[1].activeSelf });
@@ -173,6 +181,29 @@ public class PlayerTests
         Assert.False(UI_HUDManager.HUDCanvas.blackout.activeSelf);
     }
 
+    // G8 on a deathmatch client, the captain of Dune against an AI: the dead player waits in its home ship's free recon
+    // pod, which every machine then holds as busy; when the ship loses its pressure meanwhile, the pod is free again.
+    [Fact]
+    public void G8_ADeathmatchClientWaitsInAReconPodThatALostShipFreesAgain()
+    {
+        using Start server = LobbyTests.ServerStart("click Add_AI_Team_2");
+        World w = LobbyTests.Joined(server, 0);
+        w.Do("wait 1.1", "click Captain_Team_1");
+        World.Until(() => LobbyTests.Text("Captain 1-1 Label") == "Me", w, server);
+        server.Do("wait 60");
+        w.Do("wait 60", "click Ready_Up");
+        World.Until(() => GMData.GMDataScript != null && GMData.GMDataScript.matchStarted, w, server);
+        shipManager sm = Pc.homeShip.GetComponent<shipManager>();
+        reconPod pod = Part<reconPod>(sm);
+        w.Do("call localPC playerHP Suicide");
+        World.Until(() => pod.busy, w, server);
+        // Its engine lost, the ship has no pressure left.
+        engine eng = Part<engine>(sm);
+        eng.partData.hp = 0;
+        eng.damageEngine(eng.partData.props.maxHp);
+        World.Until(() => !pod.busy, w, server);
+    }
+
     // Drops the player from a height above the deck behind the helm and returns the hp it lost.
     static float Drop(World w, shipManager sm, float height)
     {
@@ -187,14 +218,14 @@ public class PlayerTests
     public void G9_ALongFallHurtsUnlessJustTeleported()
     {
         World w = Aboard(out shipManager sm);
-        // 12 m take about 1.26 s, a quarter second past the 1 s threshold: 0.26 squared times 4, taken twice on a host
-        // (its own command and its own hp).
-        Assert.InRange(Drop(w, sm, 12), 0.4f, 0.7f);
+        // 12 m take about 1.26 s, a quarter second past the 1 s threshold: 0.26 squared times 4, taken once on a host
+        // (its own command).
+        Assert.InRange(Drop(w, sm, 12), 0.2f, 0.35f);
         // Straight after a teleport the first 30 steps do not count.
         Pc.hpModule.fallDmgImmune();
         Assert.Equal(0f, Drop(w, sm, 12));
-        // 30 m, 2 s: 1 squared times 4, twice.
-        Assert.InRange(Drop(w, sm, 30), 7.5f, 8.5f);
+        // 30 m, 2 s: 1 squared times 4.
+        Assert.InRange(Drop(w, sm, 30), 3.75f, 4.25f);
         Assert.Equal(Pc.hpModule.hp / 100, World.Find<UnityEngine.UI.Image>("HP Bar").fillAmount);
     }
 
@@ -244,6 +275,10 @@ public class PlayerTests
         Assert.InRange(on.y, 1.1f, 1.15f);
         Assert.Same(sm.transform, pc.activePlatform);
         sm.transform.position += new Vector3(3, 0, 0);
+        w.Do("frames 2");
+        Assert.True(Vector3.Distance(on, ladder.transform.InverseTransformPoint(pc.transform.position)) < 0.05f);
+        // A platform that is one of the ship's parts carries the player as well.
+        pc.activePlatform = helm;
         w.Do("frames 2");
         Assert.True(Vector3.Distance(on, ladder.transform.InverseTransformPoint(pc.transform.position)) < 0.05f);
     }
@@ -360,5 +395,21 @@ public class PlayerTests
         Assert.Equal(1, a.GetInteger("Grip"));
         MatchTests.Cmd(cmd, "CmdFireRevolver", Vector3.one);
         Assert.Equal(Vector3.one, body.tools[1].GetComponent<Revolver>().lr.GetPosition(1));
+        // At the deck's side edge, its left foot over it: that foot stands at its default height, by the other, and the
+        // body stays up, not drawn toward the world's zero height.
+        Report(w, cmd, sm, helm.TransformPoint(new Vector3(-1.5f, 0.13f, 2)), 4);
+        w.Do("wait 0.5");
+        Assert.InRange(body.lFootIK.position.y - helm.TransformPoint(new Vector3(0, -0.45f, 2)).y, -0.05f, 0.05f);
+        Assert.InRange(body.transform.localPosition.y, -0.7f, -0.55f);
+        // A knee turned about its own length keeps that turn through the solve: two copies of the left leg, one with
+        // its knee at rest and one with it turned 40 degrees, reach for the same foot and end 40 degrees apart.
+        Transform knee = body.lFootController.forearm;
+        knee.localRotation = Quaternion.identity;
+        playerIK straight = Object.Instantiate(body.lFootController);
+        knee.localRotation = Quaternion.Euler(40, 0, 0);
+        playerIK turned = Object.Instantiate(body.lFootController);
+        straight.transition = turned.transition = 1;
+        w.Do("frames 1");
+        Assert.Equal(40f, Quaternion.Angle(straight.forearm.rotation, turned.forearm.rotation), 0);
     }
 }
