@@ -252,9 +252,10 @@ public class fixedGatling : fixedCannon {
 					{
 						if(hitData.collider.transform.root.GetComponent<playercontrol>())
 						{
-							// Besides the command, the local copy's hp is lowered at once.
+							// Besides the command, a client lowers the local copy's hp at once; on a host
+							// the command already has.
 							playercontrol.localPC.GetComponent<playerHP>().CallCmdSendDamage(damage,hitData.collider.transform.root.gameObject);
-							hitData.collider.transform.root.gameObject.GetComponent<playerHP>().hp-= damage;
+							if(!isServer) hitData.collider.transform.root.gameObject.GetComponent<playerHP>().hp-= damage;
 							CrosshairManager.crosshair.HitMarker();
 						}
 					}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Networking;
 
 public class projectile : MonoBehaviour
 {
@@ -174,7 +175,8 @@ public class projectile : MonoBehaviour
                     {
                         hit = true;
                         playercontrol.localPC.GetComponent<playerHP>().CallCmdSendDamage(damage, hp.gameObject);
-                        hp.hp -= damage;
+                        // On a host the command has already lowered it.
+                        if (!NetworkServer.active) hp.hp -= damage;
                     }
                     else
                     {

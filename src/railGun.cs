@@ -112,7 +112,8 @@ public class railGun : fixedCannon{
 			}
 			foreach(GameObject player in playersHit) {
 				if(shipMan.pilot != null) {
-					player.GetComponent<playerHP>().hp -= damageToDo;
+					// On a host the command lowers it.
+					if(!isServer) player.GetComponent<playerHP>().hp -= damageToDo;
 					shipMan.pilot.GetComponent<playerHP>().CallCmdSendDamage(damageToDo, player);
 					CrosshairManager.crosshair.HitMarker();
 				} else {

@@ -39,6 +39,13 @@ public class WeaponTests
 
     internal static readonly string Dune = Scenes.AiShips()[0].text, Short = Scenes.AiShips()[3].text;
 
+    // A second player, another machine's client, joined to the match.
+    static playerHP Other(World w, out UnityEngine.Networking.NetworkClient c)
+    {
+        PlayerTests.Join(w, out c);
+        return GameObject.FindGameObjectsWithTag("Player").Select(p => p.GetComponent<playerHP>()).First(p => p != null && p.gameObject != playercontrol.localPC);
+    }
+
     static float[] Lost(shipManager ship)
     {
         return ship.sProps.parts.Select(p => p.props.maxHp - p.hp).ToArray();
@@ -99,6 +106,17 @@ public class WeaponTests
         shot.transform.position += Vector3.up * 50;
         shot.Detonate();
         Assert.True(shot.hitPuff.transform.position == puff);
+        // A player in the next shot's way takes its 20 once, on the host as well.
+        playerHP them = Other(w, out _);
+        fixedCannon c = ours.sProps.portsideCannons[0].GetComponent<fixedCannon>();
+        them.transform.position = c.transform.TransformPoint(c.projSpawnPoint) - c.barrel.transform.forward * 3;
+        c.StartReload();
+        c.FinishReload();
+        ours.firePort = true;
+        w.Do("frames 1");
+        ours.firePort = false;
+        w.Do("frames 5");
+        Assert.Equal(80f, them.hp);
     }
 
     [Fact]
@@ -120,6 +138,14 @@ public class WeaponTests
         Assert.InRange(hits.Sum(), 5, g.temp / 0.01f);
         Assert.True(ours.WeaponAudios[0].audios[4].isPlaying);
         Assert.NotEqual(0f, g.transform.Find("Barrels").localEulerAngles.z);
+        // A player in its line of fire takes each hit's 4 once, on the host as well.
+        playerHP them = Other(w, out UnityEngine.Networking.NetworkClient other);
+        them.transform.position = g.transform.TransformPoint(new Vector3(0, 0, -2.6f));
+        other.rpcs.Clear();
+        w.Do("wait 0.5");
+        int struck = other.rpcs.Count(r => r.Key == "RpcPropagateDamage");
+        Assert.True(struck > 0);
+        Assert.Equal(100f - 4 * struck, them.hp);
     }
 
     [Fact]
@@ -142,6 +168,11 @@ public class WeaponTests
         r.StartRecoil();
         Assert.Equal(once.Select(l => l * 1.5f), Lost(theirs));
         Assert.Equal(10f, lens.hp);
+        // A player in the beam takes its 20 once, on the host as well.
+        playerHP them = Other(w, out _);
+        them.transform.position = r.transform.TransformPoint(new Vector3(0, 0, 10));
+        r.StartRecoil();
+        Assert.Equal(80f, them.hp);
     }
 
     [Fact]
