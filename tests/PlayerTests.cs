@@ -38,14 +38,15 @@ public class PlayerTests
 
     public static int Count(string clone) => Host.LiveObjects().Count(g => g.name == clone + "(Clone)");
 
-    // A second player, another machine's client: the host sees its third-person body.
+    // A second player, another machine's client: the host sees its third-person body (its battle player, not a lobby
+    // player, which is tagged Player too).
     public static playerHP Join(World w, out NetworkClient other)
     {
         other = new NetworkClient();
         other.Connect("any", 7777);
         // The position sync holds a new player's avatar for its first second.
         w.Do("wait 1");
-        return GameObject.FindGameObjectsWithTag("Player").First(p => p != playercontrol.localPC).GetComponent<playerHP>();
+        return GameObject.FindGameObjectsWithTag("Player").Select(p => p.GetComponent<playerHP>()).First(p => p != null && p.gameObject != playercontrol.localPC);
     }
 
     public static T Part<T>(shipManager sm) where T : Component => sm.GetComponentInChildren<T>();

@@ -39,13 +39,6 @@ public class WeaponTests
 
     internal static readonly string Dune = Scenes.AiShips()[0].text, Short = Scenes.AiShips()[3].text;
 
-    // A second player, another machine's client, joined to the match.
-    static playerHP Other(World w, out UnityEngine.Networking.NetworkClient c)
-    {
-        PlayerTests.Join(w, out c);
-        return GameObject.FindGameObjectsWithTag("Player").Select(p => p.GetComponent<playerHP>()).First(p => p != null && p.gameObject != playercontrol.localPC);
-    }
-
     static float[] Lost(shipManager ship)
     {
         return ship.sProps.parts.Select(p => p.props.maxHp - p.hp).ToArray();
@@ -107,7 +100,7 @@ public class WeaponTests
         shot.Detonate();
         Assert.True(shot.hitPuff.transform.position == puff);
         // A player in the next shot's way takes its 20 once, on the host as well.
-        playerHP them = Other(w, out _);
+        playerHP them = PlayerTests.Join(w, out _);
         fixedCannon c = ours.sProps.portsideCannons[0].GetComponent<fixedCannon>();
         them.transform.position = c.transform.TransformPoint(c.projSpawnPoint) - c.barrel.transform.forward * 3;
         c.StartReload();
@@ -139,7 +132,7 @@ public class WeaponTests
         Assert.True(ours.WeaponAudios[0].audios[4].isPlaying);
         Assert.NotEqual(0f, g.transform.Find("Barrels").localEulerAngles.z);
         // A player in its line of fire takes each hit's 4 once, on the host as well.
-        playerHP them = Other(w, out UnityEngine.Networking.NetworkClient other);
+        playerHP them = PlayerTests.Join(w, out UnityEngine.Networking.NetworkClient other);
         them.transform.position = g.transform.TransformPoint(new Vector3(0, 0, -2.6f));
         other.rpcs.Clear();
         w.Do("wait 0.5");
@@ -169,7 +162,7 @@ public class WeaponTests
         Assert.Equal(once.Select(l => l * 1.5f), Lost(theirs));
         Assert.Equal(10f, lens.hp);
         // A player in the beam takes its 20 once, on the host as well.
-        playerHP them = Other(w, out _);
+        playerHP them = PlayerTests.Join(w, out _);
         them.transform.position = r.transform.TransformPoint(new Vector3(0, 0, 10));
         r.StartRecoil();
         Assert.Equal(80f, them.hp);
