@@ -437,7 +437,7 @@ public class commands : NetworkBehaviour {
             RpcDismountTurret(actState.gameObject, actState.user);
             actState.user = null;
             actState.isActive = false;
-        } else if(!actState.isActive) {
+        } else if(!actState.isActive || actState.user == null) {
             actState.user = this.gameObject;
             actState.isActive = true;
             RpcMountTurret(actObj, this.gameObject);

@@ -64,7 +64,7 @@ public class turret : Activatable
     // On a host the request is served at once, so the press that mounts must not also dismount in Update.
     public override void Activate(GameObject activator)
     {
-        activationFrame = !isActive;
+        activationFrame = !isActive || user == null;
         activator.transform.parent.GetComponent<commands>().CallCmdTurretMountRequest(gameObject);
     }
 
