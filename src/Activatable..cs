@@ -109,8 +109,7 @@ public class Activatable : NetworkBehaviour
 	/// </summary>
 	public override bool OnSerialize (NetworkWriter writer, bool forceAll)
 	{
-		bool flag = default(bool);
-		return flag;
+		return false;
 	}
 
 	public override void OnDeserialize (NetworkReader reader, bool initialState)

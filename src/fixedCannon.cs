@@ -620,8 +620,7 @@ public class fixedCannon : NetworkBehaviour {
 	/// </summary>
 	public override bool OnSerialize(NetworkWriter writer, bool forceAll)
 	{
-		bool result = default(bool);
-		return result;
+		return false;
 	}
 
 	public override void OnDeserialize(NetworkReader reader, bool initialState)
