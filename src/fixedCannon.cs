@@ -538,9 +538,9 @@ public class fixedCannon : NetworkBehaviour {
 			v = -transform.rotation.eulerAngles;
 
 			if ((sp != null && !isServer) | (slaveMode && !master.isServer)) {
-				shellsM.startRotationX = 0.0174532924f * v.x;
-				shellsM.startRotationY = 0.0174532924f * v.y;
-				shellsM.startRotationZ = 0.0174532924f * v.z;
+				shellsM.startRotationX = Mathf.Deg2Rad * v.x;
+				shellsM.startRotationY = Mathf.Deg2Rad * v.y;
+				shellsM.startRotationZ = Mathf.Deg2Rad * v.z;
 				shells.Play ();
 
 			}
