@@ -73,7 +73,7 @@ public class controlStation : Activatable
         user.GetComponent<playercontrol>().movementOverride = true;
         user.GetComponent<playercontrol>().skeleton.GetComponent<Animator>().SetBool("hideArms", true);
         user.GetComponent<playerHP>().resetFallTimer();
-        user.transform.position = transform.TransformPoint(((new Vector3(0, 0.9f, 0.75f))));
+        user.transform.position = transform.TransformPoint(new Vector3(0, 0.9f, 0.75f));
         user.GetComponent<playercontrol>().newPlat = true;
         userCam.GetComponent<playerBrain>().activePart = gameObject;
         user.GetComponent<playerInventory>().setActiveTool(-1);
@@ -111,7 +111,7 @@ public class controlStation : Activatable
     {
         if (isActive && user == playercontrol.localPC)
         {
-            user.transform.position = transform.TransformPoint(((new Vector3(0, 0.9f, 0.75f))));
+            user.transform.position = transform.TransformPoint(new Vector3(0, 0.9f, 0.75f));
 
             if ((UI_HUDManager.HUDCanvas.huds & UI_HUDManager.HUDLayers.SHIP) > 0)
             {
