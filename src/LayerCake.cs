@@ -322,8 +322,8 @@ public class LayerCake : MonoBehaviour
         float angle,height;
         for(int i=0;i<arr.Length;i++)
         {
-            angle = terr.terrainData.GetSteepness(((float)(i % 2048) / (float)sz[0])/2f, ((float)(i /2048) / (float)sz[0])/2f);
-            height = terr.terrainData.GetInterpolatedHeight(((float)(i % 2048) / (float)sz[0])/2f, ((float)(i / 2048) / (float)sz[0])/2f);
+            angle = terr.terrainData.GetSteepness(((float)(i % 2048) / sz[0])/2f, ((float)(i /2048) / sz[0])/2f);
+            height = terr.terrainData.GetInterpolatedHeight(((float)(i % 2048) / sz[0])/2f, ((float)(i / 2048) / sz[0])/2f);
             // Height 150 reaches the end of both gradients. The slope blend is angle / steepBlend
             // passed through blendCurve; for example, 20° with steepBlend 40 evaluates
             // blendCurve(0.5).

@@ -26,7 +26,7 @@ public class balloon : MonoBehaviour
         sm.sProps.liftParts.Add(this);
         sm.totalLift += partData.props.thrust;
         sm.BalCt++;
-        sm.CoL += (transform.localPosition + transform.localRotation * partData.props.thrustOff - sm.CoL) * ((float)partData.props.thrust) / ((float)sm.totalLift);
+        sm.CoL += (transform.localPosition + transform.localRotation * partData.props.thrustOff - sm.CoL) * partData.props.thrust / sm.totalLift;
         moiContribution = dragCoefficient * partData.props.thrust/1500000 * Mathf.Sqrt(Mathf.Pow(transform.localPosition.z + (transform.localRotation * partData.props.thrustOff).z, 2) +
                                                                                        Mathf.Pow(transform.localPosition.x + (transform.localRotation * partData.props.thrustOff).x, 2));
         sm.rb.angularDrag += moiContribution;
@@ -48,14 +48,14 @@ public class balloon : MonoBehaviour
             sm.totalLift -= (int)(partData.props.thrust * hpFracNoDamage); // LiftDecrease
             if (sm.totalLift > 0)
                 sm.CoL -= (transform.localPosition + transform.localRotation * partData.props.thrustOff - sm.CoL) * 
-                      ((float)partData.props.thrust * hpFracNoDamage) / ((float)sm.totalLift);
+                      (partData.props.thrust * hpFracNoDamage) / sm.totalLift;
             else
             sm.CoL = Vector3.zero;
 
         sm.totalLift += (int)(partData.props.thrust * hpFrac); // LiftIncrease
         if (sm.totalLift > 0)
              sm.CoL += (transform.localPosition + transform.localRotation * partData.props.thrustOff - sm.CoL) * 
-                  ((float)partData.props.thrust * hpFrac) / ((float)sm.totalLift);
+                  (partData.props.thrust * hpFrac) / sm.totalLift;
         else
        sm.CoL = Vector3.zero;
 
