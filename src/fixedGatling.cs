@@ -314,9 +314,7 @@ public class fixedGatling : fixedCannon {
 	/// </summary>
 	public override bool OnSerialize(NetworkWriter writer, bool forceAll)
 	{
-		bool flag = default(bool);
-		bool flag2 = base.OnSerialize(writer, forceAll);
-		return flag || flag2;
+		return base.OnSerialize(writer, forceAll);
 	}
 
 	public override void OnDeserialize(NetworkReader reader, bool initialState)
