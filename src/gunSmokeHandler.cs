@@ -38,7 +38,7 @@ public class gunSmokeHandler : MonoBehaviour {
 		}
 
 		for (int i = 0; i < resolution; i++) {
-			keys[i].time = ((float)i) / (float)(resolution - 1);
+			keys[i].time = (float)i / (resolution - 1);
 		}
 
 		rend.SetPositions (points);
@@ -75,7 +75,7 @@ public class gunSmokeHandler : MonoBehaviour {
 			}
 		}
 		for (int i = resolution - 1; i > -1; i--) {
-			float a = (float)(resolution - i)/(float)resolution;
+			float a = (float)(resolution - i)/resolution;
 			Vector3 refPos = transform.position;
 			refPos.y = 0;
 			if (i > 0) {

@@ -26,7 +26,7 @@ public class manometer : MonoBehaviour {
 		// gives 0.375.
 		if(ship.pressureMax > 0)
 		{
-			controller.SetFloat (blendHash, (float)ship.pressureReq / (float)ship.pressureMax * 0.75f,dampTime,Time.deltaTime);
+			controller.SetFloat (blendHash, (float)ship.pressureReq / ship.pressureMax * 0.75f,dampTime,Time.deltaTime);
 		}
 	}
 }

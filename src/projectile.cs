@@ -97,7 +97,7 @@ public class projectile : MonoBehaviour
         }
         
         transform.position = c.transform.root.rotation * (c.transform.root.transform.InverseTransformPoint(c.transform.TransformPoint(c.projSpawnPoint))) + c.transform.root.position;
-        transform.forward = c.transform.root.rotation * Quaternion.Inverse(c.transform.root.rotation) * -(c.barrel.transform.forward) + c.barrel.transform.TransformDirection((Vector2)c.randomCV2()) / 300 * (c.temp * tempBloom + c.baseAccuracy);
+        transform.forward = c.transform.root.rotation * Quaternion.Inverse(c.transform.root.rotation) * -(c.barrel.transform.forward) + c.barrel.transform.TransformDirection(c.randomCV2()) / 300 * (c.temp * tempBloom + c.baseAccuracy);
         moveForce = transform.TransformDirection(0,0,speed);
     }
 

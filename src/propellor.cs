@@ -112,7 +112,7 @@ public class propellor : MonoBehaviour {
             if(a!=null)
             {
 				// speedMod 3, efficiency 1 and spinDir -1 give Speed -30.
-				a.SetFloat(aSpeed, ship.efficiency * (float)speedMod *10*spinDir );
+				a.SetFloat(aSpeed, ship.efficiency * speedMod *10*spinDir );
 
             }
         }

@@ -22,7 +22,7 @@ public class shipInABottle : MonoBehaviour
     {
         NetworkManager net = GameObject.FindGameObjectWithTag("network").GetComponent<NetworkManager>();
         shipPart[] parts = ship.shipNode.GetComponent<shipProps>().parts;
-        GameObject airshipNode = (GameObject)Instantiate(net.spawnPrefabs[0], nodePrefab.transform.position, nodePrefab.transform.rotation);
+        GameObject airshipNode = Instantiate(net.spawnPrefabs[0], nodePrefab.transform.position, nodePrefab.transform.rotation);
 
 
         //Reapply rigidbody configuration
