@@ -192,9 +192,9 @@ public class fixedGatling : fixedCannon {
 					Vector3 v4 = -transform.rotation.eulerAngles;
 					if (doShells) {
 
-						shellsM.startRotationX = 0.0174532924f * v4.x;
-						shellsM.startRotationY = 0.0174532924f * v4.y;
-						shellsM.startRotationZ = 0.0174532924f * v4.z;
+						shellsM.startRotationX = Mathf.Deg2Rad * v4.x;
+						shellsM.startRotationY = Mathf.Deg2Rad * v4.y;
+						shellsM.startRotationZ = Mathf.Deg2Rad * v4.z;
 						shells.Play();
 					}
 
@@ -212,9 +212,9 @@ public class fixedGatling : fixedCannon {
 
 						hitPs.transform.right = hitData.normal;
 						v4 = hitPs.transform.rotation.eulerAngles;
-						puffM.startRotationX = 0.0174532924f * v4.x;
-						puffM.startRotationY = 0.0174532924f * v4.y;
-						puffM.startRotationZ = 0.0174532924f * v4.z;
+						puffM.startRotationX = Mathf.Deg2Rad * v4.x;
+						puffM.startRotationY = Mathf.Deg2Rad * v4.y;
+						puffM.startRotationZ = Mathf.Deg2Rad * v4.z;
 						hitPs.Play();							
 					}else
 					{
