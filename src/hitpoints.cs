@@ -45,12 +45,12 @@ public class hitpoints : MonoBehaviour {
         {
             // Backups past backupCt are redo states; a new cube action discards them, so the
             // current backup is always last.
-            if (backupCt + 1 < Enumerable.Count(backup))
+            if (backupCt + 1 < backup.Count())
             {
                 //delete any backups ahead of current backup position
-                for (int i = (backupCt + 1); i < Enumerable.Count(backup); i++)
+                for (int i = (backupCt + 1); i < backup.Count(); i++)
                     Destroy(backup[i]);
-                backup.RemoveRange((backupCt + 1), (Enumerable.Count(backup)- backupCt - 1));
+                backup.RemoveRange((backupCt + 1), (backup.Count()- backupCt - 1));
             }
             
             backupCt++;
@@ -68,7 +68,7 @@ public class hitpoints : MonoBehaviour {
         // undoCubes and undoReason are parallel lists, always added to and removed from together.
         garage.undoReason.Add(reason);
 
-        int parityCt = Enumerable.Count(garage.undoCubes);
+        int parityCt = garage.undoCubes.Count();
 
         // One entry is added per call, so at most one over 100: the oldest is purged and inactive
         // backups destroyed.
