@@ -43,8 +43,6 @@ public class propellor : MonoBehaviour {
 	/// </summary>
 	int GetPressureDraw()
 	{
-		int draw = pressureDraw;
-
 		int spinning;
 		if(a.GetFloat(aSpeed) != 0)
 		{
@@ -55,7 +53,7 @@ public class propellor : MonoBehaviour {
 			spinning = 0;
 		}
 
-		return  draw*spinning;
+		return  pressureDraw*spinning;
 	}
 	
 
