@@ -57,15 +57,15 @@ public class syncRot : NetworkBehaviour
         }
         else if (freshRot == true)
         {
-            int delay5 = 0;
+            int delay = 0;
             if (!isServer)
             {
                 byte error;
-                delay5 = NetworkTransport.GetRemoteDelayTimeMS(NetworkManager.singleton.client.connection.hostId,
+                delay = NetworkTransport.GetRemoteDelayTimeMS(NetworkManager.singleton.client.connection.hostId,
                     NetworkManager.singleton.client.connection.connectionId, unDecryptedTime, out error);
             }
 
-            netRotation = Quaternion.Euler(Mathf.Rad2Deg * netRotVelocity * (timeStamp + delay5) / 1000) * netRotation;
+            netRotation = Quaternion.Euler(Mathf.Rad2Deg * netRotVelocity * (timeStamp + delay) / 1000) * netRotation;
             if (Quaternion.Angle(transform.rotation, netRotation) > 10)
             {
                 rb.MoveRotation(Quaternion.RotateTowards(transform.rotation, netRotation, 0.5f));
@@ -136,7 +136,7 @@ public class syncRot : NetworkBehaviour
         shipRotationMsgClient2Serv msg1 = netMsg.ReadMessage<shipRotationMsgClient2Serv>();
 
         byte error;
-        int delay5 = NetworkTransport.GetRemoteDelayTimeMS(NetworkServer.serverHostId,
+        int delayIn = NetworkTransport.GetRemoteDelayTimeMS(NetworkServer.serverHostId,
                     netMsg.conn.connectionId, msg1.timeOut, out error);
         if (msg1.ship == null)
         {
@@ -151,13 +151,13 @@ public class syncRot : NetworkBehaviour
         msg1.ship.GetComponent<syncRot>().netRotation = msg1.rotation;
         msg1.ship.GetComponent<syncRot>().netRotVelocity = msg1.rotVelocity;
 
-        msg1.ship.GetComponent<syncRot>().timeStamp = delay5;
+        msg1.ship.GetComponent<syncRot>().timeStamp = delayIn;
         msg1.ship.GetComponent<syncRot>().freshRot = true;
 
         msg2.ship = msg1.ship;
         msg2.rotation = msg1.rotation;
         msg2.rotVelocity = msg1.rotVelocity;
-        msg2.delayIn = delay5;
+        msg2.delayIn = delayIn;
 
         foreach (NetworkConnection conn in NetworkServer.connections)
         {
