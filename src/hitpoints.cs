@@ -89,7 +89,7 @@ public class hitpoints : MonoBehaviour {
     private void OnDestroy()
     {
         if (!isBackup)
-            foreach (var obj in this.backup)
-                Destroy(obj);
+            foreach (var copy in this.backup)
+                Destroy(copy);
     }
 }
