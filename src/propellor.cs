@@ -43,8 +43,6 @@ public class propellor : MonoBehaviour {
 	/// </summary>
 	int GetPressureDraw()
 	{
-		int draw = pressureDraw;
-
 		int spinning;
 		if(a.GetFloat(aSpeed) != 0)
 		{
@@ -55,7 +53,7 @@ public class propellor : MonoBehaviour {
 			spinning = 0;
 		}
 
-		return  draw*spinning;
+		return  pressureDraw*spinning;
 	}
 	
 
@@ -112,7 +110,7 @@ public class propellor : MonoBehaviour {
             if(a!=null)
             {
 				// speedMod 3, efficiency 1 and spinDir -1 give Speed -30.
-				a.SetFloat(aSpeed, ship.efficiency * (float)speedMod *10*spinDir );
+				a.SetFloat(aSpeed, ship.efficiency * speedMod *10*spinDir );
 
             }
         }
