@@ -13,10 +13,7 @@ public class LobbyPlayerReady : NetworkLobbyPlayer
 
 	public override bool OnSerialize (NetworkWriter writer, bool forceAll)
 	{
-		bool flag = default(bool);
-		bool flag2 = base.OnSerialize (writer, forceAll);
-		// flag is always false, so this returns whatever the base wrote.
-		return flag | flag2;
+		return base.OnSerialize (writer, forceAll);
 	}
 
 	public override void OnDeserialize (NetworkReader reader, bool initialState)
