@@ -211,7 +211,7 @@ public class GMData : MonoBehaviour {
 		if(!serverMode | GameMode == GameModesData.GameModes.sand){
 			AllScoreboardEntries[scp].shipDamage.text = ((int)dam).ToString();
 			AllScoreboardEntries[scp].shipRepair.text = ((int)rep).ToString();
-			AllScoreboardEntries[scp].kills.text = ((int)kil).ToString();
+			AllScoreboardEntries[scp].kills.text = kil.ToString();
 		} 
 		//server correction
 		if(serverMode & GameMode == GameModesData.GameModes.dm && tKil * 400 + tDam - 500f > dam + rep + kil * 400){
@@ -247,7 +247,7 @@ public class GMData : MonoBehaviour {
 			AllScoreboardEntries = new ScoreboardPlayer[matchSize];
 			scoreBoard = new List<ScoreboardEntry>[matchSize];
 			for(int i = 0; i < scoreBoard.Length;i++){
-				AllScoreboardEntries[i] = ((GameObject)Instantiate(ScoreboardPlayerPrefab)).GetComponent<ScoreboardPlayer>();
+				AllScoreboardEntries[i] = Instantiate(ScoreboardPlayerPrefab).GetComponent<ScoreboardPlayer>();
 				AllScoreboardEntries[i].transform.SetParent(ScoreboardContainer,false);
 				scoreBoard[i] = new List<ScoreboardEntry>();
 			}
@@ -277,7 +277,7 @@ public class GMData : MonoBehaviour {
 			scoreBoard = new List<ScoreboardEntry>[1];
 			AllScoreboardEntries = new ScoreboardPlayer[1];
 			for(int i = 0; i < scoreBoard.Length;i++){
-				AllScoreboardEntries[i] = ((GameObject)Instantiate(ScoreboardPlayerPrefab)).GetComponent<ScoreboardPlayer>();
+				AllScoreboardEntries[i] = Instantiate(ScoreboardPlayerPrefab).GetComponent<ScoreboardPlayer>();
 				AllScoreboardEntries[i].transform.SetParent(ScoreboardContainer,false);
 				scoreBoard[i] = new List<ScoreboardEntry>();
 			}
