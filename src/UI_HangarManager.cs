@@ -96,17 +96,17 @@ public class UI_HangarManager : MonoBehaviour
                         pressure += c.pressureDraw;
                 }
 
-                e3.text = ((float)pressure / (float)g.totalPressure).ToString("P1");
+                e3.text = ((float)pressure / g.totalPressure).ToString("P1");
                 // The displayed group number is one-based.
                 e2.text = (p.groupNum + 1).ToString();
                 goto case 1;
             case 2:
-                e1.text = ((float)p.pressure / (float)g.totalPressure).ToString("P1");
+                e1.text = ((float)p.pressure / g.totalPressure).ToString("P1");
                 e1l.text = "% Max Pressure";
                 goto case 0;
             case 1:
                 if (g.totalPressure > 0)
-                    e1.text = ((float)p.pressureDraw / (float)g.totalPressure).ToString("P1");
+                    e1.text = ((float)p.pressureDraw / g.totalPressure).ToString("P1");
                 else
                     e1.text = "Infinity";
                 e1l.text = "% Pressure Draw";
