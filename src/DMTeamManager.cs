@@ -493,7 +493,7 @@ public class DMTeamManager : NetworkBehaviour
     {
         if (!NetworkServer.active)
         {
-            lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCaptainRequest(lobbyPlayerManager.localLobbyPlayer, ((int)(positionID / 100f)), ((int)(((float)positionID - ((int)(positionID / 100f)) * 100f) / 10f)));
+            lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCaptainRequest(lobbyPlayerManager.localLobbyPlayer, ((int)(positionID / 100f)), ((int)((positionID - ((int)(positionID / 100f)) * 100f) / 10f)));
         }
         else
         {
@@ -595,7 +595,7 @@ public class DMTeamManager : NetworkBehaviour
     /// </summary>
     public static int IDToCrew(int positionID)
     {
-        return (int)(((float)positionID - ((int)(positionID / 100f)) * 100f) / 10f);
+        return (int)((positionID - ((int)(positionID / 100f)) * 100f) / 10f);
     }
 
     private bool IsValidSlot(int team, int captainNum)
