@@ -103,8 +103,7 @@ public class DMManager : NetworkBehaviour {
     public static void OnRejectReason(NetworkMessage netMsg) {
         var msg = netMsg.ReadMessage<RejectPlayer>();
         print("rejected");
-        int reason = msg.Reason;
-        switch (reason) {
+        switch (msg.Reason) {
             case 0:
                 //mismatched versions
                 print("disconnected due to mismatched version");
