@@ -238,8 +238,7 @@ public class DMTeamManager : NetworkBehaviour
         string servFile = Application.persistentDataPath + "/ServerSettings.txt";
         if (System.IO.File.Exists(servFile))
         {
-            ServerInfo sI = serverInfo;
-            string jsonSave = JsonUtility.ToJson(sI, true);
+            string jsonSave = JsonUtility.ToJson(serverInfo, true);
             System.IO.File.Create(Application.persistentDataPath + "/ServerSettings.txt").Close();
             System.IO.File.WriteAllText(Application.persistentDataPath + "/ServerSettings.txt", jsonSave);
         }
