@@ -72,8 +72,7 @@ public class ChatManager : MonoBehaviour
             chatManager.AddMessage(text, sender, Color.white, FontStyle.Normal);
     }
 
-    // sender is null for the game's own lines; a player's line starts with its alias. The meaning of flag is not
-    // visible yet: every caller passes false.
+    // sender is null for the game's own lines; a player's line starts with its alias.
     public void AddMessage(string text, GameObject sender, Color color, FontStyle style, bool flag = false)
     {
         string line = Format(sender == null ? text : sender.GetComponent<playerHP>().alias + ": " + text, color, style);
