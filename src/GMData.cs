@@ -537,30 +537,30 @@ public class GMData : MonoBehaviour {
     }
 
 	void DisabledCheck(){
-		// teamEnabled stays true only if every team-0 ship is disabled, dead or null, and an empty
+		// teamDisabled stays true only if every team-0 ship is disabled, dead or null, and an empty
 		// set counts. That gives team 1 the destruction flag.
-		bool teamEnabled = true;
-		bool enemyEnabled = true;
+		bool teamDisabled = true;
+		bool enemyDisabled = true;
 		foreach (shipManager sm in shipManagers[0]){
 			if(sm == null){continue;}
 			if((sm.shipState & (shipManager.ShipState.disabled | shipManager.ShipState.dead) ) <= 0){
-				teamEnabled = false;
+				teamDisabled = false;
 				break;
 			}
 		}
 		foreach (shipManager sm in shipManagers[1]){
 			if(sm == null){continue;}
 			if((sm.shipState & (shipManager.ShipState.disabled | shipManager.ShipState.dead) ) <= 0){
-				enemyEnabled = false;
+				enemyDisabled = false;
 				break;
 			}
 		}
-		if(teamEnabled){
+		if(teamDisabled){
 			victoryReason[1] |= VictoryReason.destruction;
 		} else {
 			victoryReason[1] &= ~VictoryReason.destruction;
 		}
-		if(enemyEnabled){
+		if(enemyDisabled){
 			victoryReason[0] |= VictoryReason.destruction;
 		} else {
 			victoryReason[0] &= ~VictoryReason.destruction;
