@@ -238,8 +238,7 @@ public class DMTeamManager : NetworkBehaviour
         string servFile = Application.persistentDataPath + "/ServerSettings.txt";
         if (System.IO.File.Exists(servFile))
         {
-            ServerInfo sI = serverInfo;
-            string jsonSave = JsonUtility.ToJson(sI, true);
+            string jsonSave = JsonUtility.ToJson(serverInfo, true);
             System.IO.File.Create(Application.persistentDataPath + "/ServerSettings.txt").Close();
             System.IO.File.WriteAllText(Application.persistentDataPath + "/ServerSettings.txt", jsonSave);
         }
@@ -493,7 +492,7 @@ public class DMTeamManager : NetworkBehaviour
     {
         if (!NetworkServer.active)
         {
-            lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCaptainRequest(lobbyPlayerManager.localLobbyPlayer, ((int)(positionID / 100f)), ((int)(((float)positionID - ((int)(positionID / 100f)) * 100f) / 10f)));
+            lobbyPlayerManager.localLobbyPlayer.GetComponent<lobbyPlayerManager>().CmdSendCaptainRequest(lobbyPlayerManager.localLobbyPlayer, ((int)(positionID / 100f)), ((int)((positionID - ((int)(positionID / 100f)) * 100f) / 10f)));
         }
         else
         {
@@ -595,7 +594,7 @@ public class DMTeamManager : NetworkBehaviour
     /// </summary>
     public static int IDToCrew(int positionID)
     {
-        return (int)(((float)positionID - ((int)(positionID / 100f)) * 100f) / 10f);
+        return (int)((positionID - ((int)(positionID / 100f)) * 100f) / 10f);
     }
 
     private bool IsValidSlot(int team, int captainNum)

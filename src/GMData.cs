@@ -211,7 +211,7 @@ public class GMData : MonoBehaviour {
 		if(!serverMode | GameMode == GameModesData.GameModes.sand){
 			AllScoreboardEntries[scp].shipDamage.text = ((int)dam).ToString();
 			AllScoreboardEntries[scp].shipRepair.text = ((int)rep).ToString();
-			AllScoreboardEntries[scp].kills.text = ((int)kil).ToString();
+			AllScoreboardEntries[scp].kills.text = kil.ToString();
 		} 
 		//server correction
 		if(serverMode & GameMode == GameModesData.GameModes.dm && tKil * 400 + tDam - 500f > dam + rep + kil * 400){
@@ -247,7 +247,7 @@ public class GMData : MonoBehaviour {
 			AllScoreboardEntries = new ScoreboardPlayer[matchSize];
 			scoreBoard = new List<ScoreboardEntry>[matchSize];
 			for(int i = 0; i < scoreBoard.Length;i++){
-				AllScoreboardEntries[i] = ((GameObject)Instantiate(ScoreboardPlayerPrefab)).GetComponent<ScoreboardPlayer>();
+				AllScoreboardEntries[i] = Instantiate(ScoreboardPlayerPrefab).GetComponent<ScoreboardPlayer>();
 				AllScoreboardEntries[i].transform.SetParent(ScoreboardContainer,false);
 				scoreBoard[i] = new List<ScoreboardEntry>();
 			}
@@ -277,7 +277,7 @@ public class GMData : MonoBehaviour {
 			scoreBoard = new List<ScoreboardEntry>[1];
 			AllScoreboardEntries = new ScoreboardPlayer[1];
 			for(int i = 0; i < scoreBoard.Length;i++){
-				AllScoreboardEntries[i] = ((GameObject)Instantiate(ScoreboardPlayerPrefab)).GetComponent<ScoreboardPlayer>();
+				AllScoreboardEntries[i] = Instantiate(ScoreboardPlayerPrefab).GetComponent<ScoreboardPlayer>();
 				AllScoreboardEntries[i].transform.SetParent(ScoreboardContainer,false);
 				scoreBoard[i] = new List<ScoreboardEntry>();
 			}
@@ -537,30 +537,30 @@ public class GMData : MonoBehaviour {
     }
 
 	void DisabledCheck(){
-		// teamEnabled stays true only if every team-0 ship is disabled, dead or null, and an empty
+		// teamDisabled stays true only if every team-0 ship is disabled, dead or null, and an empty
 		// set counts. That gives team 1 the destruction flag.
-		bool teamEnabled = true;
-		bool enemyEnabled = true;
+		bool teamDisabled = true;
+		bool enemyDisabled = true;
 		foreach (shipManager sm in shipManagers[0]){
 			if(sm == null){continue;}
 			if((sm.shipState & (shipManager.ShipState.disabled | shipManager.ShipState.dead) ) <= 0){
-				teamEnabled = false;
+				teamDisabled = false;
 				break;
 			}
 		}
 		foreach (shipManager sm in shipManagers[1]){
 			if(sm == null){continue;}
 			if((sm.shipState & (shipManager.ShipState.disabled | shipManager.ShipState.dead) ) <= 0){
-				enemyEnabled = false;
+				enemyDisabled = false;
 				break;
 			}
 		}
-		if(teamEnabled){
+		if(teamDisabled){
 			victoryReason[1] |= VictoryReason.destruction;
 		} else {
 			victoryReason[1] &= ~VictoryReason.destruction;
 		}
-		if(enemyEnabled){
+		if(enemyDisabled){
 			victoryReason[0] |= VictoryReason.destruction;
 		} else {
 			victoryReason[0] &= ~VictoryReason.destruction;
