@@ -606,9 +606,9 @@ public class playercontrol : NetworkBehaviour {
                 
                 if (spaceWentDown & !OnLadder & jumpFlag & ((int)UI_HUDManager.HUDCanvas.huds & 4) > 0 & speedMod > 0)
                 {
-                    moveForce.y = jumpSpeed * Mathf.Clamp01(Mathf.Cos(Mathf.Clamp(slope-50.0f, 0.0f, 90.0f) * 1.25f * 0.017453292f));
-                    moveForce.x += Mathf.Sign(norm.x) * jumpSpeed * Mathf.Sin(Mathf.Clamp(slope - 50.0f, 0.0f, 90.0f) * 1.25f * 0.017453292f);
-                    moveForce.z += Mathf.Sign(norm.z) * jumpSpeed * Mathf.Sin(Mathf.Clamp(slope - 50.0f, 0.0f, 90.0f) * 1.25f * 0.017453292f);
+                    moveForce.y = jumpSpeed * Mathf.Clamp01(Mathf.Cos(Mathf.Clamp(slope-50.0f, 0.0f, 90.0f) * 1.25f * Mathf.Deg2Rad));
+                    moveForce.x += Mathf.Sign(norm.x) * jumpSpeed * Mathf.Sin(Mathf.Clamp(slope - 50.0f, 0.0f, 90.0f) * 1.25f * Mathf.Deg2Rad);
+                    moveForce.z += Mathf.Sign(norm.z) * jumpSpeed * Mathf.Sin(Mathf.Clamp(slope - 50.0f, 0.0f, 90.0f) * 1.25f * Mathf.Deg2Rad);
                 }
 
             }
