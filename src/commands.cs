@@ -37,12 +37,12 @@ public class commands : NetworkBehaviour {
         shipPart[] free = new shipPart[shipSize];
         Transform[] dumbarts = new Transform[shipSize];
 
-        int[,,] spGrid = new int[49, 49, 49];
+        int[,,] spGrid = new int[AirshipGenerator.gridSize, AirshipGenerator.gridSize, AirshipGenerator.gridSize];
         List<int>[] neighborsToCut = new List<int>[shipSize];
 
-        for(int i = 0; i < 49; i++) {
-            for(int j = 0; j < 49; j++) {
-                for(int k = 0; k < 49; k++) {
+        for(int i = 0; i < AirshipGenerator.gridSize; i++) {
+            for(int j = 0; j < AirshipGenerator.gridSize; j++) {
+                for(int k = 0; k < AirshipGenerator.gridSize; k++) {
                     spGrid[i, j, k] = -1;
                 }
             }
