@@ -50,7 +50,7 @@ public class playerInventory : MonoBehaviour {
 	public bool pickUpTool(GameObject tool){
 		for(int i = 0; i < inventoryTools.Length; i++){
 			if (inventoryTools[i] == null && am.a.GetCurrentAnimatorStateInfo(0).tagHash == idleHash && !equiping) {
-				GameObject newTool = (GameObject)Instantiate (tool);
+				GameObject newTool = Instantiate (tool);
 				newTool.SetActive (false);
 				inventoryTools [i] = newTool.GetComponent<toolBase> ();
 				newTool.transform.parent = am.rightHand.transform;

@@ -105,7 +105,7 @@ public class playercontrol : NetworkBehaviour {
 	void Start () {
 		//other players get a third person skeleton and no local collision
 		if (!isLocalPlayer) {
-			GameObject thirdPerson = Instantiate (TPSkele) as GameObject;
+			GameObject thirdPerson = Instantiate (TPSkele);
 			thirdPerson.transform.SetParent (transform);
 			thirdPerson.transform.localPosition = new Vector3 (0f, -0.625f, 0f);
 			thirdPerson.transform.localRotation = Quaternion.identity;
@@ -122,7 +122,7 @@ public class playercontrol : NetworkBehaviour {
 			UI_HUDManager.HUDCanvas.hitpointsUI.GetComponent<UI_playerHP> ().init ();//initialize hp visuals
             UI_HUDManager.HUDCanvas.scrapUI.GetComponent<UI_playerScrap>().init();
 			this.gameObject.name = "localPC";
-			cam = Instantiate (cam)as GameObject;// I am currently the player, spawn me in
+			cam = Instantiate (cam);// I am currently the player, spawn me in
 
 			brain = cam.GetComponent<playerBrain> ();
 			cam.transform.parent = gameObject.transform;
