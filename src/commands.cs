@@ -313,13 +313,13 @@ public class commands : NetworkBehaviour {
     #region Tools
     [Command]
     public void CmdDecrementToolCount(GameObject cab) {
-        toolCabinent tc = (cab.GetComponent<toolCabinent>());
+        toolCabinent tc = cab.GetComponent<toolCabinent>();
         tc.NetworktoolCount = tc.toolCount - 1;
     }
 
     [Command]
     public void CmdIncrementToolCount(GameObject cab) {
-        toolCabinent tc = (cab.GetComponent<toolCabinent>());
+        toolCabinent tc = cab.GetComponent<toolCabinent>();
         tc.NetworktoolCount = tc.toolCount + 1;
     }
     #endregion
@@ -328,7 +328,7 @@ public class commands : NetworkBehaviour {
     [Command]
     public void CmdDecrementScrap(GameObject box, float scrapAmt) {
         box.GetComponent<scrapBox>().open = true;
-        scrapBox sb = (box.GetComponent<scrapBox>());
+        scrapBox sb = box.GetComponent<scrapBox>();
         sb.NetworkscrapCount = sb.scrapCount - scrapAmt;
         RpcSyncScrap(box, scrapAmt);
     }
@@ -338,7 +338,7 @@ public class commands : NetworkBehaviour {
         if(isServer) {
             return;
         }
-        scrapBox sb = (box.GetComponent<scrapBox>());
+        scrapBox sb = box.GetComponent<scrapBox>();
         sb.NetworkscrapCount = sb.scrapCount - scrapAmt;
         box.GetComponent<scrapBox>().open = true;
     }
@@ -363,7 +363,7 @@ public class commands : NetworkBehaviour {
     /// </summary>
     [Command]
     public void CmdSendControlState(GameObject sender, float vTurn, float fThrust, float uLift, bool fp, bool fs, bool fa, bool ff) {
-        shipManager BSC = (sender.GetComponent<shipManager>());
+        shipManager BSC = sender.GetComponent<shipManager>();
         BSC.NetworkvTurn = vTurn;
         BSC.NetworkfThrust = fThrust;
         BSC.NetworkuLift = uLift;
@@ -411,13 +411,13 @@ public class commands : NetworkBehaviour {
     #region TURRETS
     [Command]
     public void CmdSpoolLeft(GameObject actObj, bool state) {
-        turret t = (actObj.GetComponent<turret>());
+        turret t = actObj.GetComponent<turret>();
         t.Networkg1On = state;
     }
 
     [Command]
     public void CmdSpoolRight(GameObject actObj, bool state) {
-        turret t = (actObj.GetComponent<turret>());
+        turret t = actObj.GetComponent<turret>();
         t.Networkg2On = state;
     }
 
