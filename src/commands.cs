@@ -37,12 +37,12 @@ public class commands : NetworkBehaviour {
         shipPart[] free = new shipPart[shipSize];
         Transform[] dumbarts = new Transform[shipSize];
 
-        int[,,] spGrid = new int[49, 49, 49];
+        int[,,] spGrid = new int[AirshipGenerator.gridSize, AirshipGenerator.gridSize, AirshipGenerator.gridSize];
         List<int>[] neighborsToCut = new List<int>[shipSize];
 
-        for(int i = 0; i < 49; i++) {
-            for(int j = 0; j < 49; j++) {
-                for(int k = 0; k < 49; k++) {
+        for(int i = 0; i < AirshipGenerator.gridSize; i++) {
+            for(int j = 0; j < AirshipGenerator.gridSize; j++) {
+                for(int k = 0; k < AirshipGenerator.gridSize; k++) {
                     spGrid[i, j, k] = -1;
                 }
             }
@@ -313,13 +313,13 @@ public class commands : NetworkBehaviour {
     #region Tools
     [Command]
     public void CmdDecrementToolCount(GameObject cab) {
-        toolCabinent tc = (cab.GetComponent<toolCabinent>());
+        toolCabinent tc = cab.GetComponent<toolCabinent>();
         tc.NetworktoolCount = tc.toolCount - 1;
     }
 
     [Command]
     public void CmdIncrementToolCount(GameObject cab) {
-        toolCabinent tc = (cab.GetComponent<toolCabinent>());
+        toolCabinent tc = cab.GetComponent<toolCabinent>();
         tc.NetworktoolCount = tc.toolCount + 1;
     }
     #endregion
@@ -328,7 +328,7 @@ public class commands : NetworkBehaviour {
     [Command]
     public void CmdDecrementScrap(GameObject box, float scrapAmt) {
         box.GetComponent<scrapBox>().open = true;
-        scrapBox sb = (box.GetComponent<scrapBox>());
+        scrapBox sb = box.GetComponent<scrapBox>();
         sb.NetworkscrapCount = sb.scrapCount - scrapAmt;
         RpcSyncScrap(box, scrapAmt);
     }
@@ -338,7 +338,7 @@ public class commands : NetworkBehaviour {
         if(isServer) {
             return;
         }
-        scrapBox sb = (box.GetComponent<scrapBox>());
+        scrapBox sb = box.GetComponent<scrapBox>();
         sb.NetworkscrapCount = sb.scrapCount - scrapAmt;
         box.GetComponent<scrapBox>().open = true;
     }
@@ -363,7 +363,7 @@ public class commands : NetworkBehaviour {
     /// </summary>
     [Command]
     public void CmdSendControlState(GameObject sender, float vTurn, float fThrust, float uLift, bool fp, bool fs, bool fa, bool ff) {
-        shipManager BSC = (sender.GetComponent<shipManager>());
+        shipManager BSC = sender.GetComponent<shipManager>();
         BSC.NetworkvTurn = vTurn;
         BSC.NetworkfThrust = fThrust;
         BSC.NetworkuLift = uLift;
@@ -411,13 +411,13 @@ public class commands : NetworkBehaviour {
     #region TURRETS
     [Command]
     public void CmdSpoolLeft(GameObject actObj, bool state) {
-        turret t = (actObj.GetComponent<turret>());
+        turret t = actObj.GetComponent<turret>();
         t.Networkg1On = state;
     }
 
     [Command]
     public void CmdSpoolRight(GameObject actObj, bool state) {
-        turret t = (actObj.GetComponent<turret>());
+        turret t = actObj.GetComponent<turret>();
         t.Networkg2On = state;
     }
 
